@@ -78,9 +78,9 @@ namespace IXRENOR.EVBETIX
                 if(oEvbetixApplication.Company.Localization != "DE")
                 {
                     oEvbetixApplication.MessageBox("DATEV AddOn: Es wird nur die deutsche Lokalisation unterstützt.\nDas AddOn wird beendet.", 1, "Ok", "", "");
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oEvbetixCompany);
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oEvbetixApplication);
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(oEvbetixGuiApi);
+                    if (Marshal.IsComObject(oEvbetixCompany)) Marshal.FinalReleaseComObject(oEvbetixCompany);
+                    if (Marshal.IsComObject(oEvbetixApplication)) Marshal.FinalReleaseComObject(oEvbetixApplication);
+                    if (Marshal.IsComObject(oEvbetixGuiApi)) Marshal.FinalReleaseComObject(oEvbetixGuiApi);
                     System.Environment.Exit(0);
                 }
                 
@@ -172,7 +172,7 @@ namespace IXRENOR.EVBETIX
                 else
                     updateResult = new UpdateResult() { Status = UpdateStatus.MissingConfiguration, UpdateMessage = "The Config Table is not existing!" };
 
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(recordSER);
+                if (Marshal.IsComObject(recordSER)) Marshal.ReleaseComObject(recordSER);
                 
                 ImpersonateUtil impersonate = null;
                 if (context != null && !string.IsNullOrEmpty(context.Username))
