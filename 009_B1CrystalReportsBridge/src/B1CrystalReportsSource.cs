@@ -109,7 +109,7 @@ namespace B1CrystalReportsBridge
 
                                     if (close_index > open_brace && open_brace >= 0)
                                     {
-                                        driver_id = conn_string.Substring(open_brace + 1,
+                                        driver_id = regex_result.Substring(open_brace + 1,
                                             (close_index - open_brace - 1));
                                     }
                                 }
