@@ -20,8 +20,8 @@ namespace Evbetix.ClientAgent
 
         protected override void Do()
         {
-            string dataFilePath = addonbinaryDirPath.Substring(0, addonbinaryDirPath.LastIndexOf('\\'));
-            string exeDirName = addonbinaryDirPath.Substring(addonbinaryDirPath.LastIndexOf('\\') + 1);
+            string dataFilePath = addonbinaryDirPath.Substring(0, addonbinaryDirPath.LastIndexOfAny(new[] { '\\', '/' }));
+            string exeDirName = addonbinaryDirPath.Substring(addonbinaryDirPath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
             try
             {
                 // compare directory
@@ -45,6 +45,7 @@ namespace Evbetix.ClientAgent
                         }
                         else
                         {
+                            Directory.CreateDirectory(Path.GetDirectoryName(localFile));
                             using (FileStream fileStream = new FileStream(localFile, FileMode.Create))
                             {
                                 i.Extract(fileStream);

@@ -80,6 +80,12 @@ namespace Evbetix.ClientAgent
             // "U" is returned when the image cannot be mapped or has no mapped address.
             string result = "U";
 
+            // imagehlp exists on Windows only; elsewhere the machine type is read from the file's headers.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                return ReadBinaryPlatform(path);
+            }
+
             // IMAGE_FILE_MACHINE_I386 = 0x14c (originally defined as IMAGE_FILE_MACHINE_I86)
             // IMAGE_FILE_MACHINE_AMD64 = 0x8664
             if (MapAndLoad(path, null, out image, true, true))
@@ -102,6 +108,29 @@ namespace Evbetix.ClientAgent
                 UnMapAndLoad(out image);
             }
             return result;
+        }
+
+        private static string ReadBinaryPlatform(string path)
+        {
+            try
+            {
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
+                {
+                    reader.BaseStream.Position = 0x3C;
+                    reader.BaseStream.Position = reader.ReadInt32();
+                    if (reader.ReadUInt32() != 0x00004550)
+                    {
+                        return ExtensionPlatforms.ToString(ExtensionPlatform.Unknown);
+                    }
+                    MachineType headerType = (MachineType)reader.ReadUInt16();
+                    return (headerType == MachineType.IMAGE_FILE_MACHINE_I386) ? ExtensionPlatforms.ToString(ExtensionPlatform.X86) :
+                                       ExtensionPlatforms.ToString(ExtensionPlatform.X64);
+                }
+            }
+            catch (Exception)
+            {
+                return ExtensionPlatforms.ToString(ExtensionPlatform.Unknown);
+            }
         }
 
     }

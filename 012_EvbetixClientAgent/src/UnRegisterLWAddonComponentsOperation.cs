@@ -61,7 +61,7 @@ namespace Evbetix.ClientAgent
                     }
                 }
 
-                int idx = ardPath.LastIndexOf('\\');
+                int idx = ardPath.LastIndexOfAny(new[] { '\\', '/' });
                 string xml_path = ardPath.Substring(0, idx);
 
                 foreach (string i in unRegisterFiles)

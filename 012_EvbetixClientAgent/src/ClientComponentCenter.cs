@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Evbetix.ClientAgent
+{
+    public class ClientComponentCenter
+    {
+        public List<ClientComponent> Components { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evbetix.ClientAgent.Model
+{
+    public class CommonData
+    {
+        public int ID { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Tool.Model
+{
+    public enum Mode
+    {
+        Default
+    }
+}

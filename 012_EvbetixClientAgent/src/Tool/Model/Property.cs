@@ -1,0 +1,6 @@
+namespace Tool.Model
+{
+    public class Property
+    {
+    }
+}
