@@ -113,7 +113,7 @@ namespace BELLERIA.Runtime
                     try
                     {
                         LoggerHelper.GetLogger().Info("Cleaning folder {0}", helper.PackageFolder);
-                        SAPB1.XBRL.FileSystemHelper.DeleteDirectory(Helper.PackageFolder);
+                        VALBETRO.XBRL.FileSystemHelper.DeleteDirectory(Helper.PackageFolder);
                     }
                     catch { }
                 }

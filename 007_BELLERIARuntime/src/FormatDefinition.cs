@@ -84,6 +84,8 @@ namespace BELLERIA.Runtime
         Payment,
 
         Predefined,
+
+        SEC,
     }
 
 }

@@ -218,7 +218,7 @@ namespace BELLERIA.Runtime
             DateTime now = DateTime.Now;
             //包目录 [系统Temp目录]\EFM\{Guid}_yyyyMMddHHmmss
             m_packageFolder = string.Format("{0}" + Path.DirectorySeparatorChar + "EFM" + Path.DirectorySeparatorChar + "{1}_{2:D4}{3:D2}{4:D2}{5:D2}{6:D2}{7:D2}",
-                System.Environment.GetEnvironmentVariable("temp"),
+                Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar),
                 Guid.NewGuid().ToString(),
                 now.Year,
                 now.Month,

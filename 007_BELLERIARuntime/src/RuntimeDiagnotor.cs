@@ -185,7 +185,7 @@ namespace BELLERIA.Runtime
         {
             get
             {
-                string tempStorage = string.Format("{0}\\TempEFMData", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+                string tempStorage = string.Format("{0}" + Path.DirectorySeparatorChar + "TempEFMData", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
                 if (!Directory.Exists(tempStorage))
                 {
                     Directory.CreateDirectory(tempStorage);
@@ -210,7 +210,7 @@ namespace BELLERIA.Runtime
             {
                 extention = "." + extention;
             }
-            str = string.Format("{0}\\{1}_{2}{3}", TempStorage, DateTimeHelper.ToDateTimeString(DateTime.Now), PackageHelper.GetValidFileName(prefix), PackageHelper.GetValidFileName(string.IsNullOrEmpty(extention) ? "" : extention));
+            str = string.Format("{0}" + Path.DirectorySeparatorChar + "{1}_{2}{3}", TempStorage, DateTimeHelper.ToDateTimeString(DateTime.Now), PackageHelper.GetValidFileName(prefix), PackageHelper.GetValidFileName(string.IsNullOrEmpty(extention) ? "" : extention));
 
             return str;
         }
@@ -264,7 +264,7 @@ namespace BELLERIA.Runtime
                 {
                     return;
                 }
-                string path = string.Format("{0}\\{2}_{3}_{1}.{4}", new object[]
+                string path = string.Format("{0}" + Path.DirectorySeparatorChar + "{2}_{3}_{1}.{4}", new object[]
 			    {
 				    TempStorage,
 				    PackageHelper.GetValidFileName(appendix),
@@ -302,7 +302,7 @@ namespace BELLERIA.Runtime
             }
             try
             {
-                string path = string.Format("{0}\\{2}_{3}_{1}.{4}", new object[]
+                string path = string.Format("{0}" + Path.DirectorySeparatorChar + "{2}_{3}_{1}.{4}", new object[]
 			    {
 				    TempStorage,
 				    PackageHelper.GetValidFileName(appendix),
@@ -332,7 +332,7 @@ namespace BELLERIA.Runtime
             }
             try
             {
-                string path = string.Format("{0}\\{2}_{3}_{1}.{4}", new object[]
+                string path = string.Format("{0}" + Path.DirectorySeparatorChar + "{2}_{3}_{1}.{4}", new object[]
 			    {
 				    TempStorage,
 				    PackageHelper.GetValidFileName(appendix),
@@ -362,7 +362,7 @@ namespace BELLERIA.Runtime
             }
             try
             {
-                string path = string.Format("{0}\\{2}_{3}_{1}.{4}", new object[]
+                string path = string.Format("{0}" + Path.DirectorySeparatorChar + "{2}_{3}_{1}.{4}", new object[]
 			    {
 				    TempStorage,
 				    PackageHelper.GetValidFileName(appendix),

@@ -124,15 +124,9 @@ namespace BELLERIA.Runtime {
             else if (this.SignatureMethod.Name.StartsWith("RSA_SHA256") || 
                 this.SignatureMethod.Name.StartsWith("RSA_SHA512"))
             {
-                // The certificate's key is reopened by container name under the default RSA
-                // provider's type and name, so the formatter can use the SHA256 and SHA512 hashes
-                // set below. This needs the private key to be an RSACryptoServiceProvider;
-                // otherwise cp256 is null and the next line throws.
-                System.Security.Cryptography.RSACryptoServiceProvider cp256 = signingCert.PrivateKey as System.Security.Cryptography.RSACryptoServiceProvider;
-                var cspInfo = new System.Security.Cryptography.RSACryptoServiceProvider().CspKeyContainerInfo;
-                var csp = new CspParameters(cspInfo.ProviderType, cspInfo.ProviderName, cp256.CspKeyContainerInfo.KeyContainerName);
-                cp256 = new RSACryptoServiceProvider(csp);
-                formatter = new RSAPKCS1SignatureFormatter(cp256);
+                // The certificate's own RSA key, which takes the SHA256 and SHA512 hashes set below
+                // on every platform.
+                formatter = new RSAPKCS1SignatureFormatter(signingCert.GetRSAPrivateKey());
             }
             // Any SignMethod name other than the three RSA ones leaves no formatter.
             if (formatter == null) {

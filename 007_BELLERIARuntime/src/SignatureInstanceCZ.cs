@@ -101,25 +101,13 @@ namespace BELLERIA.Runtime
             {
                 byte[] hashdata = sha256.ComputeHash(Encoding.UTF8.GetBytes(text));
 
-                // If the private key is not an RSACryptoServiceProvider, `csp` is null and the
-                // next line that reads it throws.
-                RSACryptoServiceProvider csp = SignatureCertificate.PrivateKey as RSACryptoServiceProvider;
-
-                // A throwaway provider only supplies the default provider type and name. Those are
-                // paired with the certificate's key container name, so `rsa2` opens the same key
-                // under that provider.
-                using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+                // The certificate's own RSA key, which signs SHA-256 on every platform.
                 {
-                    // Create a new CspParameters object.
-                    CspKeyContainerInfo inf = rsa.CspKeyContainerInfo;
-                    CspParameters cp = new  System.Security.Cryptography.CspParameters(
-                        inf.ProviderType, inf.ProviderName, csp.CspKeyContainerInfo.KeyContainerName);
-
-                    using (RSACryptoServiceProvider rsa2 = new RSACryptoServiceProvider(cp))
+                    using (RSA rsa2 = System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(SignatureCertificate))
                     {
                         // `pkp` is the Base64 form of the RSA signature over the SHA-256 hash of
                         // the joined text.
-                        byte[] signhashdata = rsa2.SignHash(hashdata, CryptoConfig.MapNameToOID("SHA256"));
+                        byte[] signhashdata = rsa2.SignHash(hashdata, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
 
                         string b64SignHash = Convert.ToBase64String(signhashdata);
 

@@ -38,21 +38,10 @@ namespace BELLERIA.Runtime
                     // covering 100 bytes.
                     hashdata = sha256.ComputeHash(txtDoc, hasBom ? 3 : 0, txtDoc.Length - (hasBom ? 3 : 0));
 
-                    RSACryptoServiceProvider csp = SignatureCertificate.PrivateKey as RSACryptoServiceProvider;
-
-                    using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+                    // As on the Czech path, the certificate's own RSA key signs the SHA-256 hash.
+                    using (RSA rsa2 = System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(SignatureCertificate))
                     {
-                        // Create a new CspParameters object.
-                        CspKeyContainerInfo inf = rsa.CspKeyContainerInfo;
-                        // Same key-container technique as the Czech path: the default provider is
-                        // paired with the certificate's container name so SHA-256 can be used with
-                        // it.
-                        CspParameters cp = new CspParameters(inf.ProviderType, inf.ProviderName, csp.CspKeyContainerInfo.KeyContainerName);
-
-                        using (RSACryptoServiceProvider rsa2 = new RSACryptoServiceProvider(cp))
-                        {
-                            signhashdata = rsa2.SignHash(hashdata, CryptoConfig.MapNameToOID("SHA256"));
-                        }
+                        signhashdata = rsa2.SignHash(hashdata, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                     }
                 }
             }

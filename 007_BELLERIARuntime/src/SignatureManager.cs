@@ -30,7 +30,7 @@ namespace BELLERIA.Runtime
         public SignatureInstance GetInstance(SignatureMethod method)
         {
             SignatureInstance instance = null;
-            if (method == SignatureMethod.XADES_ENVELOPED)
+            if (method == SignatureMethod.SPANISH_ELECTRONIC_DOCUMENT)
             {
                 instance = new SignatureInstanceES();
             }

@@ -9,7 +9,7 @@ namespace XmlRuleValidator
     /// XPath context that lets any function and variable resolve, so expressions compile regardless
     /// of prefix; binding happens in the returned function and variable objects.
     /// </summary>
-    internal class CustomXsltContext : XsltContext
+    public class CustomXsltContext : XsltContext
     {
         public CustomXsltContext()
         {

@@ -63,7 +63,7 @@ namespace XmlRuleValidator
                 {
                     // The path is relative to the current working directory, not the application
                     // base, so changing the working directory changes which file loads.
-                    path = string.Format("{0}\\{1}", Environment.CurrentDirectory, assemblyStr);
+                    path = Path.Combine(Environment.CurrentDirectory, assemblyStr);
                     ass = Assembly.LoadFrom(path);
                 }
                 else
