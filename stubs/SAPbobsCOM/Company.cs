@@ -57,6 +57,7 @@ namespace SAPbobsCOM
                     var oDb = new SqliteConnection("Data Source=" + sFile);
                     oDb.Open();
                     if (bNew)
+                    try
                     {
                         using (var oStream = typeof(Company).Assembly.GetManifestResourceStream("SAPbobsCOM.Schema.sql"))
                         using (var oReader = new StreamReader(oStream))
@@ -68,6 +69,13 @@ namespace SAPbobsCOM
                             oCmd.ExecuteNonQuery();
                             oTrans.Commit();
                         }
+                    }
+                    catch
+                    {
+                        // a company file without its schema is not left behind
+                        oDb.Dispose();
+                        File.Delete(sFile);
+                        throw;
                     }
                     Db = oDb;
                     if (string.IsNullOrEmpty(UserName))
@@ -101,14 +109,14 @@ namespace SAPbobsCOM
 
         public string GetContextCookie() { return Guid.NewGuid().ToString("N"); }
 
-        public string CompanyName { get { return Convert.ToString(Scalar("SELECT CompnyName FROM OADM")); } }
+        public string CompanyName { get { return Connected ? Convert.ToString(Scalar("SELECT CompnyName FROM OADM")) : ""; } }
 
-        public int UserSignature { get { return Convert.ToInt32(Scalar("SELECT USERID FROM OUSR WHERE USER_CODE = @p0", UserName) ?? 0); } }
+        public int UserSignature { get { return Connected ? Convert.ToInt32(Scalar("SELECT USERID FROM OUSR WHERE USER_CODE = @p0", UserName) ?? 0) : 0; } }
 
         public string AttachMentPath { get { return m_AttachmentPath; } }
 
         /// <summary>The version number, as the company information holds it.</summary>
-        public int Version { get { return Convert.ToInt32(Scalar("SELECT Version FROM CINF") ?? 0); } }
+        public int Version { get { return Connected ? Convert.ToInt32(Scalar("SELECT Version FROM CINF") ?? 0) : 0; } }
 
         public dynamic GetBusinessObject(BoObjectTypes Object)
         {

@@ -220,7 +220,7 @@ namespace SAPbobsCOM
                     string sDefault = string.IsNullOrEmpty(DefaultValue) ? "" : " DEFAULT '" + DefaultValue.Replace("'", "''") + "'";
                     m_Company.Execute("ALTER TABLE " + Meta.Q(TableName) + " ADD COLUMN " + Meta.Q("U_" + sAlias) + " " + Meta.SqlType(Type, iSize) + sDefault);
                     FieldID = Convert.ToInt32(m_Company.Scalar("SELECT IFNULL(MAX(FieldID) + 1, 0) FROM CUFD WHERE TableID = @p0", TableName));
-                    m_Company.Execute("INSERT INTO CUFD (TableID, FieldID, AliasID, Descr, TypeID, EditType, SizeID, EditSize, Dflt, NotNull, RTable, RelUDO) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
+                    m_Company.Execute("INSERT INTO CUFD (TableID, FieldID, AliasID, Descr, TypeID, EditType, SizeID, EditSize, Dflt, \"NotNull\", RTable, RelUDO) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
                         TableName, FieldID, sAlias, Description ?? "", Meta.TypeLetter(Type), SubTypeLetter, iSize, iSize, DefaultValue ?? "", Meta.Yn(Mandatory), LinkedTable ?? "", LinkedUDO ?? "");
                     SaveValidValues();
                 });
@@ -237,7 +237,7 @@ namespace SAPbobsCOM
                 if (FieldID < 0) return m_Company.SetError(-2028, "No matching records found");
                 m_Company.Atomic(() =>
                 {
-                    m_Company.Execute("UPDATE CUFD SET Descr = @p2, TypeID = @p3, EditType = @p4, SizeID = @p5, EditSize = @p6, Dflt = @p7, NotNull = @p8, RTable = @p9, RelUDO = @p10 WHERE TableID = @p0 AND FieldID = @p1",
+                    m_Company.Execute("UPDATE CUFD SET Descr = @p2, TypeID = @p3, EditType = @p4, SizeID = @p5, EditSize = @p6, Dflt = @p7, \"NotNull\" = @p8, RTable = @p9, RelUDO = @p10 WHERE TableID = @p0 AND FieldID = @p1",
                         TableName, FieldID, Description ?? "", Meta.TypeLetter(Type), SubTypeLetter, EditSize > 0 ? EditSize : Size, EditSize > 0 ? EditSize : Size, DefaultValue ?? "", Meta.Yn(Mandatory), LinkedTable ?? "", LinkedUDO ?? "");
                     SaveValidValues();
                 });

@@ -39,37 +39,35 @@ namespace SAPbobsCOM
         {
             RowValues.Clear(); RowNulls.Clear(); Names.Clear(); Types.Clear();
             m_Position = 0;
-            {
-                lock (m_Company.Sync)
-                    using (var oCmd = m_Company.Command(sql, args))
-                    using (var oReader = oCmd.ExecuteReader())
+            lock (m_Company.Sync)
+                using (var oCmd = m_Company.Command(sql, args))
+                using (var oReader = oCmd.ExecuteReader())
+                {
+                    for (int i = 0; i < oReader.FieldCount; i++)
                     {
-                        for (int i = 0; i < oReader.FieldCount; i++)
-                        {
-                            Names.Add(oReader.GetName(i));
-                            Types.Add(Company.DeclaredType((oReader.GetDataTypeName(i) ?? "").ToUpperInvariant()));
-                        }
-                        bool[] bTyped = new bool[oReader.FieldCount];
-                        for (int i = 0; i < bTyped.Length; i++) bTyped[i] = !string.IsNullOrEmpty(oReader.GetDataTypeName(i));
-                        while (oReader.Read())
-                        {
-                            var values = new object[oReader.FieldCount];
-                            var nulls = new bool[oReader.FieldCount];
-                            for (int i = 0; i < values.Length; i++)
-                            {
-                                values[i] = Company.ReadValue(oReader, i, out nulls[i]);
-                                // an expression column takes its type from its first value
-                                if (!bTyped[i] && !nulls[i])
-                                {
-                                    bTyped[i] = true;
-                                    Types[i] = values[i] is int ? BoFieldTypes.db_Numeric : values[i] is double ? BoFieldTypes.db_Float : values[i] is DateTime ? BoFieldTypes.db_Date : BoFieldTypes.db_Alpha;
-                                }
-                            }
-                            RowValues.Add(values);
-                            RowNulls.Add(nulls);
-                        }
+                        Names.Add(oReader.GetName(i));
+                        Types.Add(Company.DeclaredType((oReader.GetDataTypeName(i) ?? "").ToUpperInvariant()));
                     }
-            }
+                    bool[] bTyped = new bool[oReader.FieldCount];
+                    for (int i = 0; i < bTyped.Length; i++) bTyped[i] = !string.IsNullOrEmpty(oReader.GetDataTypeName(i));
+                    while (oReader.Read())
+                    {
+                        var values = new object[oReader.FieldCount];
+                        var nulls = new bool[oReader.FieldCount];
+                        for (int i = 0; i < values.Length; i++)
+                        {
+                            values[i] = Company.ReadValue(oReader, i, out nulls[i]);
+                            // an expression column takes its type from its first value
+                            if (!bTyped[i] && !nulls[i])
+                            {
+                                bTyped[i] = true;
+                                Types[i] = values[i] is int ? BoFieldTypes.db_Numeric : values[i] is double ? BoFieldTypes.db_Float : values[i] is DateTime ? BoFieldTypes.db_Date : BoFieldTypes.db_Alpha;
+                            }
+                        }
+                        RowValues.Add(values);
+                        RowNulls.Add(nulls);
+                    }
+                }
         }
 
         public int RecordCount { get { return RowValues.Count; } }
@@ -102,7 +100,7 @@ namespace SAPbobsCOM
     }
 
     /// <summary>The columns of one row of a recordset, or the user fields of a user table.</summary>
-    public class Fields : IEnumerable
+    public class Fields : IEnumerable<Field>
     {
         private readonly List<Field> m_Fields = new List<Field>();
 
@@ -123,7 +121,8 @@ namespace SAPbobsCOM
 
         public int Count { get { return m_Fields.Count; } }
 
-        public IEnumerator GetEnumerator() { return m_Fields.GetEnumerator(); }
+        public IEnumerator<Field> GetEnumerator() { return m_Fields.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return m_Fields.GetEnumerator(); }
 
         /// <summary>A field by position or by name.</summary>
         public Field Item(object Index)
