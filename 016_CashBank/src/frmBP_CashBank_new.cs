@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace CashBank 
 {
-    internal class frmBP_CashBank_new 
+    internal partial class frmBP_CashBank_new 
     {
         private SAPbouiCOM.Application EVBETIX_Application;
         private SAPbobsCOM.Company goCmp;
@@ -24,7 +24,7 @@ namespace CashBank
             SAPbouiCOM.EvbetixGuiApi EvbetixGuiApi=null;
             string sConnectionString = null;
         
-            EvbetixGuiApi = (SAPbouiCOM.EvbetixGuiApi)System.Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("6CF0D1E0-470B-4684-B9B5-70F9A5ACBB06")));
+            EvbetixGuiApi = new SAPbouiCOM.EvbetixGuiApiClass();
             // The client passes its connection string as the first command-line argument; starting
             // without it fails here.
             sConnectionString = Convert.ToString(System.Environment.GetCommandLineArgs().GetValue(1));
@@ -335,7 +335,7 @@ namespace CashBank
             string oldCreationPackage = "BP_CBMenu";
             // The offset is the language enum value times 100, e.g. a language value of 3 gives
             // 300.
-            giLanguageOffset = (int)EVBETIX_Application.Language * 100;
+            giLanguageOffset = modTools.giLanguageOffset = (int)EVBETIX_Application.Language * 100;
 
             iLocalMenuItemsCount = oMenus.Count;
             // The loop walks backwards so removing an entry does not shift the indexes still to be
