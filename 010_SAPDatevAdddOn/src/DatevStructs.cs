@@ -14,15 +14,6 @@ namespace SAP_Datev_AdddOn
         Dimension5
     }
 
-    public enum ErrorType
-    {
-        ProgramFail,
-        Exportdirectory,
-        NothingToDo,
-        AttachmentFolderMissing,
-        GetCounterNotExecuted
-    }
-
     /// <summary>
     /// Selects which document date an export is based on.
     /// </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.AccessControl;
 using SAPbobsCOM;
-using Configuration;
 
 namespace SAP_Datev_AdddOn
 {
@@ -280,7 +279,7 @@ namespace SAP_Datev_AdddOn
                     if (_TConf.Debitoren_Kreditoren.RecordCount > 0)
                     {
                         AsyncCallback _CallBackMethod = new AsyncCallback(TaskBusinessPartners_Finish);
-                        Task_MainData _BusinessPartners = new Task_MainData(ref _Log, _GetSpecificData_BusinessPartners, ExportDir + @"\" + String.Format("EXTF_GP_Stamm_{0}", _DateForFiles));
+                        Task_MainData _BusinessPartners = new Task_MainData(ref _Log, _GetSpecificData_BusinessPartners, Path.Combine(ExportDir, String.Format("EXTF_GP_Stamm_{0}", _DateForFiles)));
                         _BusinessPartners.SendProgress += new Action<ExportType, int, bool, List<ProcessInformation>>(ReceiveProgress);
                         _BusinessPartners.ErrorOccurred += new Action<ErrorType, string>(SpecificData_ErrorOccurred);
 
@@ -304,7 +303,7 @@ namespace SAP_Datev_AdddOn
                     if (_TConf.Kontobeschriftungen.RecordCount > 0)
                     {
                         AsyncCallback _CallBackMethod = new AsyncCallback(TaskAccounts_Finish);
-                        Task_MainData _Accounts = new Task_MainData(ref _Log, _GetSpecificData_Accounts, ExportDir + @"\" + String.Format("EXTF_SKBeschrift_{0}", _DateForFiles));
+                        Task_MainData _Accounts = new Task_MainData(ref _Log, _GetSpecificData_Accounts, Path.Combine(ExportDir, String.Format("EXTF_SKBeschrift_{0}", _DateForFiles)));
                         _Accounts.SendProgress += new Action<ExportType, int, bool, List<ProcessInformation>>(ReceiveProgress);
                         _Accounts.ErrorOccurred += new Action<ErrorType, string>(SpecificData_ErrorOccurred);
 
@@ -322,7 +321,7 @@ namespace SAP_Datev_AdddOn
                     if (_TConf.Buchungsstapel.RecordCount > 0)
                     {
                         AsyncCallback _CallBackMethod = new AsyncCallback(TaskJournalEntries_Finish);
-                        Task_MainData _JournalEntries = new Task_MainData(ref _Log, _GetSpecificData_JournalEntries, ExportDir + @"\" + String.Format("EXTF_Buchungsstapel_{0}", _DateForFiles));
+                        Task_MainData _JournalEntries = new Task_MainData(ref _Log, _GetSpecificData_JournalEntries, Path.Combine(ExportDir, String.Format("EXTF_Buchungsstapel_{0}", _DateForFiles)));
                         _JournalEntries.SendProgress += new Action<ExportType, int, bool, List<ProcessInformation>>(ReceiveProgress);
                         _JournalEntries.ErrorOccurred += new Action<ErrorType, string>(SpecificData_ErrorOccurred);
 
@@ -587,9 +586,9 @@ namespace SAP_Datev_AdddOn
 
                 try
                 {
-                    // The security descriptor is read only to test access; its value is not used.
-                    // Any failure here counts as an unreachable export folder.
-                    _DirectorySecurity = _DirectoryInfo.GetAccessControl();
+                    // Listing the folder only tests access (Mono reads no ACLs). Any failure here
+                    // counts as an unreachable export folder.
+                    _DirectoryInfo.GetFileSystemInfos();
                 }
                 catch
                 {
@@ -599,9 +598,8 @@ namespace SAP_Datev_AdddOn
                     return Result;
                 }
                 
-                // The attachment path is concatenated without a separator, so a trailing backslash
-                // is expected. For example, C:\Att\ gives C:\Att\Datev_Export\20240101_120000...
-                ExportDir = _COMP.AttachMentPath + @"Datev_Export\" + DirName;
+                // For example, C:\Att\ gives C:\Att\Datev_Export\20240101_120000...
+                ExportDir = Path.Combine(_COMP.AttachMentPath, "Datev_Export", DirName);
 
                 // An existing folder with the same timestamp name is reused without error.
                 if (!Directory.Exists(ExportDir))

@@ -3,7 +3,6 @@ namespace SAP_Datev_AdddOn
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Utils;
     using System.Xml.Xsl;
 
     /// \addtogroup SAP_BusinessOne_Datev
@@ -26,7 +25,7 @@ namespace SAP_Datev_AdddOn
     internal class Export_DataMain
     {
         // Properties
-        internal Utils.LogWriter _Log = null;
+        internal LogWriter _Log = null;
         internal SAPbobsCOM.Company _COMP = null;
         internal SAPbobsCOM.Recordset _Rec = null;
         internal ReadDatabase _RawData = null;
@@ -274,6 +273,8 @@ namespace SAP_Datev_AdddOn
 
         #region Misc
 
+        internal void SendError(ErrorType Type, string Msg) { if (ErrorOccurred != null) ErrorOccurred(Type, Msg); }
+
         internal void ProgramError(Exception ex)
         {
             if (ErrorOccurred != null)
@@ -363,8 +364,6 @@ namespace SAP_Datev_AdddOn
         /// \remarks -
         ///  
         /// </summary>
-        internal override event Action<ErrorType, string> ErrorOccurred;
-
         
         /// \~english
         /// 
@@ -425,9 +424,7 @@ namespace SAP_Datev_AdddOn
                 _RawData = new ReadDatabase(ref _COMP, ref _Log, _SConf, _GUI_Values);
                 _RawData.ErrorOccurred += new Action<object, object, FieldDefinition>(Reader_ErrorOccurred);
                 _GData = new GetData(ref _COMP, ref _Log, _GUI_Values);
-                // Runtime errors from GetData are passed through this class's own ErrorOccurred
-                // event, which overrides the base event. Subscribers attached through the base
-                // declaration would not be raised here.
+                // Runtime errors from GetData are passed on through the base class's ErrorOccurred.
                 _GData.ErrorOccurred += new Action<ErrorType,string>(_GData_ErrorOccurred);
                 // Journal headers are loaded through GetData rather than ReadDatabase. _RawData is
                 // still created here because its format errors are routed to Reader_ErrorOccurred.
@@ -446,7 +443,7 @@ namespace SAP_Datev_AdddOn
         {
             try
             {
-                if (ErrorOccurred != null) { ErrorOccurred(arg1, arg2); }
+                SendError(arg1, arg2);
             }
             catch (Exception ex)
             {

@@ -202,9 +202,9 @@ namespace SAP_Datev_AdddOn
 				DirectoryInfo myDir = new DirectoryInfo(DirName);
 				try
 				{	// check access
-					// Reading the ACL is used only as an access probe; any failure counts as no
-					// access.
-					DirectorySecurity dirAC = myDir.GetAccessControl();
+					// Listing the folder is used only as an access probe (Mono reads no ACLs); any
+					// failure counts as no access.
+					myDir.GetFileSystemInfos();
 				}
 				catch
 				{

@@ -1,4 +1,4 @@
-using SAP_Datev_AdddOn.Configuration;
+using static SAP_Datev_AdddOn.Configuration;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -165,7 +165,7 @@ namespace SAP_Datev_AdddOn
                     rtn.SubFolder = $"EXTF_Buchungsstapel_{DateForFiles}";
                     var Writer = new Task_WriteFile(
                         ExportType.Buchungsstapel,
-                        $"{ExportDirectory}\\{rtn.SubFolder}",
+                        Path.Combine(ExportDirectory, rtn.SubFolder),
                         _HeaderLine,
                         this._CType.Buchungsstapel.Description);
                     // Subscribed before the first WriteLine so the file names cannot be raised
@@ -265,9 +265,9 @@ namespace SAP_Datev_AdddOn
                 var Dir = new DirectoryInfo(_COMP.AttachMentPath);
                 try
                 {
-                    // The result is unused; the call only checks that the attachments folder can
-                    // be read, and any failure is reported as an access error.
-                    DirectorySecurity ds = Dir.GetAccessControl();
+                    // The call only checks that the attachments folder can be read (Mono reads no
+                    // ACLs), and any failure is reported as an access error.
+                    Dir.GetFileSystemInfos();
                 }
                 catch
                 {
@@ -277,9 +277,8 @@ namespace SAP_Datev_AdddOn
                     return rtn;
                 }
 
-                // AttachMentPath is joined without a separator, so it has to end with a backslash,
                 // e.g. "C:\\Att\\" gives "C:\\Att\\Datev_Export\\20240101_120000".
-                ExportDir = $"{_COMP.AttachMentPath}Datev_Export\\{DirName}";
+                ExportDir = Path.Combine(_COMP.AttachMentPath, "Datev_Export", DirName);
                 if (!Directory.Exists(ExportDir))
                 {
                     // Ordner unter Anlagen für den Export kreieren.

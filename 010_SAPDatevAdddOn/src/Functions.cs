@@ -22,6 +22,8 @@ namespace SAP_Datev_AdddOn
         {
             // Final drops every runtime-callable-wrapper reference at once; otherwise only one is
             // released, so other holders of the same wrapper keep working.
+            // Only COM objects hold a wrapper to release (the data API stand-in hands over plain objects).
+            if (!(ObjectToRelease is object o && Marshal.IsComObject(o))) return;
             if (Final)
             {
                 Marshal.FinalReleaseComObject(ObjectToRelease);

@@ -9,6 +9,16 @@ namespace SAP_Datev_AdddOn
         /// </summary>
         private static LogWriter_Object _Log = null;
 
+        /// <summary>The frame depths that callers hand to WriteError.</summary>
+        internal static class Exceptions
+        {
+            internal static class Messages
+            {
+                /// <summary>An exception caught and handled by the method that logs it.</summary>
+                internal const int Handled = 2;
+            }
+        }
+
         private string LogPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SAP");
 
         /// <summary>

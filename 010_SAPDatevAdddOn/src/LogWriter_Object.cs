@@ -166,6 +166,7 @@ namespace SAP_Datev_AdddOn
 
             _writerThread = new Thread(WriterMethod);
             _writerThread.Priority = TP[Priorität];
+            _writerThread.IsBackground = true;
             _writerThread.Start();
         }
 
@@ -229,21 +230,21 @@ namespace SAP_Datev_AdddOn
                 else
                 {
                     // An empty path falls back to a LogFiles folder beside the executing assembly.
-                    if (!Directory.Exists(_currentDirectory + @"\LogFiles"))
+                    if (!Directory.Exists(Path.Combine(_currentDirectory, "LogFiles")))
                     {
-                        Directory.CreateDirectory(_currentDirectory + @"\LogFiles");
+                        Directory.CreateDirectory(Path.Combine(_currentDirectory, "LogFiles"));
                     }
 
-                    _targetFolder = _currentDirectory + @"\LogFiles";
+                    _targetFolder = Path.Combine(_currentDirectory, "LogFiles");
                 }
 
                 if(!string.IsNullOrEmpty(_optFileName))
                 {
-                    _fileName = _targetFolder + @"\" + _optFileName;
+                    _fileName = Path.Combine(_targetFolder, _optFileName);
                 }
                 else
                 {
-                    _fileName = _targetFolder + @"\" + _today.ToString("yyyyMMdd") + ".log";
+                    _fileName = Path.Combine(_targetFolder, _today.ToString("yyyyMMdd") + ".log");
                 }
             }
         }

@@ -123,7 +123,8 @@ namespace SAP_Datev_AdddOn
 
         private void WriterMethod()
         {
-            while (_RunForrestRun)
+            // Runs on until the last batch, queued before the flag was cleared, is written.
+            while (_RunForrestRun || !_Queue.IsEmpty)
             {
                 _waiter.WaitOne();
                 if (_Queue.Count == 0)
