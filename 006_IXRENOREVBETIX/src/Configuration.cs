@@ -126,7 +126,7 @@ namespace IXRENOR.EVBETIX
 
             // The COM object is released explicitly so the DI API does not keep table handles open
             // between calls.
-            Marshal.ReleaseComObject(oTable);
+            if (Marshal.IsComObject(oTable)) Marshal.ReleaseComObject(oTable);
             GC.Collect();
         }
 
@@ -218,7 +218,7 @@ namespace IXRENOR.EVBETIX
                 }
             }
 
-            Marshal.ReleaseComObject(oRST);
+            if (Marshal.IsComObject(oRST)) Marshal.ReleaseComObject(oRST);
             GC.Collect();
 
             return oNV;
@@ -268,7 +268,7 @@ namespace IXRENOR.EVBETIX
         /// </summary>
         public void Remove(string PluginCode, UserType Type)
         {
-            string sUser = (Type == UserType.User ? m_evbetixApplication.Company.UserName : "");
+            string sUser = (Type == UserType.Current ? m_evbetixApplication.Company.UserName : "");
             System.Data.DataTable dtResult = m_evbetixDI.EVBETIXExecuteCommandDataTable(@"SELECT * FROM dbo.[@B1FCONFIG] WHERE [U_ID] = '" + EscapeSqlValue(PluginCode) + @"' AND [U_USER] = '" + EscapeSqlValue(sUser) + "'");
 
             UserTable oTable = m_evbetixCompany.UserTables.Item("B1FCONFIG");
@@ -285,7 +285,7 @@ namespace IXRENOR.EVBETIX
 
         public void Remove(string PluginCode, string Key, UserType Type)
         {
-            string sUser = (Type == UserType.User ? m_evbetixApplication.Company.UserName : "");
+            string sUser = (Type == UserType.Current ? m_evbetixApplication.Company.UserName : "");
             System.Data.DataTable dtResult = m_evbetixDI.EVBETIXExecuteCommandDataTable(@"SELECT * FROM dbo.[@B1FCONFIG] WHERE [U_ID] = '" + EscapeSqlValue(PluginCode) + @"' AND [U_KEY] = '" + EscapeSqlValue(Key) + @"' AND [U_USER] = '" + EscapeSqlValue(sUser) + "'");
 
             UserTable oTable = m_evbetixCompany.UserTables.Item("B1FCONFIG");
@@ -415,7 +415,7 @@ namespace IXRENOR.EVBETIX
                     sCode = oRST.Fields.Item(0).Value.ToString();
                 }
 
-                Marshal.ReleaseComObject(oRST);
+                if (Marshal.IsComObject(oRST)) Marshal.ReleaseComObject(oRST);
                 GC.Collect();
             }
             else

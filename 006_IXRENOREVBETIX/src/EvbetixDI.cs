@@ -105,13 +105,13 @@ namespace IXRENOR.EVBETIX
                 x = oTable.Add();
                 if (x != 0)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oTable)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
                     System.GC.Collect();
                     return false;
                 }
                 else
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oTable)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
                     GC.Collect();
                     return true;
                 }
@@ -177,7 +177,7 @@ namespace IXRENOR.EVBETIX
                 }
                 else
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oField);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oField)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oField);
                     System.GC.Collect();
                     return true;
                 }
@@ -386,13 +386,13 @@ namespace IXRENOR.EVBETIX
                     oRecordset.DoQuery("SELECT TOP 1 * FROM [" + sTableName + "]");
                 }
 
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(oRecordset)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
                 System.GC.Collect();
                 return true;
             }
             catch
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(oRecordset)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
                 System.GC.Collect();
                 return false;
             }
@@ -418,13 +418,13 @@ namespace IXRENOR.EVBETIX
                 {
                     oRecordset.DoQuery("SELECT TOP 1 " + sFieldName + " FROM [" + sTableName + "]");
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(oRecordset)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
                 System.GC.Collect();
                 return true;
             }
             catch
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(oRecordset)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
                 System.GC.Collect();
                 return false;
             }
@@ -469,7 +469,7 @@ namespace IXRENOR.EVBETIX
                         iTemp = Convert.ToInt32(s) + 1;
                     }
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(oRecordset)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecordset);
                 System.GC.Collect();
             }
             else
@@ -1072,7 +1072,7 @@ namespace IXRENOR.EVBETIX
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oRS)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
                     oRS = null;
                     System.GC.Collect();
                 }
@@ -1177,7 +1177,7 @@ namespace IXRENOR.EVBETIX
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oRS)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
                     oRS = null;
                     System.GC.Collect();
                 }
@@ -1300,7 +1300,7 @@ namespace IXRENOR.EVBETIX
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oRS)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
                     oRS = null;
                     System.GC.Collect();
                 }
@@ -1625,7 +1625,7 @@ namespace IXRENOR.EVBETIX
                 }
                 finally
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oRS)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
                     oRS = null;
                     System.GC.Collect();
                 }

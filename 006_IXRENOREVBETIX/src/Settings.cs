@@ -3,7 +3,7 @@ using System;
 namespace IXRENOR.EVBETIX
 {
     /// <summary>
-    /// Every property reads the entry executable's .config file from disk on each access, so no
+    /// Every property reads the program's .config file from disk on each access, so no
     /// value is cached and edits to the file show up on the next read.
     /// </summary>
     internal static class Settings
@@ -12,8 +12,8 @@ namespace IXRENOR.EVBETIX
         /// The "###" marker is replaced by the setting name, giving the XPath to that setting's
         /// value element.
         /// </summary>
-        private const string PathApplicationSettingsTemplate = @"/configuration/applicationSettings/Velrino.EVBETIX.Properties.Settings/setting[attribute::name='###']/value";
-        private const string PathUserSettingsTemplate = @"/configuration/userSettings/Velrino.EVBETIX.Properties.Settings/setting[attribute::name='###']/value";
+        private const string PathApplicationSettingsTemplate = @"/configuration/applicationSettings/IXRENOR.EVBETIX.Properties.Settings/setting[attribute::name='###']/value";
+        private const string PathUserSettingsTemplate = @"/configuration/userSettings/IXRENOR.EVBETIX.Properties.Settings/setting[attribute::name='###']/value";
 
         internal static string CRMDataBase
         {
@@ -93,13 +93,10 @@ namespace IXRENOR.EVBETIX
         private static string GetConfigValue(string TemplateXmlPath, string PropertyName, string DefaultValue)
         {
             TemplateXmlPath = TemplateXmlPath.Replace("###", PropertyName);
-            // CodeBase is a file URI, so the directory and file name are split from it rather than
-            // from a local path.
-            string assemblyCodeBase = System.Reflection.Assembly.GetEntryAssembly().CodeBase;
-            string assemblyFilename = System.IO.Path.GetFileName(assemblyCodeBase);
-            string applicationDirectory = System.IO.Path.GetDirectoryName(assemblyCodeBase);
+            // The configuration file of the running program (for the launcher B1Framework.exe.config),
+            // a local path on every platform.
             System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-            doc.Load(applicationDirectory + "\\" + assemblyFilename + ".config");
+            doc.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
             // Only the lookup is guarded; a missing or malformed config file makes Load throw
             // before this point.
             try

@@ -140,7 +140,7 @@ namespace IXRENOR.EVBETIX
                     bResult = oRecordSet.Fields.Item(0).Value.ToString().Equals("Y", StringComparison.OrdinalIgnoreCase);
                 else
                     throw new Exception("Show settings dialog failed: User does not exist in OUSR");
-                Marshal.ReleaseComObject(oRecordSet);
+                if (Marshal.IsComObject(oRecordSet)) Marshal.ReleaseComObject(oRecordSet);
                 // The recordset is released and collected on every read of this property. A
                 // missing OUSR row throws before the release.
                 GC.Collect();
@@ -1112,7 +1112,7 @@ namespace IXRENOR.EVBETIX
                     m_evbetixCompany.Disconnect();
 
                 if (m_evbetixCompany != null)
-                    Marshal.ReleaseComObject(m_evbetixCompany);
+                    if (Marshal.IsComObject(m_evbetixCompany)) Marshal.ReleaseComObject(m_evbetixCompany);
                 m_evbetixCompany = null;
 
                 GC.Collect();
