@@ -28,9 +28,9 @@ namespace cscB1CRAddIn
                 return string.Empty;
             }
 
-            if (!tempFolder.EndsWith(@"\"))
+            if (!tempFolder.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
             {
-                tempFolder += @"\";
+                tempFolder += System.IO.Path.DirectorySeparatorChar;
             }
 
             return tempFolder;

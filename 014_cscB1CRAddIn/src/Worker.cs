@@ -208,13 +208,13 @@ namespace cscB1CRAddIn
 
                 activateForm.Items.Item(STR_Cancel_Button_UID).Click();
 
-                SetForegroundWindow(myProcesses[0].MainWindowHandle);
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT) SetForegroundWindow(myProcesses[0].MainWindowHandle);
             }
             catch (Exception e)
             {
                 // On any failure only the UI API COM object is released; the message box shows a
                 // fixed string, not the exception text.
-                if (UiApi != null)
+                if (UiApi != null && Marshal.IsComObject(UiApi))
                 {
                     Marshal.FinalReleaseComObject(UiApi);
                 }
@@ -530,7 +530,7 @@ namespace cscB1CRAddIn
             bool bIsIMCE = false;
 
             NameValuePair2 experium = dbLogonInfo.ConnectionInfo.Attributes.Collection.LookupNameValuePair("QE_LogonProperties");
-            DbConnectionAttributes logonpropers = (DbConnectionAttributes)experium.Value;
+            DbConnectionAttributes logonpropers = (DbConnectionAttributes)experium?.Value;
             if (logonpropers != null && logonpropers.Collection.ContainsKey(STR_HDB_CONNECT_STR))
             {
                 string strConnStr = logonpropers.Collection.Lookup(STR_HDB_CONNECT_STR).ToString();

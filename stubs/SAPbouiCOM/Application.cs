@@ -102,6 +102,7 @@ namespace SAPbouiCOM
             var main = new Form(this, "169_1", "169", "Main Menu") { IsSystem = true, Visible = true };
             main.Items.Add("8", BoFormItemTypes.it_STATIC).Specific.Caption = "Period [" + DateTime.Today.Year + "]";
             Forms.Register(main);
+            CrystalReportForm.Install(this);
             m_Commands = new Commands(this);
             m_Commands.StartReader();
         }

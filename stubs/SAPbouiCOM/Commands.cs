@@ -20,7 +20,7 @@ namespace SAPbouiCOM
 
         internal Commands(Application app) { m_App = app; }
 
-        /// <summary>Reads standard input once the caller's message loop runs; each line runs on the caller's (UI) thread.</summary>
+        /// <summary>Reads standard input once the caller's message loop (Application.Run) runs; each line runs on the caller's (UI) thread.</summary>
         internal void StartReader()
         {
             try
@@ -28,7 +28,16 @@ namespace SAPbouiCOM
                 m_UiThread = new System.Windows.Forms.Control();
                 m_UiThread.CreateControl();
                 IntPtr handle = m_UiThread.Handle;
-                m_UiThread.BeginInvoke(new Action(() => Reader(true)));
+                // Only the program's own message loop (Application.Run) starts the reader, not a
+                // DoEvents or a modal window of a host that runs the client inside another loop.
+                var start = new System.Windows.Forms.Timer { Interval = 50 };
+                start.Tick += (s, e) =>
+                {
+                    if (!System.Windows.Forms.Application.MessageLoop) return;
+                    start.Stop();
+                    Reader(true);
+                };
+                start.Start();
             }
             catch (Exception)
             {

@@ -1,5 +1,6 @@
 // Stand-in for the Crystal Reports designer program (crw32.exe): prints the report file it was started on (with the
-// logins of its tables) and its environment, to standard output and, when CRW32_LOG names a file, to that file.
+// logins of its tables) and its environment, to standard output and, when CRW32_LOG names a file, to that file; then
+// it runs the commands given after the file through the report add-in (AddInCommands.cs).
 using System;
 using System.Collections;
 using System.IO;
@@ -43,6 +44,10 @@ namespace crw32
             if (!String.IsNullOrEmpty(log))
             {
                 File.AppendAllText(log, report.ToString());
+            }
+            if (args.Length > 1)
+            {
+                AddInCommands.Run(file, args.Skip(1));
             }
             return exitCode;
         }
