@@ -267,6 +267,7 @@ namespace SAPbouiCOM
     public class Company : ICompany
     {
         private SAPbobsCOM.Company m_DICompany;
+        private string m_DIFile;
 
         public string Localization
         {
@@ -289,8 +290,11 @@ namespace SAPbouiCOM
         {
             lock (Application.Sync)
             {
-                if (m_DICompany == null)
+                if (m_DICompany == null || m_DIFile != SAPbobsCOM.Company.DatabaseFile)
+                {
+                    m_DIFile = SAPbobsCOM.Company.DatabaseFile;
                     m_DICompany = Db.Connect();
+                }
                 return m_DICompany;
             }
         }
@@ -355,6 +359,7 @@ namespace SAPbouiCOM
     internal static class Db
     {
         private static SAPbobsCOM.Company s_Company;
+        private static string s_File;
         private static readonly object s_Lock = new object();
 
         internal static SAPbobsCOM.Company Connect()
@@ -368,7 +373,19 @@ namespace SAPbouiCOM
 
         internal static SAPbobsCOM.Company Company
         {
-            get { lock (s_Lock) return s_Company ?? (s_Company = Connect()); }
+            get
+            {
+                // The client follows its company setting: another file is another company.
+                lock (s_Lock)
+                {
+                    if (s_Company == null || s_File != SAPbobsCOM.Company.DatabaseFile)
+                    {
+                        s_File = SAPbobsCOM.Company.DatabaseFile;
+                        s_Company = Connect();
+                    }
+                    return s_Company;
+                }
+            }
         }
 
         /// <summary>Runs a query; returns the column names and the rows.</summary>
