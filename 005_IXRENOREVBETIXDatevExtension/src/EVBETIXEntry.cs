@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using B1Plugin.Extensions;
 using SAPbobsCOM;
 using SAPbouiCOM;
-using IXRENOR.EVBETIX.Common;
-using IXRENOR.EVBETIX.DatevExtension.Helpers;
-using SyncLogic;
 using Company = SAPbobsCOM.Company;
 using Conversion = System.Convert;
 
@@ -34,6 +30,47 @@ namespace IXRENOR.EVBETIX.DatevExtension
             PluginCode = "SAPDATEV";
             PluginID = "SAP Datev Addon";
             DatadefinitionVersion = DataVersion;
+        }
+
+        /// <summary>DATEV settings of the company (defaults of the export runs, @SAPDATEVCONF) for the GoBD form.</summary>
+        internal string DatevPath { get { return evbetixRef.EVBETIX_Company.AttachMentPath; } }
+        internal string DatevConsultantNumber { get { return Conversion.ToString(evbetixRef.evbetixDI.EVBETIXExecuteCommandSingleValue(@"SELECT [U_CONSID] FROM dbo.[@SAPDATEVCONF] WHERE [Code] = '1'")); } }
+        internal string DatevClientNumber { get { return Conversion.ToString(evbetixRef.evbetixDI.EVBETIXExecuteCommandSingleValue(@"SELECT [U_CLIENTID] FROM dbo.[@SAPDATEVCONF] WHERE [Code] = '1'")); } }
+        internal DateTime FiscalYearBegin
+        {
+            get
+            {
+                var oYears = evbetixRef.evbetixDI.EVBETIXExecuteCommandDataTable(@"SELECT [FinancYear] FROM dbo.[OACP]").Rows.Cast<System.Data.DataRow>()
+                    .Where(r => !(r[0] is DBNull)).Select(r => Conversion.ToDateTime(r[0])).Where(d => d <= DateTime.Today).ToList();
+                return oYears.Count > 0 ? oYears.Max() : new DateTime(DateTime.Today.Year, 1, 1);
+            }
+        }
+
+        public override void Initialize()
+        {
+            subUDOConnector = new UDOConnector(this);
+            subExternalConnector = new ExternalConnector(this);
+            subWizardForm = new WizardForm(this);
+            subGoBD = new GoBD(this, evbetixRef.EVBETIX_Company, evbetixRef.EVBETIX_Application);
+            FormCodes.Add(new FormCodes { FormName = WizardForm.FormType, FormCode = subWizardForm.FormCode });
+            FormCodes.Add(new FormCodes { FormName = GoBD.FormType, FormCode = subGoBD.FormCode });
+
+            evbetixRef.evbetixUI.CreateMenuItem("43520", BoMenuType.mt_STRING, MenuUid, GetTranslationValue("Datev Lauf ausführen"), 90);
+            evbetixRef.evbetixUI.CreateMenuItem("43520", BoMenuType.mt_STRING, MenuUidGoBD, GetTranslationValue("GoBD Export"), 91);
+            evbetixRef.evbetixUI.CreateMenuItem("43520", BoMenuType.mt_STRING, MenuUidOldData, GetTranslationValue("DATEV Export (Altdaten)"), 92);
+
+            if (OldDatevInstalled())
+                MoveDatevAcct();
+        }
+
+        public override List<EventFilters> GetEventFilters()
+        {
+            var oFilters = new List<EventFilters>();
+            foreach (BoEventTypes oType in new[] { BoEventTypes.et_FORM_RESIZE, BoEventTypes.et_COMBO_SELECT, BoEventTypes.et_KEY_DOWN, BoEventTypes.et_VALIDATE,
+                BoEventTypes.et_CHOOSE_FROM_LIST, BoEventTypes.et_CLICK, BoEventTypes.et_FORM_CLOSE, BoEventTypes.et_DOUBLE_CLICK, BoEventTypes.et_FORM_DATA_ADD, BoEventTypes.et_FORM_DATA_LOAD })
+                oFilters.Add(new EventFilters { EventType = oType, FormTypes = new List<string> { WizardForm.FormType } });
+            oFilters.Add(new EventFilters { EventType = BoEventTypes.et_ITEM_PRESSED, FormTypes = new List<string> { WizardForm.FormType, GoBD.FormType } });
+            return oFilters;
         }
 
 
@@ -254,7 +291,6 @@ namespace IXRENOR.EVBETIX.DatevExtension
                             oRecSet.MoveFirst();
                             stabvalue = Conversion.ToString(oRecSet.Fields.Item(0).Value);
                         }
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(oRecSet);
 
                         // "S" in OADM.JeUnGroup means journal entries are split by document lines.
                         // A missing row gives an empty value and so also leads to the prompt.

@@ -1,6 +1,5 @@
 using SAP_Datev_AdddOn;
 using SAPbouiCOM;
-using IXRENOR.EVBETIX.Classes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +63,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
         bool bExportAccountsStarted;
         bool bExportPartnersStarted;
         bool bExportJournalsStarted;
+        bool bRunEnded;
 
         List<Attachment> sAttachments = new List<Attachment>();
 
@@ -157,6 +157,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
             this.bExportAccountsStarted = currentDatevRun.GLAccounts;
             this.bExportPartnersStarted = currentDatevRun.Customers || currentDatevRun.Suppliers;
             this.bExportJournalsStarted = currentDatevRun.JournalEntries;
+            this.bRunEnded = false;
 
             this.oProcessAccounts = new List<ProcessInformation>();
             this.oProcessPartners = new List<ProcessInformation>();
@@ -243,32 +244,34 @@ namespace IXRENOR.EVBETIX.DatevExtension
             {
                 return;
             }
+            // The save loops run until the type's end of work, which the engine raises only after
+            // this callback has returned, so each loop runs on its own task.
             switch (arg1)
             {
-                case ExportType.Customers:
-                    // Both customers and suppliers arrive as ExportType.Customers and share one
+                case ExportType.Debitor_Kreditor:
+                    // Both customers and suppliers arrive as ExportType.Debitor_Kreditor and share one
                     // partner queue.
                     this.oProcessPartners.AddRange(arg4);
 
-                    if (arg2 == TaskState.TaskFinished)
+                    if (arg2 == TaskState.Finish)
                     {
-                        SavePartners();
+                        System.Threading.Tasks.Task.Factory.StartNew(SavePartners);
                     }
                     break;
-                case ExportType.GLAccounts:
+                case ExportType.Kontenbeschriftung:
                     this.oProcessAccounts.AddRange(arg4);
 
-                    if (arg2 == TaskState.TaskFinished)
+                    if (arg2 == TaskState.Finish)
                     {
-                        SaveAccounts();
+                        System.Threading.Tasks.Task.Factory.StartNew(SaveAccounts);
                     }
                     break;
-                case ExportType.JournalEntries:
+                case ExportType.Buchungsstapel:
                     this.oProcessJournals.AddRange(arg4);
 
-                    if (arg2 == TaskState.TaskFinished)
+                    if (arg2 == TaskState.Finish)
                     {
-                        SaveJournals();
+                        System.Threading.Tasks.Task.Factory.StartNew(SaveJournals);
                     }
                     break;
                 default:
@@ -281,7 +284,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
         {
             switch (arg1)
             {
-                case ExportType.Customers:
+                case ExportType.Debitor_Kreditor:
                     this.bExportPartnersStarted = false;
 
                     if (arg3)
@@ -296,7 +299,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                         }
                     }
                     break;
-                case ExportType.GLAccounts:
+                case ExportType.Kontenbeschriftung:
                     this.bExportAccountsStarted = false;
 
                     if (arg3)
@@ -312,7 +315,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     }
 
                     break;
-                case ExportType.JournalEntries:
+                case ExportType.Buchungsstapel:
                     this.bExportJournalsStarted = false;
 
                     if (arg3)
@@ -333,7 +336,14 @@ namespace IXRENOR.EVBETIX.DatevExtension
 
             // All selected types have ended. Wait until the Save loops have written every queued
             // result before the log is built, otherwise the summary would miss entries.
-            if (!this.bExportPartnersStarted && !this.bExportAccountsStarted && !this.bExportJournalsStarted)
+            // The types end on their own threads: only the one that sees them all ended first finishes the run.
+            bool bLast;
+            lock (this)
+            {
+                bLast = !this.bRunEnded && !this.bExportPartnersStarted && !this.bExportAccountsStarted && !this.bExportJournalsStarted;
+                if (bLast) this.bRunEnded = true;
+            }
+            if (bLast)
             {
                 this.dtEnd = DateTime.Now;
                 while (!(this.bExceptionThrown || (this.oProcessAccounts.Count.Equals(0) && this.oProcessJournals.Count.Equals(0) && this.oProcessPartners.Count.Equals(0))))
@@ -384,16 +394,16 @@ namespace IXRENOR.EVBETIX.DatevExtension
             string sErrorHead = "";
             switch (arg1)
             {
-                case ErrorType.Application:
+                case ErrorType.ProgramFail:
                     sErrorHead = string.Format("Die DATEV Schnittstelle hat einen Programmfehler ausgelöst: {0}", arg2);
                     break;
-                case ErrorType.Directory:
+                case ErrorType.Exportdirectory:
                     sErrorHead = string.Format("Die DATEV Schnittstelle hat einen Verzeichnisfehler ausgelöst: {0}", arg2);
                     break;
-                case ErrorType.EmptyRun:
+                case ErrorType.NothingToDo:
                     sErrorHead = string.Format("Die DATEV Schnittstelle hat einen Leerlauffehler ausgelöst: {0}", arg2);
                     break;
-                case ErrorType.TaskNotStarted:
+                case ErrorType.GetCounterNotExecuted:
                     sErrorHead = string.Format("Die DATEV Schnittstelle hat einen Verzeichnisfehler ausgelöst: {0}", arg2);
                     break;
                 default:
@@ -419,18 +429,18 @@ namespace IXRENOR.EVBETIX.DatevExtension
             }
             switch (arg1)
             {
-                case ExportType.Customers:
+                case ExportType.Debitor_Kreditor:
                     this.iExpectedPartners = arg2;
                     this.bCounterFinishedPartners = true;
 
                     break;
 
-                case ExportType.JournalEntries:
+                case ExportType.Buchungsstapel:
                     this.iExpectedJournals = arg2;
                     this.bCounterFinishedJournals = true;
                     break;
 
-                case ExportType.GLAccounts:
+                case ExportType.Kontenbeschriftung:
                     this.iExpectedAccounts = arg2;
                     this.bCounterFinishedAccounts = true;
                     break;
@@ -444,13 +454,13 @@ namespace IXRENOR.EVBETIX.DatevExtension
             {
                 switch (arg1)
                 {
-                    case ExportType.Customers:
+                    case ExportType.Debitor_Kreditor:
                         this.oForm.DataSources.UserDataSources.Item("4cust").ValueEx = arg2.ToString();
                         break;
-                    case ExportType.GLAccounts:
+                    case ExportType.Kontenbeschriftung:
                         this.oForm.DataSources.UserDataSources.Item("4glacc").ValueEx = arg2.ToString();
                         break;
-                    case ExportType.JournalEntries:
+                    case ExportType.Buchungsstapel:
                         this.oForm.DataSources.UserDataSources.Item("4jour").ValueEx = arg2.ToString();
                         break;
                     default:
@@ -535,7 +545,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                         // Ok results go to the lines table. Errors and warnings go to the error
                         // table with U_CONFIRM 'N' and U_TYPE 'E' for errors or 'W' for anything
                         // else that is not Ok.
-                        if (oProcess.Level == InformationLevel.Ok)
+                        if (oProcess.Level == InformationLevel.Info)
                         {
                             sCommand = string.Format(@"INSERT INTO dbo.[{0}]
                  ([DocEntry]
@@ -626,7 +636,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     try
                     {
                         string sCommand = "";
-                        if (oProcess.Level == InformationLevel.Ok)
+                        if (oProcess.Level == InformationLevel.Info)
                         {
                             sCommand = string.Format(@"INSERT INTO dbo.[{0}]
                  ([DocEntry]
@@ -714,7 +724,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     try
                     {
                         string sCommand = "";
-                        if (oProcess.Level == InformationLevel.Ok)
+                        if (oProcess.Level == InformationLevel.Info)
                         {
                             sCommand = string.Format(@"INSERT INTO dbo.[{0}]
                  ([DocEntry]
@@ -862,7 +872,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 sbLog.AppendLine(this.evbetixEntry.GetTranslationMessage("Erfolgreich"));
                 try
                 {
-                    foreach (ProcessInformation oProcess in this.oLogJournals.Where(j => j.Level == InformationLevel.Ok))
+                    foreach (ProcessInformation oProcess in this.oLogJournals.Where(j => j.Level == InformationLevel.Info))
                     {
                         sbLog.AppendLine(string.Format("Journalbuchung: {0} - {1} - {2}", oProcess.Id, ReplaceSigns(oProcess.Msg), ReplaceSigns(oProcess.InnerMsg)));
                     }
@@ -872,7 +882,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     this.evbetixEntry.LogOnly(LogType.Error, ex.Message);
                 }
 
-                List<ProcessInformation> Ok = this.oLogJournals.Where(j => j.Level == InformationLevel.Ok).GroupBy(p => new GroupKey<string>(p.Id)).Select(g => g.First()).ToList();
+                List<ProcessInformation> Ok = this.oLogJournals.Where(j => j.Level == InformationLevel.Info).GroupBy(p => new GroupKey<string>(p.Id)).Select(g => g.First()).ToList();
                 sbLog.AppendLine(string.Format("{0}: {1}", this.evbetixEntry.GetTranslationMessage("Anzahl erfolgreich exportiert"), Ok.Count));
                 sbLog.AppendLine();
 
@@ -933,7 +943,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 sbLog.AppendLine(this.evbetixEntry.GetTranslationMessage("Erfolgreich"));
                 try
                 {
-                    foreach (ProcessInformation oProcess in this.oLogAccounts.Where(j => j.Level == InformationLevel.Ok))
+                    foreach (ProcessInformation oProcess in this.oLogAccounts.Where(j => j.Level == InformationLevel.Info))
                     {
                         sbLog.AppendLine(string.Format("Konto: {0} - {1} - {2}", oProcess.Id, ReplaceSigns(oProcess.Msg), ReplaceSigns(oProcess.InnerMsg)));
                     }
@@ -943,7 +953,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     this.evbetixEntry.LogOnly(LogType.Error, ex.Message);
                 }
 
-                List<ProcessInformation> Ok = this.oLogAccounts.Where(j => j.Level == InformationLevel.Ok).GroupBy(p => new GroupKey<string>(p.Id)).Select(g => g.First()).ToList();
+                List<ProcessInformation> Ok = this.oLogAccounts.Where(j => j.Level == InformationLevel.Info).GroupBy(p => new GroupKey<string>(p.Id)).Select(g => g.First()).ToList();
                 sbLog.AppendLine(string.Format("{0}: {1}", this.evbetixEntry.GetTranslationMessage("Anzahl erfolgreich exportiert"), Ok.Count));
                 sbLog.AppendLine();
 
@@ -1002,7 +1012,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 sbLog.AppendLine(this.evbetixEntry.GetTranslationMessage("Erfolgreich"));
                 try
                 {
-                    foreach (ProcessInformation oProcess in this.oLogPartners.Where(j => j.Level == InformationLevel.Ok))
+                    foreach (ProcessInformation oProcess in this.oLogPartners.Where(j => j.Level == InformationLevel.Info))
                     {
                         sbLog.AppendLine(string.Format("Geschäftspartner: {0} - {1} - {2}", oProcess.Id, ReplaceSigns(oProcess.Msg), ReplaceSigns(oProcess.InnerMsg)));
                     }
@@ -1012,7 +1022,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     this.evbetixEntry.LogOnly(LogType.Error, ex.Message);
                 }
 
-                List<ProcessInformation> Ok = this.oLogPartners.Where(j => j.Level == InformationLevel.Ok).GroupBy(p => new GroupKey<string>(p.Id)).Select(g => g.First()).ToList();
+                List<ProcessInformation> Ok = this.oLogPartners.Where(j => j.Level == InformationLevel.Info).GroupBy(p => new GroupKey<string>(p.Id)).Select(g => g.First()).ToList();
                 sbLog.AppendLine(string.Format("{0}: {1}", this.evbetixEntry.GetTranslationMessage("Anzahl erfolgreich exportiert"), Ok.Count));
                 sbLog.AppendLine();
 

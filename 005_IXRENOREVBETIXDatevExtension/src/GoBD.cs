@@ -192,7 +192,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 // uses the event-driven GoBD export, which raises SendEndOfWork itself.
                 if (sType.Equals("D"))
                 {
-                    var GoBD = new InvoiceExtensions(evbetixRef.evbetixCompany, _APP, evbetixEntry.DatevPath, evbetixEntry.DatevConsultantNumber,evbetixEntry.DatevClientNumber,evbetixEntry.FiscalYearBegin);
+                    var GoBD = new InvoiceExtensions(evbetixRef.EVBETIX_Company, _APP, evbetixEntry.DatevPath, evbetixEntry.DatevConsultantNumber,evbetixEntry.DatevClientNumber,evbetixEntry.FiscalYearBegin);
                     GoBD.ErrorOccurred += GoBD_ErrorOccurred;
                     var result = GoBD.InvoiceExtSingleDocumentExport(sPath, dtFrom, dtTo);
 
@@ -200,10 +200,11 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 }
                 else
                 {
-                    var GoBD = new SAP_Datev_AdddOn.GoBD(evbetixRef.evbetixCompany, _APP, evbetixEntry.DatevPath, evbetixEntry.DatevConsultantNumber,evbetixEntry.DatevClientNumber,evbetixEntry.FiscalYearBegin);
+                    var oCompany = evbetixRef.EVBETIX_Company;
+                    var GoBD = new SAP_Datev_AdddOn.Export_GoBD(ref oCompany, ExportDateType.Buchungsdatum, dtFrom, dtTo);
                     GoBD.SendEndOfWork += GoBD_SendEndOfWork;
                     GoBD.ErrorOccurred += GoBD_ErrorOccurred;
-                    GoBD.GoBDExport(sPath, dtFrom, dtTo);
+                    GoBD.DoExport(sPath);
                 }
             });
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
+using DataTable = System.Data.DataTable;
 
 namespace IXRENOR.EVBETIX.DatevExtension
 {
@@ -173,9 +174,9 @@ namespace IXRENOR.EVBETIX.DatevExtension
 
                 evbetixRef.EVBETIX_Application.StatusBar.SetText("", BoMessageTime.bmt_Short, BoStatusBarMessageType.smt_None);
                 // The seven child tables are read on parallel tasks, and this method returns
-                // before they finish. Each task adds to a different list on the current run, so
-                // none of them writes to the same collection as another. Code that runs right
-                // after this call must not assume the attachments, errors or lines are loaded yet.
+                // once they have finished (the summary's finish check reads the error lists). Each
+                // task adds to a different list on the current run, so none of them writes to the
+                // same collection as another.
                 Task.Factory.ContinueWhenAll(new Task[] {
                     Task.Factory.StartNew(()=>
                     {
@@ -215,7 +216,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                         catch { }
 
                         evbetixEntry.bValidate = true;
-                    });
+                    }).Wait();
             }
             catch (Exception ex)
             {
@@ -458,7 +459,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                         DateTime? dCreated = null;
                         if(!string.IsNullOrEmpty(sCreated))
                         {
-                            dCreated = evbetixRef.evbetixHelp.GetDateFromEVBETIXDataSource(sCreated);
+                            dCreated = Convert.ToDateTime(oRow["U_CREATED"]);
                         }
                         string sCreatedBy = oRow["U_CREATEDBY"].ToString();
                         string sFilename = oRow["U_FILENAME"].ToString();

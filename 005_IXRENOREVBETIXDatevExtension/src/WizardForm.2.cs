@@ -47,7 +47,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     // Runs on a worker thread and isn't awaited, so DatevRuns can still be empty
                     // or partly filled when the form first appears. The second call passes true
                     // and appends its result to the first list.
-                    DatevRuns = evbetixEntry.subUDOConnector.GetAllDatevRuns();
+                    DatevRuns = evbetixEntry.subUDOConnector.GetAllDatevRuns(false);
                     DatevRuns.AddRange(evbetixEntry.subUDOConnector.GetAllDatevRuns(true));
                 });
 
@@ -411,8 +411,8 @@ namespace IXRENOR.EVBETIX.DatevExtension
                                             // Value 3 makes a draft run and 4 makes a final run.
                                             // The same rule applies in the read-only branch.
                                             CurrentDatevRun.RunType = sRunType.Equals("3")
-                                            ? DatevRunType.Draft
-                                            : DatevRunType.Final;
+                                            ? DatevRunType.ExistingRunDelta
+                                            : DatevRunType.ExitingRunComplete;
                                             Task.Factory.StartNew(() => { SetDefaultSeries(oForm); });
                                             Task.Factory.StartNew(() => { FillStatusCombo(oForm); });
                                             Task.Factory.StartNew(() => { FillStatusCombo(oForm); });
@@ -423,8 +423,8 @@ namespace IXRENOR.EVBETIX.DatevExtension
                                             evbetixEntry.subUDOConnector.GetExistingDatevRun(oForm, oSelectedRun.DocEntry.Value);
                                             FillDefaultDatevSettings(CurrentDatevRun);
                                             CurrentDatevRun.RunType = sRunType.Equals("3")
-                                                ? DatevRunType.Draft
-                                                : DatevRunType.Final;
+                                                ? DatevRunType.ExistingRunDelta
+                                                : DatevRunType.ExitingRunComplete;
                                             CurrentDatevRun.ReadOnly = true;
                                             Task.Factory.StartNew(() =>
                                             {
@@ -443,7 +443,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                                     FillSettingsPanel(oForm);
                                 });
                             // Passes null because the form isn't needed for this check.
-                            if (CheckPane3Values(null) && RequestSaveRun(oForm))
+                            if (CheckPane3Values(null) && RequestSaveRun(oForm, true))
                             {
                                 iCurrentStep++;
                             }
@@ -454,7 +454,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     bRetVal = CheckPane3Values(oForm);
                     if (bRetVal)
                     {
-                        bRetVal = RequestSaveRun(oForm);
+                        bRetVal = RequestSaveRun(oForm, true);
                     }
                     break;
                 // The final step runs the export and returns false, so the caller never moves past

@@ -285,7 +285,7 @@ namespace IXRENOR.EVBETIX.DatevExtension {
                                 // The new run keeps the DocEntry of the run it was copied from.
                                 CurrentDatevRun.FinishedDocEntry = SelectedRun.DocEntry;
 
-                                CurrentDatevRun.RunType = sRunType.Equals("3") ? DatevRunType.Delta : DatevRunType.Full;        //Set run type
+                                CurrentDatevRun.RunType = sRunType.Equals("3") ? DatevRunType.ExistingRunDelta : DatevRunType.ExitingRunComplete;        //Set run type
 
                                 Task.Factory.StartNew(() => { SetDefaultSeries(oForm); });
                                 Task.Factory.StartNew(() => { FillStatusCombo(oForm); });
@@ -300,7 +300,7 @@ namespace IXRENOR.EVBETIX.DatevExtension {
                                 evbetixEntry.subUDOConnector.GetExistingDatevRun(oForm, SelectedRun.DocEntry.Value);
                                 FillDefaultDatevSettings(CurrentDatevRun);
 
-                                CurrentDatevRun.RunType = sRunType.Equals("3") ? DatevRunType.Delta : DatevRunType.Full;        //Set run type
+                                CurrentDatevRun.RunType = sRunType.Equals("3") ? DatevRunType.ExistingRunDelta : DatevRunType.ExitingRunComplete;        //Set run type
                                 // ReadOnly later makes the last step offer "Beenden" instead of
                                 // "Start".
                                 CurrentDatevRun.ReadOnly = true;                                                                //Read-only mode

@@ -2,9 +2,9 @@ using System;
 using System.Data;
 using System.Globalization;
 using System.Threading.Tasks;
+using DataTable = System.Data.DataTable;
 using SAPbouiCOM;
 using IXRENOR.EVBETIX.DatevExtension;
-using IXRENOR.EVBETIX.DatevSE;
 
 namespace IXRENOR.EVBETIX.DatevExtension
 {

@@ -1,7 +1,4 @@
 using SAPbouiCOM;
-using IXRENOR.DateV.CommLib;
-using IXRENOR.DateV.CommLib.BusinessLogic;
-using IXRENOR.DateV.CommLib.BusinessObjects;
 using System;
 using System.Collections.Generic;
 using System.Data;

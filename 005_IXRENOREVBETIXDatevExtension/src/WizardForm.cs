@@ -307,9 +307,9 @@ namespace IXRENOR.EVBETIX.DatevExtension
                         case "3radocd":
                         case "3rapost":
 
-                        case "3chsales":
-                        case "3chpurch":
-                        case "3chmanual":
+                        case "3cbsales":
+                        case "3cbpurch":
+                        case "3cbmanual":
                             if (pVal.BeforeAction == false)
                             {
                                 Form oForm = this.evbetixRef.EVBETIX_Application.Forms.Item(FormUID);
@@ -493,7 +493,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                         case "3edcurr":
                         case "3edbooks":
                         case "3eddim":
-                        case "3cdstatus":
+                        case "3cbstatus":
                             if (pVal.BeforeAction == false)
                             {
                                 Form oForm = this.evbetixRef.EVBETIX_Application.Forms.Item(FormUID);

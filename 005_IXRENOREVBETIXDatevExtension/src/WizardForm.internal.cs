@@ -2,7 +2,6 @@ namespace IXRENOR.EVBETIX.DatevExtension
 {
     using System;
     using System.Threading.Tasks;
-    using recExtension;
     using SAPbouiCOM;
 
     internal partial class WizardForm

@@ -344,6 +344,14 @@ namespace IXRENOR.EVBETIX
         /// </summary>
         decimal? GetPriceFieldAsDecimal(EditText oEdit);
 
+        void DisableFormForDrawing(Form oForm);
+
+        void EnableFormAfterDrawing(Form oForm);
+
+        void SetFrozenState(string FormUID, string State);
+
+        void AutoResizeMatrixColumns(string FormUID, string MatrixUID);
+
     }
     /// <summary>
     /// General helper contract covering files, dates, number strings, form types and resources.

@@ -40,8 +40,8 @@ namespace IXRENOR.EVBETIX
 
             // The log lives under the company attachment path, in a MessageLog folder of the
             // framework, one file per company database.
-            string myPath=m_EVBETIXCompany.AttachMentPath + m_evbetixMain.FrameWorkName+"\\MessageLog\\";
-            string myFile=myPath + m_EVBETIXCompany.CompanyDB+"Log.xml";
+            string myPath=System.IO.Path.Combine(m_EVBETIXCompany.AttachMentPath, m_evbetixMain.FrameWorkName, "MessageLog");
+            string myFile=System.IO.Path.Combine(myPath, m_EVBETIXCompany.CompanyDB+"Log.xml");
             try
             {
                 // A missing or unreadable log file is ignored, so the run starts from an empty log

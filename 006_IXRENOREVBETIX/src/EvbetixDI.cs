@@ -314,7 +314,7 @@ namespace IXRENOR.EVBETIX
                 }
                 else
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oUserField);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oUserField)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oUserField);
                     System.GC.Collect();
                     return true;
                 }
@@ -342,14 +342,14 @@ namespace IXRENOR.EVBETIX
 
                 if (x != 0)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oTable)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
                     System.GC.Collect();
                     return false;
                 }
 
                 else
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(oTable)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oTable);
                     System.GC.Collect();
                     return true;
                 }
@@ -905,7 +905,7 @@ namespace IXRENOR.EVBETIX
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(oRS)) System.Runtime.InteropServices.Marshal.ReleaseComObject(oRS);
                 System.GC.Collect();
             }
             return bResult;

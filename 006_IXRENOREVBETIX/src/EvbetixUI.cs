@@ -3126,6 +3126,42 @@ namespace IXRENOR.EVBETIX
 
         }
 
+        /// <summary>
+        /// Schaltet das Zeichnen eines Formulars ab, solange es neu aufgebaut wird (Gegenstück: <see cref="EnableFormAfterDrawing"/>).
+        /// </summary>
+        public void DisableFormForDrawing(SAPbouiCOM.Form oForm)
+        {
+            oForm.Freeze(true);
+        }
+
+        /// <summary>
+        /// Schaltet das Zeichnen eines Formulars nach dem Aufbau wieder ein.
+        /// </summary>
+        public void EnableFormAfterDrawing(SAPbouiCOM.Form oForm)
+        {
+            oForm.Freeze(false);
+        }
+
+        /// <summary>
+        /// Friert das Formular mit der UID ein ("true") oder gibt es wieder frei ("false").
+        /// </summary>
+        public void SetFrozenState(string FormUID, string State)
+        {
+            m_evbetixApplication.Forms.Item(FormUID).Freeze(bool.Parse(State));
+        }
+
+        /// <summary>
+        /// Passt die Spaltenbreiten einer Matrix (oder eines Grids) an ihren Inhalt an.
+        /// </summary>
+        public void AutoResizeMatrixColumns(string FormUID, string MatrixUID)
+        {
+            object oSpecific = m_evbetixApplication.Forms.Item(FormUID).Items.Item(MatrixUID).Specific;
+            if (oSpecific is SAPbouiCOM.Grid)
+                ((SAPbouiCOM.Grid)oSpecific).AutoResizeColumns();
+            else
+                ((SAPbouiCOM.Matrix)oSpecific).AutoResizeColumns();
+        }
+
         #endregion EVBETIX-Specific Methods
     }
 }

@@ -83,7 +83,7 @@ namespace IXRENOR.EVBETIX
                                 // The COM object is released before continue, since the shared
                                 // release at the end of the loop body is skipped. The fields of a
                                 // table that could not be created are not processed.
-                                System.Runtime.InteropServices.Marshal.ReleaseComObject(tUsTabs);
+                                if (System.Runtime.InteropServices.Marshal.IsComObject(tUsTabs)) System.Runtime.InteropServices.Marshal.ReleaseComObject(tUsTabs);
                                 System.GC.Collect();
                                 ObjectmanagerException = ObjectmanagerException + "CreationError";
                                 continue;
@@ -126,7 +126,7 @@ namespace IXRENOR.EVBETIX
                                 bTableExists = true;
                             }
                         }
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(tUsTabs);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(tUsTabs)) System.Runtime.InteropServices.Marshal.ReleaseComObject(tUsTabs);
                         System.GC.Collect();
                         // The "@" prefix is added because user tables are stored under that name
                         // in the field metadata, while the definition holds the table name without
@@ -485,7 +485,7 @@ namespace IXRENOR.EVBETIX
                                 evbetixApplication.StatusBar.SetText(String.Format("{0} updated", tUDO.Code), BoMessageTime.bmt_Long, BoStatusBarMessageType.smt_Warning);
                             }
                         }
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(objUO);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(objUO)) System.Runtime.InteropServices.Marshal.ReleaseComObject(objUO);
                         // The explicit release and collection free the COM object at once instead
                         // of leaving it to finalization, which keeps metadata objects from piling
                         // up in the long loop.
@@ -563,7 +563,7 @@ namespace IXRENOR.EVBETIX
                         rsTableUDFS.MoveNext();
                     }
                 }
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(rsTableUDFS);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(rsTableUDFS)) System.Runtime.InteropServices.Marshal.ReleaseComObject(rsTableUDFS);
                 System.GC.Collect();
 
 
@@ -700,11 +700,11 @@ namespace IXRENOR.EVBETIX
                                 // Linked object and linked table are only set when given. They do
                                 // not mark the field for update, so a change to them alone is not
                                 // saved.
-                                if (tUDF.LinkedUDO.Length > 0)
+                                if (!String.IsNullOrEmpty(tUDF.LinkedUDO))
                                 {
                                     udfSystemUDF.LinkedUDO = tUDF.LinkedUDO;
                                 }
-                                if (tUDF.LinkedTable.Length > 0)
+                                if (!String.IsNullOrEmpty(tUDF.LinkedTable))
                                 {
                                     udfSystemUDF.LinkedTable = tUDF.LinkedTable;
                                 }
@@ -730,7 +730,7 @@ namespace IXRENOR.EVBETIX
                             }
                         }
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(udfSystemUDF);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(udfSystemUDF)) System.Runtime.InteropServices.Marshal.ReleaseComObject(udfSystemUDF);
                     System.GC.Collect();
                 }
             }
@@ -752,7 +752,7 @@ namespace IXRENOR.EVBETIX
                     udfSystemUDF.SubType = TUDF.SubType;
                     udfSystemUDF.DefaultValue = TUDF.DefaultValue;
                     udfSystemUDF.Mandatory = TUDF.Mandatory;
-                    if (TUDF.LinkedUDO.Length > 0)
+                    if (!String.IsNullOrEmpty(TUDF.LinkedUDO))
                     {
                         udfSystemUDF.LinkedUDO = TUDF.LinkedUDO;
                     }
@@ -785,7 +785,7 @@ namespace IXRENOR.EVBETIX
                             }
                         }
                     }
-                    if (TUDF.LinkedTable.Length > 0)
+                    if (!String.IsNullOrEmpty(TUDF.LinkedTable))
                     {
                         // The definition value is overwritten with 8 whenever a linked table is
                         // set, whatever Size was assigned above.
@@ -803,7 +803,7 @@ namespace IXRENOR.EVBETIX
                     {
                         evbetixApplication.StatusBar.SetText(String.Format("{0}.U_{1}: created", TableID, udfSystemUDF.Name), BoMessageTime.bmt_Long, BoStatusBarMessageType.smt_Warning);
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(udfSystemUDF);
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(udfSystemUDF)) System.Runtime.InteropServices.Marshal.ReleaseComObject(udfSystemUDF);
                     System.GC.Collect();
                 }
             }

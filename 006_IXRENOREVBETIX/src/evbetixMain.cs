@@ -481,7 +481,7 @@ namespace IXRENOR.EVBETIX
             oFilters.Add(BoEventTypes.et_COMBO_SELECT, new List<string>() { "2000000015" });
             oFilters.Add(BoEventTypes.et_CHOOSE_FROM_LIST, new List<string>() { "2000000012" });
             oFilters.Add(BoEventTypes.et_FORM_RESIZE, new List<string>() { "2000000013", "2000000015" });
-            oFilters.Add(BoEventTypes.et_FORM_LOAD, new List<string>() { "951" });
+            oFilters.Add(BoEventTypes.et_FORM_CLOSE, new List<string>() { "951" });
 
             foreach (List<EventFilters> oPluginFilters in m_EventsTable.Values)
                 foreach (var oFilter in oPluginFilters)
@@ -538,8 +538,10 @@ namespace IXRENOR.EVBETIX
             // Start DragDrop if minimal one plugin used ...
             if (m_DragDropForms.Count > 0)
             {
+                // Subscribed once: a restart of the framework loads the forms again.
+                if (!DragDropEnabled)
+                    EvbetixMouseDragDropHook.OnDragDop += new EventHandler<EvbetixMouseDragDropHook.MouseDragDropEventArgs>((s, e) => HandleMouseDragDrop(e));
                 DragDropEnabled = true;
-                EvbetixMouseDragDropHook.OnDragDop += new EventHandler<EvbetixMouseDragDropHook.MouseDragDropEventArgs>((s, e) => HandleMouseDragDrop(e));
                 EvbetixMouseDragDropHook.SetHookProc(10);
             }
         }
@@ -1459,6 +1461,8 @@ namespace IXRENOR.EVBETIX
             m_Plugins.PluginList.Clear();
 
             m_EventsTable.Clear();
+            // LoadDragDropForms adds each plugin's forms again.
+            m_DragDropForms.Clear();
 
             // The UI event filter is cleared together with the plugin list, so no events are
             // routed until LoadEvents registers a new filter.
@@ -1564,6 +1568,8 @@ namespace IXRENOR.EVBETIX
             #region Load Configuration plugins
             var oLic = GetLicence();
             DataTable oDT = (DataTable)oForm.DataSources.DataTables.Item("DT_0");
+            // An open dialog is filled again, so the plug-in list starts empty.
+            oDT.Rows.Clear();
             foreach (IPlugin oPlugin in PluginList)
             {
                 oDT.Rows.Add(1);
@@ -2121,8 +2127,9 @@ namespace IXRENOR.EVBETIX
                 sFilter = sFilter.Replace("*", "%");
                 if (!sFilter.StartsWith("%")) sFilter = "%" + sFilter;
                 if (!sFilter.EndsWith("%")) sFilter = sFilter + "%";
+                // The filter picks the originals; their translations stay, so the grid shows them.
                 if (sFilter != "")
-                    oRows = oRows.Where(j => j.Value.Contains(sFilter.Trim('%')));
+                    oRows = oRows.Where(j => !j.Language.Equals("_ORIG_") || j.Value.Contains(sFilter.Trim('%')));
             }
 
             ((IDataTables)oForm.DataSources.DataTables).Item("DT_1");
@@ -2218,7 +2225,8 @@ namespace IXRENOR.EVBETIX
                                 string sCode = ((SAPbouiCOM.IUserDataSource)((SAPbouiCOM.IUserDataSources)((SAPbouiCOM.IForm)oForm).DataSources.UserDataSources).Item("plugin")).Value.Trim();
                                 IPlugin oPlugin = GetPluginByCode(sCode);
 
-                                if (oPlugin.DatadefinitionVersion <= 0)
+                                // The framework's own entry (E000) is no plug-in and has no data definition.
+                                if (oPlugin == null || oPlugin.DatadefinitionVersion <= 0)
                                     break;
                                 sDataDefinition = oPlugin.GetDatadefinition();
                                 sDataDefinitionPlugin = sCode;
@@ -2244,7 +2252,9 @@ namespace IXRENOR.EVBETIX
                                 for (int iRow = 0; iRow < oDT.Rows.Count; iRow++)
                                 {
                                     String sProp = oDT.GetValue("Prop", iRow).ToString().Trim();
-                                    String sOrig = oDT.GetValue("Orig", iRow).ToString().Trim();
+                                    // The edited translation is kept; a row without one takes the original text.
+                                    String sValue = oDT.GetValue("Value", iRow).ToString().Trim();
+                                    String sOrig = sValue != "" ? sValue : oDT.GetValue("Orig", iRow).ToString().Trim();
 
                                     SetTranslationValue(((IUserDataSource)oForm.DataSources.UserDataSources.Item("lang")).ValueEx, sOrig, sProp);
                                 }

@@ -21,7 +21,7 @@ namespace CashBank
         internal static void UpdateUDFSubTypes()
         {
             SAPbobsCOM.Recordset oRS = (SAPbobsCOM.Recordset)modCashAndBank.oCmp.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
-            oRS.DoQuery("SELECT " + modTools.Q("FieldID") + " FROM CUFD WHERE " + modTools.Q("TableID") + " = 'OBNK' AND " + modTools.Q("AliasID") + " = 'BP_VatSum' AND " + modTools.Q("EditType") + " <> 'S'");
+            oRS.DoQuery("SELECT " + modTools.Q("FieldID") + " FROM CUFD WHERE " + modTools.Q("TableID") + " = @p0 AND " + modTools.Q("AliasID") + " = @p1 AND " + modTools.Q("EditType") + " <> @p2", "OBNK", "BP_VatSum", "S");
             if (oRS.RecordCount == 0)
                 return;
             SAPbobsCOM.UserFieldsMD oField = (SAPbobsCOM.UserFieldsMD)modCashAndBank.oCmp.GetBusinessObject(SAPbobsCOM.BoObjectTypes.oUserFields);
@@ -37,7 +37,7 @@ namespace CashBank
         internal static int AddField(SAPbobsCOM.Company oCompany, string sName, string sDescription, SAPbobsCOM.BoFieldTypes nType, int nSize, SAPbobsCOM.BoFldSubTypes nSubType)
         {
             SAPbobsCOM.Recordset oRS = (SAPbobsCOM.Recordset)oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
-            oRS.DoQuery("SELECT COUNT(*) FROM CUFD WHERE " + modTools.Q("TableID") + " = 'OBNK' AND " + modTools.Q("AliasID") + " = '" + sName + "'");
+            oRS.DoQuery("SELECT COUNT(*) FROM CUFD WHERE " + modTools.Q("TableID") + " = @p0 AND " + modTools.Q("AliasID") + " = @p1", "OBNK", sName);
             if (Convert.ToInt32(oRS.Fields.Item(0).Value) > 0)
                 return 0;
             SAPbobsCOM.UserFieldsMD oField = (SAPbobsCOM.UserFieldsMD)oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.oUserFields);

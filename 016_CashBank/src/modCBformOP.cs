@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Microsoft.VisualBasic;
 
 namespace CashBank
@@ -41,7 +42,7 @@ namespace CashBank
             SAPbouiCOM.Matrix oMatrix = Matrix(sFormUID);
             string sAccount = ((SAPbouiCOM.EditText)oForm.Items.Item("BP_EGlAcc").Specific).Value;
             SAPbobsCOM.Recordset oRS = (SAPbobsCOM.Recordset)modCashAndBank.oCmp.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
-            oRS.DoQuery(string.Format(modTools.sLinesQuery, modTools.SolveSingleQuotation(sAccount)));
+            oRS.DoQuery(modTools.sLinesQuery, sAccount);
             oForm.Freeze(true);
             try
             {
@@ -68,38 +69,39 @@ namespace CashBank
         {
             SAPbouiCOM.Form oForm = modCashAndBank.oApp.Forms.Item(sFormUID);
             SAPbouiCOM.Matrix oMatrix = Matrix(sFormUID);
-            string sAccount = modTools.SolveSingleQuotation(((SAPbouiCOM.EditText)oForm.Items.Item("BP_EGlAcc").Specific).Value.Trim());
+            string sAccount = ((SAPbouiCOM.EditText)oForm.Items.Item("BP_EGlAcc").Specific).Value.Trim();
             if (sAccount.Length == 0)
             {
                 modCashAndBank.oApp.StatusBar.SetText("Cash and Bank error: no account", SAPbouiCOM.BoMessageTime.bmt_Short, SAPbouiCOM.BoStatusBarMessageType.smt_Error);
                 return false;
             }
             SAPbobsCOM.Recordset oRS = (SAPbobsCOM.Recordset)modCashAndBank.oCmp.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
-            string sWhereAccount = modTools.Q("AcctCode") + " = '" + sAccount + "'";
             try
             {
                 for (int iRow = 1; iRow <= oMatrix.RowCount; iRow++)
                 {
+                    // the line's values are the parameters @p0.. (in LineColumns' order), then the account and the Sequence
                     var names = new List<string>();
-                    var values = new List<string>();
+                    var values = new List<object>();
                     for (int i = 1; i < LineColumns.GetLength(0); i++)
                     {
                         names.Add(modTools.Q(LineColumns[i, 1]));
-                        values.Add(Literal(LineColumns[i, 2], Cell(oMatrix, LineColumns[i, 0], iRow).Value));
+                        values.Add(Value(LineColumns[i, 2], Cell(oMatrix, LineColumns[i, 0], iRow).Value));
                     }
                     if (IsNewLine(iRow))
                     {
-                        oRS.DoQuery("SELECT COALESCE(MAX(" + modTools.Q("Sequence") + "), 0) + 1 FROM OBNK WHERE " + sWhereAccount);
+                        oRS.DoQuery("SELECT COALESCE(MAX(" + modTools.Q("Sequence") + "), 0) + 1 FROM OBNK WHERE " + modTools.Q("AcctCode") + " = @p0", sAccount);
                         int nSeq = Convert.ToInt32(oRS.Fields.Item(0).Value);
-                        oRS.DoQuery("INSERT INTO OBNK (" + modTools.Q("AcctCode") + ", " + modTools.Q("Sequence") + ", " + string.Join(", ", names) + ") VALUES ('" + sAccount + "', " + nSeq + ", " + string.Join(", ", values) + ")");
+                        values.Add(sAccount);
+                        values.Add(nSeq);
+                        oRS.DoQuery("INSERT INTO OBNK (" + string.Join(", ", names) + ", " + modTools.Q("AcctCode") + ", " + modTools.Q("Sequence") + ") VALUES (" + string.Join(", ", values.Select((v, i) => "@p" + i)) + ")", values.ToArray());
                         Cell(oMatrix, "BP_MId", iRow).Value = nSeq.ToString();
                     }
                     else
                     {
-                        var sets = new List<string>();
-                        for (int i = 0; i < names.Count; i++)
-                            sets.Add(names[i] + " = " + values[i]);
-                        oRS.DoQuery("UPDATE OBNK SET " + string.Join(", ", sets) + " WHERE " + sWhereAccount + " AND " + modTools.Q("Sequence") + " = " + (int)Conversion.Val(Cell(oMatrix, "BP_MId", iRow).Value));
+                        values.Add(sAccount);
+                        values.Add((int)Conversion.Val(Cell(oMatrix, "BP_MId", iRow).Value));
+                        oRS.DoQuery("UPDATE OBNK SET " + string.Join(", ", names.Select((n, i) => n + " = @p" + i)) + " WHERE " + modTools.Q("AcctCode") + " = @p" + names.Count + " AND " + modTools.Q("Sequence") + " = @p" + (names.Count + 1), values.ToArray());
                     }
                 }
             }
@@ -130,14 +132,14 @@ namespace CashBank
             return oValue is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : Convert.ToString(oValue);
         }
 
-        /// <summary>A cell's text as an SQL literal of its kind.</summary>
-        private static string Literal(string sKind, string sText)
+        /// <summary>A cell's text as the value of its kind: a number, the text, or null for the empty date.</summary>
+        private static object Value(string sKind, string sText)
         {
             if (sKind == "N")
-                return Conversion.Val(sText).ToString(CultureInfo.InvariantCulture);
+                return Conversion.Val(sText);
             if (sKind == "D" && sText.Trim().Length == 0)
-                return "NULL";
-            return "'" + modTools.SolveSingleQuotation(sText) + "'";
+                return null;
+            return sText;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace CashBank
         internal static int giLanguageOffset;
         /// <summary>Quote of column names: HANA needs them quoted, other servers take them bare.</summary>
         internal static string sQuote = "";
-        /// <summary>The lines of one account, in the order of modCBformOP.LineColumns; {0} is the account (quotes doubled).</summary>
+        /// <summary>The lines of one account, in the order of modCBformOP.LineColumns; the account is its parameter @p0.</summary>
         internal static string sLinesQuery;
         private static Dictionary<int, string> s_Strings;
 
@@ -22,7 +22,7 @@ namespace CashBank
             var cols = new List<string>();
             for (int i = 0; i < modCBformOP.LineColumns.GetLength(0); i++)
                 cols.Add(Q(modCBformOP.LineColumns[i, 1]));
-            sLinesQuery = "SELECT " + string.Join(", ", cols) + " FROM OBNK WHERE " + Q("AcctCode") + " = '{0}' ORDER BY " + Q("Sequence");
+            sLinesQuery = "SELECT " + string.Join(", ", cols) + " FROM OBNK WHERE " + Q("AcctCode") + " = @p0 ORDER BY " + Q("Sequence");
         }
 
         internal static string Q(string sColumn) { return sQuote + sColumn + sQuote; }

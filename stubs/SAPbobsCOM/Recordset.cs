@@ -20,11 +20,14 @@ namespace SAPbobsCOM
 
         internal Recordset(Company company) { m_Company = company; }
 
-        public void DoQuery(string QueryStr)
+        public void DoQuery(string QueryStr) { DoQuery(QueryStr, new object[0]); }
+
+        /// <summary>The stand-in's own overload (the data API has none): runs QueryStr with Values bound as the parameters @p0, @p1, ...</summary>
+        public void DoQuery(string QueryStr, params object[] Values)
         {
             try
             {
-                Load(SqlDialect.ToSqlite(QueryStr));
+                Load(SqlDialect.ToSqlite(QueryStr), Values);
                 m_Company.SetError(0, "");
             }
             catch (Exception ex)

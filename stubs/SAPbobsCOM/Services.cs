@@ -97,14 +97,20 @@ namespace SAPbobsCOM
     {
         internal readonly Dictionary<string, object> Values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         internal readonly HashSet<string> Columns;
+        /// <summary>The integer columns: unset, they read 0 (a new line's LineId).</summary>
+        internal readonly HashSet<string> Numbers;
         internal readonly Dictionary<string, GeneralDataCollection> Children = new Dictionary<string, GeneralDataCollection>(StringComparer.OrdinalIgnoreCase);
 
-        internal GeneralData(IEnumerable<string> columns) { Columns = new HashSet<string>(columns, StringComparer.OrdinalIgnoreCase); }
+        internal GeneralData(IEnumerable<string> columns, IEnumerable<string> numbers)
+        {
+            Columns = new HashSet<string>(columns, StringComparer.OrdinalIgnoreCase);
+            Numbers = new HashSet<string>(numbers, StringComparer.OrdinalIgnoreCase);
+        }
 
         public object GetProperty(string Name)
         {
             if (!Columns.Contains(Name)) throw new COMException("Property '" + Name + "' is invalid", -1);
-            return Values.TryGetValue(Name, out var v) ? v : "";
+            return Values.TryGetValue(Name, out var v) ? v : Numbers.Contains(Name) ? (object)0 : "";
         }
 
         public void SetProperty(string Name, object Value)
@@ -124,11 +130,12 @@ namespace SAPbobsCOM
     {
         internal readonly List<GeneralData> Lines = new List<GeneralData>();
         internal readonly List<string> Columns;
-        internal GeneralDataCollection(List<string> columns) { Columns = columns; }
+        private readonly List<string> m_Numbers;
+        internal GeneralDataCollection(List<string> columns, List<string> numbers) { Columns = columns; m_Numbers = numbers; }
 
         public int Count { get { return Lines.Count; } }
         public GeneralData Item(object Index) { return Lines[Convert.ToInt32(Index)]; }
-        public GeneralData Add() { var d = new GeneralData(Columns); Lines.Add(d); return d; }
+        public GeneralData Add() { var d = new GeneralData(Columns, m_Numbers); Lines.Add(d); return d; }
         public void Remove(object Index) { Lines.RemoveAt(Convert.ToInt32(Index)); }
     }
 
@@ -162,9 +169,13 @@ namespace SAPbobsCOM
 
         private GeneralData NewData()
         {
-            var data = new GeneralData(Meta.Columns(m_Company, m_Table).Select(c => c.Key));
+            var columns = Meta.Columns(m_Company, m_Table);
+            var data = new GeneralData(columns.Select(c => c.Key), columns.Where(c => c.Value == "INT").Select(c => c.Key));
             foreach (string sChild in m_ChildTables)
-                data.Children[sChild] = new GeneralDataCollection(Meta.Columns(m_Company, "@" + sChild).Select(c => c.Key).ToList());
+            {
+                var lines = Meta.Columns(m_Company, "@" + sChild);
+                data.Children[sChild] = new GeneralDataCollection(lines.Select(c => c.Key).ToList(), lines.Where(c => c.Value == "INT").Select(c => c.Key).ToList());
+            }
             return data;
         }
 

@@ -72,6 +72,13 @@ namespace SAPbobsCOM
                 else if (w == "top" && Prev(t, i) is int p && (t[p].Is("select") || t[p].Is("distinct")))
                     RewriteTop(t, i);
             }
+            // a T-SQL batch runs statements one after another without a separator: ") INSERT ..."
+            for (int i = 0, depth = 0; i < t.Count; i++)
+                if (t[i].Is("(")) depth++;
+                else if (t[i].Is(")")) depth--;
+                else if (depth == 0 && (t[i].Is("insert") || t[i].Is("update") || t[i].Is("delete")) && Prev(t, i) is int q && t[q].Is(")"))
+                    t[i].Text = ";" + t[i].Text;
+
             // '+' beside a string literal is a concatenation
             for (int i = 0; i < t.Count; i++)
                 if (t[i].Is("+") && ((Prev(t, i) is int a && t[a].Kind == Kind.Literal) || (Next(t, i) is int b && t[b].Kind == Kind.Literal)))

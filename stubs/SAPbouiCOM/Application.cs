@@ -102,6 +102,11 @@ namespace SAPbouiCOM
             var main = new Form(this, "169_1", "169", "Main Menu") { IsSystem = true, Visible = true };
             main.Items.Add("8", BoFormItemTypes.it_STATIC).Specific.Caption = "Period [" + DateTime.Today.Year + "]";
             Forms.Register(main);
+            // The client's own standing windows, hidden: a real client always has several forms open besides its main window.
+            Forms.Register(new Form(this, "198_1", "198", "Messages/Alerts Overview") { IsSystem = true });
+            Forms.Register(new Form(this, "Desktop_1", "Desktop", "Desktop") { IsSystem = true });
+            Forms.Register(new Form(this, "951_1", "951", "General Authorizations") { IsSystem = true });
+            main.Select();
             CrystalReportForm.Install(this);
             m_Commands = new Commands(this);
             m_Commands.StartReader();
@@ -183,6 +188,7 @@ namespace SAPbouiCOM
                 case "1281": if (active != null) active.Mode = BoFormMode.fm_FIND_MODE; break;
                 case "1282": if (active != null) active.Mode = BoFormMode.fm_ADD_MODE; break;
                 case "1286": if (active != null && !active.IsSystem) active.Close(); break;
+                case "5890": if (active != null) Host.Print("FORM", "settings of " + active.UniqueID + " for table " + active.Settings.MatrixUID); break;
             }
             RaiseMenu(new MenuEvent { MenuUID = item.UID, BeforeAction = false, ActionSuccess = true });
         }
@@ -297,6 +303,17 @@ namespace SAPbouiCOM
                 }
                 return m_DICompany;
             }
+        }
+    }
+
+    /// <summary>The mouse over the client's windows, as a system mouse hook sees it: a drag from one screen point to another, each with the window under it.</summary>
+    public static class Mouse
+    {
+        public static event Action<int, int, IntPtr, int, int, IntPtr> Dragged;
+
+        internal static void Drag(int downX, int downY, IntPtr downWindow, int upX, int upY, IntPtr upWindow)
+        {
+            Dragged?.Invoke(downX, downY, downWindow, upX, upY, upWindow);
         }
     }
 

@@ -10,8 +10,9 @@ namespace SAPbouiCOM
     {
         internal const string Help =
             "menu <uid> | set <form> <item> <value> | press <form> <item> | select <form> <item> <value> | " +
-            "cell <form> <item> <column> <row> <value> | click|dblclick|rclick <form> <item> [<column> <row>] | " +
-            "key <form> <item> <column> <row> <char code> [shift|ctrl|alt] | show <form> | close <form> | forms | menus | " +
+            "cell <form> <item> <column> <row> <value> | click|dblclick|rclick <form> <item> [<column> <row>] | link <form> <item> <column> <row> | " +
+            "key <form> <item> <column> <row> <char code> [shift|ctrl|alt] | message <code> | " +
+            "drag <form> <x> <y> <x> <y> | show <form> | close <form> | forms | menus | " +
             "answer <button> | lang <language> | company | quit";
 
         private readonly Application m_App;
@@ -101,7 +102,10 @@ namespace SAPbouiCOM
                 case "click": Need(w, 3); Click(w, BoEventTypes.et_CLICK); break;
                 case "dblclick": Need(w, 3); Click(w, BoEventTypes.et_DOUBLE_CLICK); break;
                 case "rclick": Need(w, 3); RightClick(w); break;
+                case "link": Need(w, 5); Link(w); break;
                 case "key": Need(w, 6); Key(w); break;
+                case "message": Need(w, 2); Message(int.Parse(w[1])); break;
+                case "drag": Need(w, 6); Drag(w); break;
                 case "show": Need(w, 2); Show(Form(w[1])); break;
                 case "close": Need(w, 2); Form(w[1]).Close(); break;
                 case "forms":
@@ -221,12 +225,20 @@ namespace SAPbouiCOM
             }
             int row = int.Parse(w[4]);
             form.ActiveItem = item.UniqueID;
-            form.Raise(form.NewEvent(type, item.UniqueID, w[3], row), () =>
+            if (form.Raise(form.NewEvent(type, item.UniqueID, w[3], row), () =>
             {
                 if (type != BoEventTypes.et_CLICK) return;
                 if (item.Type == BoFormItemTypes.it_MATRIX) ((Matrix)item.Specific).SelectRow(row, true, false);
                 else if (item.Type == BoFormItemTypes.it_GRID) { var g = (Grid)item.Specific; g.Rows.SelectedRows.Clear(); g.Rows.SelectedRows.Add(row); }
-            });
+            }) && type == BoEventTypes.et_CLICK)
+                form.Raise(form.NewEvent(BoEventTypes.et_ITEM_PRESSED, item.UniqueID, w[3], row));
+        }
+
+        /// <summary>A press on the link arrow of a matrix cell.</summary>
+        private void Link(string[] w)
+        {
+            Form form = Form(w[1]);
+            form.Raise(form.NewEvent(BoEventTypes.et_MATRIX_LINK_PRESSED, form.Items.Item(w[2]).UniqueID, w[3], int.Parse(w[4])));
         }
 
         private void RightClick(string[] w)
@@ -249,6 +261,39 @@ namespace SAPbouiCOM
             if (w.Length > 6)
                 e.Modifiers = w[6].ToLowerInvariant() == "shift" ? BoModifiersEnum.mt_SHIFT : w[6].ToLowerInvariant() == "ctrl" ? BoModifiersEnum.mt_CTRL : BoModifiersEnum.mt_ALT;
             form.Raise(e);
+        }
+
+        /// <summary>A mouse drag inside a form's window, from one screen point to another; the window comes to the front first.</summary>
+        private void Drag(string[] w)
+        {
+            Form form = Form(w[1]);
+            form.Select();
+            IntPtr window = new IntPtr(form.UniqueID.GetHashCode());
+            Mouse.Drag(int.Parse(w[2]), int.Parse(w[3]), window, int.Parse(w[4]), int.Parse(w[5]), window);
+        }
+
+        /// <summary>Opens an internal message in the messages overview (form 198): its data columns in matrix "6", titled with their names, one row a line.</summary>
+        private void Message(int code)
+        {
+            string[] names;
+            var lines = Db.Query("SELECT T0.Code, T0.Location, T0.ColName, T1.Line, T1.Value FROM ALR2 T0 INNER JOIN ALR3 T1 ON T1.Code = T0.Code AND T1.Location = T0.Location ORDER BY T0.Location, T1.Line", out names)
+                .Where(r => Convert.ToInt32(r[0]) == code).ToList();
+            if (lines.Count == 0) throw new ArgumentException("Message " + code + " has no data lines");
+            Form form = Form("198_1");
+            Item item = form.Items.All().FirstOrDefault(i => i.UniqueID == "6") ?? form.Items.Add("6", BoFormItemTypes.it_MATRIX);
+            var m = (Matrix)item.Specific;
+            m.Clear();
+            foreach (object[] line in lines)
+            {
+                string col = "c" + line[1];
+                Column c = m.Columns.All().FirstOrDefault(x => x.UniqueID == col) ?? m.Columns.Add(col, BoFormItemTypes.it_LINKED_BUTTON);
+                c.Title = Convert.ToString(line[2]);
+                int row = Convert.ToInt32(line[3]) + 1;
+                if (m.RowCount < row) m.AddRow(row - m.RowCount);
+                m.Set(col, row, Convert.ToString(line[4]));
+            }
+            form.Select();
+            Show(form);
         }
 
         private void Language(string code)

@@ -391,6 +391,8 @@ namespace SAPbouiCOM
                 }
                 foreach (object[] r in rows)
                     Data.Add(r.Select((v, c) => Values.ToTyped(v, Cols[c].Type)).ToList());
+                if (rows.Count == 0) // as the client: an empty result leaves one blank row
+                    Data.Add(Cols.Select(c => Values.ToTyped(null, c.Type)).ToList());
             }
         }
 

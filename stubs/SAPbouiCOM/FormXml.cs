@@ -66,7 +66,10 @@ namespace SAPbouiCOM
                 foreach (XmlElement d in Nodes(ds, "userdatasources", "action", "datasource"))
                     form.DataSources.UserDataSources.Add(A(d, "uid"), (BoDataType)Int(A(d, "type"), (int)BoDataType.dt_SHORT_TEXT), Int(A(d, "size"), 0));
                 foreach (XmlElement d in Nodes(ds, "dbdatasources", "action", "datasource"))
-                    form.DataSources.DBDataSources.Add(A(d, "tablename"));
+                {
+                    DBDataSource source = form.DataSources.DBDataSources.Add(A(d, "tablename"));
+                    if (form.Mode == BoFormMode.fm_ADD_MODE) source.InsertRecord(0); // a form in add mode holds one empty record
+                }
                 foreach (XmlElement t in Nodes(ds, "DataTables", "DataTable"))
                 {
                     DataTable table = form.DataSources.DataTables.Add(A(t, "Uid"));

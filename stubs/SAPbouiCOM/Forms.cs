@@ -438,15 +438,55 @@ namespace SAPbouiCOM
         /// <summary>The client's own work for button "1": data event for add/update, then OK mode.</summary>
         private void DefaultOk(BoFormMode mode)
         {
+            if (mode == BoFormMode.fm_FIND_MODE && m_Form.DataBrowser.BrowseBy != "")
+                Find();
             if (mode != BoFormMode.fm_ADD_MODE && mode != BoFormMode.fm_UPDATE_MODE)
                 return;
             BoEventTypes type = mode == BoFormMode.fm_ADD_MODE ? BoEventTypes.et_FORM_DATA_ADD : BoEventTypes.et_FORM_DATA_UPDATE;
             var info = new BusinessObjectInfo { FormUID = m_Form.UniqueID, FormTypeEx = m_Form.TypeEx, EventType = type, Type = m_Form.BusinessObject.Type, BeforeAction = true };
             if (!m_Form.App.RaiseFormData(info))
                 return;
-            m_Form.App.RaiseFormData(new BusinessObjectInfo { FormUID = info.FormUID, FormTypeEx = info.FormTypeEx, EventType = type, Type = info.Type, ActionSuccess = true });
+            string key = mode == BoFormMode.fm_ADD_MODE ? AddObject() : "";
+            m_Form.App.RaiseFormData(new BusinessObjectInfo { FormUID = info.FormUID, FormTypeEx = info.FormTypeEx, EventType = type, Type = info.Type, ObjectKey = key, ActionSuccess = true });
             if (mode == BoFormMode.fm_UPDATE_MODE)
                 m_Form.Mode = BoFormMode.fm_OK_MODE;
+        }
+
+        /// <summary>A document UDO form adds the header row of its first DB data source through the object; returns its key.</summary>
+        private string AddObject()
+        {
+            SAPbobsCOM.GeneralService service;
+            try { service = Db.Company.GetCompanyService().GetGeneralService(m_Form.BusinessObject.Type); }
+            catch (System.Runtime.InteropServices.COMException) { return ""; }
+            DBDataSource source = m_Form.DataSources.DBDataSources.Count > 0 ? m_Form.DataSources.DBDataSources.Item(0) : null;
+            if (source == null || source.Size == 0 || !source.Columns.Contains("DocEntry"))
+                return "";
+            SAPbobsCOM.GeneralData data = service.GetDataInterface(SAPbobsCOM.GeneralServiceDataInterfaces.gsGeneralData);
+            foreach (string column in source.Columns.Where(c => c != "DocEntry"))
+                if (source.GetValue(column, source.Offset) != "")
+                    data.SetProperty(column, source.GetValue(column, source.Offset));
+            return "<DocEntry>" + service.Add(data).GetProperty("DocEntry") + "</DocEntry>";
+        }
+
+        /// <summary>Find mode: loads the record whose browse-by field holds the value entered, then OK mode.</summary>
+        private void Find()
+        {
+            DataBind bind = m_Form.Items.Item(m_Form.DataBrowser.BrowseBy).DataBind;
+            DBDataSource source = m_Form.DataSources.DBDataSources.Item(bind.TableName);
+            var conditions = new Conditions();
+            Condition condition = conditions.Add();
+            condition.Alias = bind.Alias;
+            condition.CondVal = bind.Read(-1);
+            source.Query(conditions);
+            if (source.Size == 0)
+            {
+                m_Form.App.StatusBar.SetText("No matching records found", BoMessageTime.bmt_Short, BoStatusBarMessageType.smt_Error);
+                return;
+            }
+            var info = new BusinessObjectInfo { FormUID = m_Form.UniqueID, FormTypeEx = m_Form.TypeEx, EventType = BoEventTypes.et_FORM_DATA_LOAD, Type = m_Form.BusinessObject.Type, ObjectKey = "<" + bind.Alias + ">" + condition.CondVal + "</" + bind.Alias + ">", BeforeAction = true };
+            m_Form.App.RaiseFormData(info);
+            m_Form.Mode = BoFormMode.fm_OK_MODE;
+            m_Form.App.RaiseFormData(new BusinessObjectInfo { FormUID = info.FormUID, FormTypeEx = info.FormTypeEx, EventType = info.EventType, Type = info.Type, ObjectKey = info.ObjectKey, ActionSuccess = true });
         }
 
         internal void SelectInGroup()
@@ -529,11 +569,17 @@ namespace SAPbouiCOM
                 throw new ArgumentException("Data source not found: " + Alias);
         }
 
+        /// <summary>The data table the column is bound to, or null (bound to a DB data source).</summary>
+        internal DataTable DataTable { get { return string.IsNullOrEmpty(TableName) ? null : m_Form.DataSources.DataTables.Find(TableName); } }
+
         /// <summary>Reads the bound value; row -1 means the data source's current row.</summary>
         internal string Read(int row)
         {
             if (string.IsNullOrEmpty(TableName))
                 return m_Form.DataSources.UserDataSources.Item(Alias).Value;
+            DataTable dt = DataTable;
+            if (dt != null)
+                return row >= 0 && row < dt.Rows.Count ? Values.ToText(dt.GetValue(Alias, row)) : "";
             DBDataSource ds = m_Form.DataSources.DBDataSources.Item(TableName);
             int r = row < 0 ? ds.Offset : row;
             return r < ds.Size ? ds.GetValue(Alias, r) : "";
@@ -544,6 +590,13 @@ namespace SAPbouiCOM
             if (string.IsNullOrEmpty(TableName))
             {
                 m_Form.DataSources.UserDataSources.Item(Alias).Value = value;
+                return;
+            }
+            DataTable dt = DataTable;
+            if (dt != null)
+            {
+                while (dt.Rows.Count <= row) dt.Rows.Add(1);
+                dt.SetValue(Alias, row, value);
                 return;
             }
             DBDataSource ds = m_Form.DataSources.DBDataSources.Item(TableName);

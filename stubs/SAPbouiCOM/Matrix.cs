@@ -61,7 +61,7 @@ namespace SAPbouiCOM
 
         public void Clear() { lock (Application.Sync) { Rows.Clear(); Selection.Clear(); } }
 
-        /// <summary>Fills the rows from the bound database data sources.</summary>
+        /// <summary>Fills the rows from the bound database data sources or data tables.</summary>
         public void LoadFromDataSource() { LoadFromDataSourceEx(true); }
 
         public void LoadFromDataSourceEx(bool bIncludeVisualRows = true)
@@ -70,7 +70,7 @@ namespace SAPbouiCOM
             {
                 List<Column> cols = Columns.All();
                 Column db = cols.FirstOrDefault(c => c.DataBind.DataBound && !string.IsNullOrEmpty(c.DataBind.TableName));
-                int size = db == null ? Rows.Count : Form.DataSources.DBDataSources.Item(db.DataBind.TableName).Size;
+                int size = db == null ? Rows.Count : db.DataBind.DataTable != null ? db.DataBind.DataTable.Rows.Count : Form.DataSources.DBDataSources.Item(db.DataBind.TableName).Size;
                 Rows.Clear();
                 Selection.Clear();
                 for (int r = 0; r < size; r++)
@@ -83,13 +83,23 @@ namespace SAPbouiCOM
             }
         }
 
-        /// <summary>Writes the rows back into the bound database data sources.</summary>
+        /// <summary>Writes the rows back into the bound database data sources or data tables.</summary>
         public void FlushToDataSource()
         {
             lock (Application.Sync)
             {
                 foreach (var group in Columns.All().Where(c => c.DataBind.DataBound && !string.IsNullOrEmpty(c.DataBind.TableName)).GroupBy(c => c.DataBind.TableName))
                 {
+                    DataTable dt = group.First().DataBind.DataTable;
+                    if (dt != null)
+                    {
+                        while (dt.Rows.Count > Rows.Count) dt.Rows.Remove(dt.Rows.Count - 1);
+                        if (dt.Rows.Count < Rows.Count) dt.Rows.Add(Rows.Count - dt.Rows.Count);
+                        for (int r = 0; r < Rows.Count; r++)
+                            foreach (Column c in group)
+                                dt.SetValue(c.DataBind.Alias, r, Rows[r][c.UniqueID]);
+                        continue;
+                    }
                     DBDataSource ds = Form.DataSources.DBDataSources.Item(group.Key);
                     while (ds.Size > Rows.Count) ds.RemoveRecord(ds.Size - 1);
                     while (ds.Size < Rows.Count) ds.InsertRecord(ds.Size);

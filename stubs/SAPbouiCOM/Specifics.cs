@@ -55,6 +55,7 @@ namespace SAPbouiCOM
         internal StaticText(Item item) { m_Item = item; }
         public string Caption { get { return m_Item.Get(); } set { m_Item.Set(value); } }
         public Item Item { get { return m_Item; } }
+        public int FontSize { get; set; }
     }
 
     public class Button
@@ -219,7 +220,11 @@ namespace SAPbouiCOM
             ValidValue v = Index is int i && SearchKey == BoSearchKey.psk_Index ? ValidValues.Item(i) : ValidValues.Find(Convert.ToString(Index), SearchKey);
             if (v == null)
                 throw new ArgumentException("Value not found in combo box: " + Index);
-            m_Slot.Set(v.Value);
+            if (m_Item == null) { m_Slot.Set(v.Value); return; }
+            // As in the client, selecting on a form's combo box raises the combo select event.
+            ItemEvent e = m_Item.Form.NewEvent(BoEventTypes.et_COMBO_SELECT, m_Item.UniqueID);
+            e.ItemChanged = true;
+            m_Item.Form.Raise(e, () => m_Slot.Set(v.Value));
         }
 
         /// <summary>Selects one value, leaving all others unselected (a combo box holds one value anyway).</summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace IXRENOR.EVBETIX.Tests
@@ -19,8 +20,8 @@ namespace IXRENOR.EVBETIX.Tests
             SAPbouiCOM.EvbetixGuiApi oGuiApi = new SAPbouiCOM.EvbetixGuiApiClass();
             oGuiApi.Connect("");
             Application = oGuiApi.GetApplication(-1);
-            // The launcher hands over the plug-in files of its folder.
-            string[] plugins = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "IXRENOR.EVBETIX.DatevExtension.dll");
+            // The launcher hands over the plug-in files of its folder; the tests' own plug-in (TestPlugin) is one of them.
+            string[] plugins = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "IXRENOR.EVBETIX.DatevExtension.dll").Concat(new[] { typeof(TestPlugin).Assembly.Location }).ToArray();
             Main = new evbetixMain(Application, Application.Company.GetDICompany(), null, plugins, false, false, "SAP", "B1Framework");
         }
 

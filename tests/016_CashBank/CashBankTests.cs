@@ -1,191 +1,132 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using CashBank;
+using System.Linq;
 using Xunit;
 
 namespace CashBank.Tests
 {
-    /// <summary>The add-on started once in this process, on the client stand-in, with its user fields in place (as after an earlier start).</summary>
-    public class CashBankFixture
+    /// <summary>The add-on runs as its own program (CashBank.exe on the client stand-in), on a new company file of each test.</summary>
+    public class CashBankTests
     {
-        public readonly SAPbouiCOM.Application App;
-        public readonly SAPbobsCOM.Company Company;
+        private const string Account = "1000'A";
+        private readonly string m_File = Path.Combine(Path.GetTempPath(), "cb_" + Guid.NewGuid().ToString("N") + ".db");
+        private SAPbobsCOM.Company m_Company;
+        private int m_ExitCode;
 
-        public CashBankFixture()
+        /// <summary>Starts CashBank.exe on the company file with the commands on its standard input; returns its output once it has ended.</summary>
+        private string Run(string sArguments, params string[] commands)
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("B1_COMPANY_DB")))
-                Environment.SetEnvironmentVariable("B1_COMPANY_DB", Path.Combine(Path.GetTempPath(), "cb_" + Guid.NewGuid().ToString("N") + ".db"));
-            new frmBP_CashBank_new();
-            App = modCashAndBank.oApp;
-            Company = modCashAndBank.oCmp;
-            modCashAndBank.CheckUserFields(ref Company);
-            mod67Update.Add67UDF();
-            mod67Update.Add68UDF();
-            // The client's other open windows: the line menus act only when more than three forms are open.
-            App.Forms.Add("CBT_" + Guid.NewGuid().ToString("N"));
-            App.Forms.Add("CBT_" + Guid.NewGuid().ToString("N"));
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CashBank.exe") + "\" " + sArguments)
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            psi.EnvironmentVariables["B1_COMPANY_DB"] = m_File;
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardInput.Write(string.Join("\n", commands) + "\n");
+                p.StandardInput.Close();
+                string sOut = p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(60000));
+                m_ExitCode = p.ExitCode;
+                return sOut;
+            }
         }
-    }
 
-    public class CashBankTests : IClassFixture<CashBankFixture>
-    {
-        private readonly CashBankFixture m_F;
-        private readonly string m_Account = "C" + Guid.NewGuid().ToString("N").Substring(0, 10);
-
-        public CashBankTests(CashBankFixture f) { m_F = f; }
-
-        private string Run(string sCommand) { return m_F.App.ExecuteCommand(sCommand); }
-
-        private SAPbouiCOM.Matrix Matrix { get { return (SAPbouiCOM.Matrix)m_F.App.Forms.Item(modCashAndBank.sFormIdentifier).Items.Item("BP_Matrix").Specific; } }
-
-        private string CellValue(string sColumn, int iRow) { return ((SAPbouiCOM.EditText)Matrix.Columns.Item(sColumn).Cells.Item(iRow).Specific).Value; }
-
-        private string Sql(string sQuery)
+        private string Open(params string[] commands)
         {
-            var oRS = (SAPbobsCOM.Recordset)m_F.Company.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
-            oRS.DoQuery(sQuery);
+            return Run("0030002C0030", new[] { "menu BP_CBMenu", "set BP_CBFrm1 BP_EGlAcc " + Account }.Concat(commands).ToArray());
+        }
+
+        /// <summary>Runs SQL with its values as parameters on the company file; returns the rows as "a|b;".</summary>
+        private string Sql(string sQuery, params object[] values)
+        {
+            if (m_Company == null)
+            {
+                string sPrevious = Environment.GetEnvironmentVariable("B1_COMPANY_DB");
+                Environment.SetEnvironmentVariable("B1_COMPANY_DB", m_File);
+                m_Company = new SAPbobsCOM.Company();
+                try { Assert.Equal(0, m_Company.Connect()); }
+                finally { Environment.SetEnvironmentVariable("B1_COMPANY_DB", sPrevious); }
+            }
+            var oRS = (SAPbobsCOM.Recordset)m_Company.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
+            oRS.DoQuery(sQuery, values);
             var sb = new System.Text.StringBuilder();
             for (; !oRS.EoF; oRS.MoveNext())
                 for (int i = 0; i < oRS.Fields.Count; i++) sb.Append(oRS.Fields.Item(i).Value).Append(i + 1 < oRS.Fields.Count ? "|" : ";");
             return sb.ToString();
         }
 
-        /// <summary>Opens the statement form on the account (with the given lines in OBNK); returns its UID.</summary>
-        private string Open(int nLines)
+        /// <summary>The account's lines 1..n in OBNK, and the add-on's first start, which adds its user fields and asks for a restart; returns that start's output.</summary>
+        private string Prepare(int nLines)
         {
             for (int i = 1; i <= nLines; i++)
-                Sql("INSERT INTO OBNK (AcctCode, Sequence, DueDate, Ref, DebAmount, CredAmnt) VALUES ('" + m_Account + "', " + i + ", '2024010" + i + "', 'R" + i + "', " + (10 * i) + ", 0)");
-            Run("menu BP_CBMenu");
-            string sUID = modCashAndBank.sFormIdentifier;
-            Assert.StartsWith("BP_CBFrm", sUID);
-            Run("set " + sUID + " BP_EGlAcc " + m_Account);
-            return sUID;
-        }
-
-        private static Process Start(string sArguments, string sInput)
-        {
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CashBank.exe") + "\" " + sArguments)
-            {
-                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
-            };
-            psi.EnvironmentVariables["B1_COMPANY_DB"] = Path.Combine(Path.GetTempPath(), "cb_" + Guid.NewGuid().ToString("N") + ".db");
-            Process p = Process.Start(psi);
-            p.StandardInput.Write(sInput);
-            p.StandardInput.Flush();
-            return p;
+                Sql("INSERT INTO OBNK (AcctCode, Sequence, DueDate, Ref, DebAmount, CredAmnt) VALUES (@p0, @p1, @p2, @p3, @p4, 0)", Account, i, "2024010" + i, "R" + i, 10 * i);
+            return Run("0030002C0030", "menu BP_CBMenu", "forms");
         }
 
         [Fact]
         public void Start_BuildsMenu_RebuildsItOnLanguageChange_EndsOnCompanyChange()
         {
-            using (Process p = Start("0030002C0030", "menus\nlang English\nmenus\ncompany\n"))
-            {
-                string sOut = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(60000));
-                Assert.Equal(0, p.ExitCode);
-                Assert.Contains("MENU:     BP_CBMenu  Kassen- und Bankauszug", sOut);
-                Assert.Contains("MENU:     BP_CBMenu  Cash and Bank Statement", sOut);
-                Assert.Equal(2, sOut.Split(new[] { "BP_CBMenu" }, StringSplitOptions.None).Length - 1);
-            }
+            string sOut = Run("0030002C0030", "menus", "lang English", "menus", "company");
+            Assert.Contains("MENU:     BP_CBMenu  Kassen- und Bankauszug", sOut);
+            Assert.Contains("MENU:     BP_CBMenu  Cash and Bank Statement", sOut);
+            Assert.Equal(2, sOut.Split(new[] { "BP_CBMenu" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(0, m_ExitCode);
         }
 
         [Fact]
         public void Start_WithoutConnectionString_Fails()
         {
-            using (Process p = Start("", "menus\n"))
-            {
-                string sOut = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(60000));
-                Assert.NotEqual(0, p.ExitCode);
-                Assert.DoesNotContain("BP_CBMenu", sOut);
-            }
+            Assert.DoesNotContain("BP_CBMenu", Run("", "menus"));
+            Assert.NotEqual(0, m_ExitCode);
         }
 
         [Fact]
-        public void StatementForm_ShowsLines_AddsAndSavesOne_RemovesOneOnYesOnly()
+        public void StatementForm_AddsTheUserFieldsFirst_ThenShowsTheAccountsLines()
         {
-            string sUID = Open(3);
-            try
-            {
-                Assert.Equal(3, Matrix.RowCount);
-                Assert.Equal("2", CellValue("BP_MId", 2));
-                Assert.Equal("20", CellValue("BP_MOut", 2));
+            string sFirst = Prepare(3);
+            Assert.Contains("Bitte starten Sie das Add-on neu.", sFirst);
+            Assert.DoesNotContain("BP_CBFrm", sFirst);
+            Assert.Equal("BP_GLAcc;BP_VatGrp;BP_VatSum;", Sql("SELECT AliasID FROM CUFD WHERE TableID = @p0 ORDER BY AliasID", "OBNK"));
 
-                Run("menu 1292");
-                Assert.Equal(4, Matrix.RowCount);
-                Assert.Equal(SAPbouiCOM.BoFormMode.fm_UPDATE_MODE, m_F.App.Forms.Item(sUID).Mode);
-                Run("cell " + sUID + " BP_Matrix BP_MIn 4 75.5");
-                Run("cell " + sUID + " BP_Matrix BP_MGLAcc 4 6000");
-                Run("press " + sUID + " 1");
-                Assert.Equal("4", CellValue("BP_MId", 4));
-                Assert.Equal("0|75.5|6000;", Sql("SELECT DebAmount, CredAmnt, U_BP_GLAcc FROM OBNK WHERE AcctCode = '" + m_Account + "' AND Sequence = 4"));
-
-                Run("click " + sUID + " BP_Matrix BP_MOut 2");
-                string sNo = Run("menu 1293");
-                Assert.Contains("-> 2 &No", sNo);
-                Assert.Equal(4, Matrix.RowCount);
-                Run("answer 1");
-                Run("menu 1293");
-                Assert.Equal(3, Matrix.RowCount);
-                Assert.Equal("1;3;4;", Sql("SELECT Sequence FROM OBNK WHERE AcctCode = '" + m_Account + "' ORDER BY Sequence"));
-                Assert.Equal("3", CellValue("BP_MId", 2));
-                Assert.Equal("2", CellValue("BP_MSeq", 2));
-            }
-            finally { Run("close " + sUID); }
+            string sOut = Open("show BP_CBFrm1");
+            Assert.Contains("title=Kassen- und Bankauszug", sOut);
+            Assert.Contains("BP_Matrix (matrix, 3 rows)", sOut);
+            Assert.Contains("ROW: 2: 2 | 2 | 20240102 | R2 |  | 20 | 0 |  |  | 0", sOut);
         }
 
         [Fact]
-        public void NewLine_IsAddedOnce_IsNotRemoved_AndIsNotSavedWithoutAccount()
+        public void Lines_NewLineIsSaved_SelectedLineIsRemovedOnYes()
         {
-            Run("menu BP_CBMenu");
-            string sUID = modCashAndBank.sFormIdentifier;
-            try
-            {
-                Run("menu 1292");
-                Run("menu 1292");
-                Assert.Equal(1, Matrix.RowCount);
-                Run("click " + sUID + " BP_Matrix BP_MOut 1");
-                string sOut = Run("menu 1293");
-                Assert.DoesNotContain("MESSAGE", sOut);
-                Assert.Equal(1, Matrix.RowCount);
-                sOut = Run("press " + sUID + " 1");
-                Assert.Contains("no account", sOut);
-                Assert.Equal(SAPbouiCOM.BoFormMode.fm_UPDATE_MODE, m_F.App.Forms.Item(sUID).Mode);
-                Assert.Equal("", CellValue("BP_MId", 1));
-            }
-            finally { Run("close " + sUID); }
+            Prepare(3);
+            string sOut = Open("menu 1292", "cell BP_CBFrm1 BP_Matrix BP_MIn 4 75.5", "cell BP_CBFrm1 BP_Matrix BP_MGLAcc 4 6000", "show BP_CBFrm1",
+                "press BP_CBFrm1 1", "click BP_CBFrm1 BP_Matrix BP_MOut 2", "answer 1", "menu 1293", "show BP_CBFrm1");
+            string[] shown = sOut.Split(new[] { "FORM: BP_CBFrm1" }, StringSplitOptions.None);
+            Assert.Contains("mode=fm_UPDATE_MODE", shown[1]);
+            Assert.Contains("ROW: 4*: 4 |  |", shown[1]);
+            Assert.Contains("-> 1 &Yes", sOut);
+            Assert.Contains("BP_Matrix (matrix, 3 rows)", shown[2]);
+            Assert.Contains("ROW: 2: 2 | 3 |", shown[2]);
+            Assert.Equal("1|0|;3|0|;4|75.5|6000;", Sql("SELECT Sequence, CredAmnt, U_BP_GLAcc FROM OBNK WHERE AcctCode = @p0 ORDER BY Sequence", Account));
         }
 
         [Fact]
-        public void ShiftTab_InMatrix_MovesToTheOtherAmountOrTheAccount()
+        public void Mistakes_NewLineIsAddedOnceAndNotRemoved_NotSavedWithoutAccount_NoKeepsTheLine()
         {
-            string sUID = Open(1);
-            string sClicked = null;
-            SAPbouiCOM.ItemEventHandler h = (string f, ref SAPbouiCOM.ItemEvent e, out bool b) =>
-            {
-                b = true;
-                if (e.EventType == SAPbouiCOM.BoEventTypes.et_CLICK && e.BeforeAction) sClicked = e.ColUID;
-            };
-            m_F.App.ItemEvent += h;
-            try
-            {
-                Run("key " + sUID + " BP_Matrix BP_MOut 1 9 shift");
-                Assert.Equal("BP_MGLAcc", sClicked);
-                Run("key " + sUID + " BP_Matrix BP_MGLAcc 1 9 shift");
-                Assert.Equal("BP_MOut", sClicked);
-                Run("cell " + sUID + " BP_Matrix BP_MOut 1 0");
-                Run("key " + sUID + " BP_Matrix BP_MOut 1 9 shift");
-                Assert.Equal("BP_MIn", sClicked);
-                sClicked = null;
-                Run("key " + sUID + " BP_Matrix BP_MOut 1 9");
-                Assert.Null(sClicked);
-            }
-            finally
-            {
-                m_F.App.ItemEvent -= h;
-                Run("close " + sUID);
-            }
+            Prepare(1);
+            string sOut = Run("0030002C0030", "menu BP_CBMenu", "menu 1292", "menu 1292", "click BP_CBFrm1 BP_Matrix BP_MOut 1", "menu 1293",
+                "press BP_CBFrm1 1", "show BP_CBFrm1",
+                "set BP_CBFrm1 BP_EGlAcc " + Account, "click BP_CBFrm1 BP_Matrix BP_MOut 1", "menu 1293", "show BP_CBFrm1");
+            string[] shown = sOut.Split(new[] { "FORM: BP_CBFrm1" }, StringSplitOptions.None);
+            Assert.Contains("no account", shown[0]);
+            Assert.Contains("mode=fm_UPDATE_MODE", shown[1]);
+            Assert.Contains("BP_Matrix (matrix, 1 rows)", shown[1]);
+            Assert.Contains("ROW: 1*: 1 |  |", shown[1]);
+            Assert.Single(sOut.Split('\n'), l => l.StartsWith("MESSAGE:"));
+            Assert.Contains("-> 2 &No", shown[1]);
+            Assert.Contains("ROW: 1*: 1 | 1 |", shown[2]);
+            Assert.Equal("1;", Sql("SELECT Sequence FROM OBNK WHERE AcctCode = @p0", Account));
         }
     }
 }

@@ -7,23 +7,40 @@ namespace IXRENOR.EVBETIX.DragDrop
     /// <summary>
     /// Reports a drag and drop of the mouse inside the client: the position where the button went
     /// down and where it came up. No Windows mouse hook exists on this machine, so SetHookProc
-    /// installs nothing; a drop reported through OnMouseDragDrop reaches the subscribers of
-    /// OnDragDop as the hook's callback would.
+    /// listens to the client stand-in's mouse (its command "drag"); a drag at least the minimal
+    /// distance long reaches the subscribers of OnDragDop as the hook's callback would.
     /// </summary>
     public static class EvbetixMouseDragDropHook
     {
         public static event EventHandler<MouseDragDropEventArgs> OnDragDop;
 
         private static bool bHooked;
+        private static int iDistance;
 
         public static void SetHookProc(int iMinDistance)
         {
+            iDistance = iMinDistance;
+            if (!bHooked)
+                Mouse.Dragged += OnMouseDragged;
             bHooked = true;
         }
 
         public static void Unhook()
         {
+            Mouse.Dragged -= OnMouseDragged;
             bHooked = false;
+        }
+
+        private static void OnMouseDragged(int iDownX, int iDownY, IntPtr oDownWindow, int iUpX, int iUpY, IntPtr oUpWindow)
+        {
+            // A shorter move is a click, not a drag.
+            if (Math.Abs(iUpX - iDownX) < iDistance && Math.Abs(iUpY - iDownY) < iDistance)
+                return;
+            OnMouseDragDrop(new MouseDragDropEventArgs
+            {
+                DownPosition = new MousePosition { X = iDownX, Y = iDownY, WindowHandle = oDownWindow },
+                UpPosition = new MousePosition { X = iUpX, Y = iUpY, WindowHandle = oUpWindow }
+            });
         }
 
         /// <summary>
