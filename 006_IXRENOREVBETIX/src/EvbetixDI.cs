@@ -1653,6 +1653,13 @@ namespace IXRENOR.EVBETIX
             {
                 EVBETIXExecuteRollbackTransaktion();
             }
+            // Without a database connection of its own the framework runs its commands through the
+            // data API (EVBETIXExecuteCommand), and so it runs their transaction there too.
+            if (!(evbetixMain.IsDbConnectionConfirmed && !evbetixMain.DbUseRecordSet))
+            {
+                m_evbetixCompany.StartTransaction();
+                return true;
+            }
 
             if (!bHana)
             {
@@ -1702,6 +1709,11 @@ namespace IXRENOR.EVBETIX
         public bool EVBETIXExecuteCommitTransaktion(string sConnectionString)
         {
             bool bResult = true;
+            if (m_evbetixCompany.InTransaction)
+            {
+                m_evbetixCompany.EndTransaction(SAPbobsCOM.BoWfTransOpt.wf_Commit);
+                return true;
+            }
             if (!bHana)
             {
                 try
@@ -1754,6 +1766,11 @@ namespace IXRENOR.EVBETIX
         public bool EVBETIXExecuteRollbackTransaktion(string sConnectionString)
         {
             bool bResult = true;
+            if (m_evbetixCompany.InTransaction)
+            {
+                m_evbetixCompany.EndTransaction(SAPbobsCOM.BoWfTransOpt.wf_RollBack);
+                return true;
+            }
             if (!bHana)
             {
                 try

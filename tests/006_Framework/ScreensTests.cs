@@ -201,9 +201,9 @@ namespace IXRENOR.EVBETIX.Tests
             }
         }
 
-        /// <summary>Export of a language's texts to a .keys file; its import into another language is refused.</summary>
+        /// <summary>Export of a language's texts to a .keys file; its import into another language is refused, into its own it replaces the texts.</summary>
         [Fact]
-        public void PluginSettings_KeysExport()
+        public void PluginSettings_KeysExportAndImport()
         {
             string sFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b1f_" + Guid.NewGuid().ToString("N") + ".keys");
             WithTranslations(() =>
@@ -223,6 +223,16 @@ namespace IXRENOR.EVBETIX.Tests
                 sOut = m_Framework.Run("press PlugSett imp");
                 oDialog.Join();
                 Assert.Contains("Datei beinhaltet nicht die gewählte Sprache!", sOut);
+
+                // Imported into its own language, the file replaces that language's texts.
+                oKeys.Tables["ln_English"].Select("Original = 'Kunde'")[0]["Translated"] = "Client";
+                oKeys.WriteXml(sFile);
+                m_Framework.Run("select PlugSett lang ln_English");
+                oDialog = AnswerFileDialog(sFile);
+                sOut = m_Framework.Run("press PlugSett imp");
+                oDialog.Join();
+                Assert.Contains("Importiert.", sOut);
+                Assert.Equal(1, Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM [@B1FTRANS] WHERE U_LANGUAGE = 'ln_English' AND U_VALUE = 'Client'")));
             });
             System.IO.File.Delete(sFile);
             Assert.Equal("", Errors());
