@@ -103,10 +103,14 @@ namespace IXRENOR.EVBETIX.DatevExtension
         /// Count-only mode. This asks the export component for the expected counts. If bSetToForm
         /// is true, ExportCountersEvent writes each count into the form fields as it arrives. The
         /// "next" button stays disabled until SetFinishButton is called once all three counts are
-        /// in.
+        /// in. Counts and exports share the engine (its configuration is static), so they run one
+        /// at a time; a count that comes while an export runs is left out, as it would replace the
+        /// export's engine and subscribe its events a second time (every result saved twice).
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void CallCountFunction(Form oForm, DatevRun currentDatevRun, bool bSetToForm)
         {
+            if (this.bExportStarted) return;
             this.bExportStarted = false;
             this.bSetCountersToForm = bSetToForm;
             this.oForm = oForm;
@@ -138,6 +142,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
         /// their sum. All per-run state is reset here, because the callbacks keep adding to these
         /// lists and counters.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void CallExportFunction(Form oForm, DatevRun currentDatevRun)
         {
             this.evbetixRef.EVBETIX_Application.StatusBar.SetText(this.evbetixEntry.GetTranslationMessage("Exportlauf wurde gestartet ..."), SAPbouiCOM.BoMessageTime.bmt_Long, SAPbouiCOM.BoStatusBarMessageType.smt_Warning);

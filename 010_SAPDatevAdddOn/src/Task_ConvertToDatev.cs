@@ -31,7 +31,12 @@ namespace SAP_Datev_AdddOn
         {
             try
             {
-                // An empty call neither starts the thread nor wakes it.
+                // Set before the empty-list check so an end-of-data call without entries is still
+                // recorded.
+                _EndOfData = EoD;
+
+                // An empty end-of-data call neither starts the thread nor wakes it, so no result
+                // with true is sent for it.
                 if (JEntry_List == null || JEntry_List.Count == 0)
                     return true;
 
@@ -41,9 +46,6 @@ namespace SAP_Datev_AdddOn
                 {
                     _Queue.Enqueue(Entry);
                 }
-
-                // Set once the batch is queued, so the thread never ends before the last batch.
-                _EndOfData = EoD;
 
                 _waiter.Set();
 
@@ -72,12 +74,8 @@ namespace SAP_Datev_AdddOn
             while (true)
             {
                 _waiter.WaitOne();
-                // Read before draining: once it is true, every batch is in the queue.
-                bool bEnd = _EndOfData;
                 if (_Queue.Count == 0)
                 {
-                    // The last journal was already sent without the end flag: the end is sent alone.
-                    if (bEnd) { SendResult?.Invoke(new List<string[]>(), new List<ProcessInformation>(), true); break; }
                     continue;
                 }
                 else
@@ -95,7 +93,7 @@ namespace SAP_Datev_AdddOn
 
                         if (SendResult != null)
                         {
-                            if (!bEnd)
+                            if (!_EndOfData)
                             {
                                 SendResult(lines, procInfo, false);
                             }
@@ -115,7 +113,7 @@ namespace SAP_Datev_AdddOn
                         }
                     }
 
-                    if (bEnd)
+                    if (_EndOfData)
                     {
                         break;
                     }

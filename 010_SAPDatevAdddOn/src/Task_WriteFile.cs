@@ -123,8 +123,7 @@ namespace SAP_Datev_AdddOn
 
         private void WriterMethod()
         {
-            // Runs on until the last batch, queued before the flag was cleared, is written.
-            while (_RunForrestRun || !_Queue.IsEmpty)
+            while (_RunForrestRun)
             {
                 _waiter.WaitOne();
                 if (_Queue.Count == 0)

@@ -110,8 +110,8 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             Run("press SAPDATEV next");
             WaitFor(() => ((SAPbouiCOM.Button)Next.Specific).Caption == "&Beenden", "the export runs");
 
-            Assert.Equal("901", Convert.ToString(m_Framework.Scalar("SELECT group_concat(DISTINCT U_JOURNALENTRY) FROM \"@SAPDATEVLINES\" WHERE DocEntry = " + sEntry)));
-            Assert.Equal("WN", m_Framework.Scalar("SELECT U_TYPE || U_CONFIRM FROM \"@SAPDATEVERROR\" WHERE U_JOURNALENTRY = 902 AND DocEntry = " + sEntry));
+            Assert.Equal("901", Convert.ToString(m_Framework.Scalar("SELECT group_concat(U_JOURNALENTRY) FROM \"@SAPDATEVLINES\" WHERE DocEntry = " + sEntry)));
+            Assert.Equal("WN", Convert.ToString(m_Framework.Scalar("SELECT group_concat(U_TYPE || U_CONFIRM) FROM \"@SAPDATEVERROR\" WHERE U_JOURNALENTRY = 902 AND DocEntry = " + sEntry)));
             string sFile = Convert.ToString(m_Framework.Scalar("SELECT U_PATH FROM \"@SAPDATEVATTACH\" WHERE U_TYPE = 'JournalEntriesFile' AND DocEntry = " + sEntry));
             string[] lines = File.ReadAllLines(sFile, System.Text.Encoding.GetEncoding(1252));
             Assert.Contains(";1001;7;20240101;4;20240101;20240131;Januar;", lines[0]);
