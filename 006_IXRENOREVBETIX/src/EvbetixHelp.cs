@@ -26,24 +26,11 @@ namespace IXRENOR.EVBETIX
 
         #region Encryption
         /// <summary>
-        /// Same scheme as the launcher's evbetixHelpUtil.Decrypt, which reads the values back.
+        /// The launcher's scheme (evbetixHelpUtil), which reads the values back.
         /// </summary>
         public string Encrypt(string clearText)
         {
-            byte[] clearBytes = Encoding.Unicode.GetBytes(clearText);
-            PasswordDeriveBytes pdb = new PasswordDeriveBytes("<DECRYPTION_PASSWORD>",
-                new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
-
-            MemoryStream ms = new MemoryStream();
-            Rijndael alg = Rijndael.Create();
-            alg.Key = pdb.GetBytes(32);
-            alg.IV = pdb.GetBytes(16);
-
-            CryptoStream cs = new CryptoStream(ms, alg.CreateEncryptor(), CryptoStreamMode.Write);
-            cs.Write(clearBytes, 0, clearBytes.Length);
-            cs.Close();
-
-            return Convert.ToBase64String(ms.ToArray());
+            return evbetixHelpUtil.Encrypt(clearText);
         }
 
         public string Decrypt(string cipherText)
