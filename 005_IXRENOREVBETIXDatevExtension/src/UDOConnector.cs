@@ -459,7 +459,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                         DateTime? dCreated = null;
                         if(!string.IsNullOrEmpty(sCreated))
                         {
-                            dCreated = Convert.ToDateTime(oRow["U_CREATED"]);
+                            dCreated = evbetixRef.evbetixHelp.GetDateFromEVBETIXDataSource(sCreated);
                         }
                         string sCreatedBy = oRow["U_CREATEDBY"].ToString();
                         string sFilename = oRow["U_FILENAME"].ToString();

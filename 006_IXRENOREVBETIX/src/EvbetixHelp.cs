@@ -291,9 +291,16 @@ namespace IXRENOR.EVBETIX
             return Date.ToString(DataSourceDateFormat, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// A data source's yyyyMMdd value, or a date column read as text (a DataTable cell's ToString(), in the
+        /// current culture).
+        /// </summary>
         public DateTime GetDateFromEVBETIXDataSource(string Date)
         {
-            return DateTime.ParseExact(Date.Trim(), DataSourceDateFormat, CultureInfo.InvariantCulture);
+            DateTime dtDate;
+            if (DateTime.TryParseExact(Date.Trim(), DataSourceDateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out dtDate))
+                return dtDate;
+            return DateTime.Parse(Date, CultureInfo.CurrentCulture);
         }
 
         public string GetEVBETIXDataSourceDouble(double dValue)

@@ -187,6 +187,7 @@ namespace SAPbouiCOM
             {
                 case "1281": if (active != null) active.Mode = BoFormMode.fm_FIND_MODE; break;
                 case "1282": if (active != null) active.Mode = BoFormMode.fm_ADD_MODE; break;
+                case "1283": if (active != null) active.RemoveRecord(); break;
                 case "1286": if (active != null && !active.IsSystem) active.Close(); break;
                 case "5890": if (active != null) Host.Print("FORM", "settings of " + active.UniqueID + " for table " + active.Settings.MatrixUID); break;
             }

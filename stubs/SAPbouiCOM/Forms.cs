@@ -280,6 +280,30 @@ namespace SAPbouiCOM
         }
 
         internal bool RaiseForm(BoEventTypes type) { return Raise(NewEvent(type)); }
+
+        /// <summary>Menu 1283 on a form bound to a user-defined object: the record shown (its first DB data source's
+        /// current row) is removed with its child rows through the object's service, between the data-delete events.</summary>
+        internal void RemoveRecord()
+        {
+            SAPbobsCOM.GeneralService service;
+            try { service = Db.Company.GetCompanyService().GetGeneralService(BusinessObject.Type); }
+            catch (System.Runtime.InteropServices.COMException) { return; }
+            DBDataSource source = DataSources.DBDataSources.Count > 0 ? DataSources.DBDataSources.Item(0) : null;
+            if (source == null || source.Size == 0)
+                return;
+            SAPbobsCOM.GeneralDataParams keys = service.GetDataInterface(SAPbobsCOM.GeneralServiceDataInterfaces.gsGeneralDataParams);
+            string objectKey = "";
+            foreach (string column in new[] { "DocEntry", "Code" }.Where(source.Columns.Contains))
+            {
+                keys.SetProperty(column, source.GetValue(column, source.Offset));
+                objectKey += "<" + column + ">" + source.GetValue(column, source.Offset) + "</" + column + ">";
+            }
+            var info = new BusinessObjectInfo { FormUID = UniqueID, FormTypeEx = TypeEx, EventType = BoEventTypes.et_FORM_DATA_DELETE, Type = BusinessObject.Type, ObjectKey = objectKey, BeforeAction = true };
+            if (!m_App.RaiseFormData(info))
+                return;
+            service.Delete(keys);
+            m_App.RaiseFormData(new BusinessObjectInfo { FormUID = UniqueID, FormTypeEx = TypeEx, EventType = info.EventType, Type = info.Type, ObjectKey = objectKey, ActionSuccess = true });
+        }
     }
 
     public class Items

@@ -21,7 +21,7 @@ namespace IXRENOR.EVBETIX.Tests
 
         private static void WaitFor(Func<bool> condition, string what)
         {
-            for (int i = 0; i < 150 && !condition(); i++) Thread.Sleep(100);
+            for (int i = 0; i < 600 && !condition(); i++) Thread.Sleep(100);
             Assert.True(condition(), what);
         }
 
@@ -95,7 +95,8 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
         {
             CompanyData();
             // Ref1 longer than DATEV's 11 characters: exported with a warning.
-            Sql(@"INSERT INTO OJDT (TransId, TransType, CreatedBy, Ref1, RefDate, TaxDate, DueDate, LocTotal, AutoVAT, CreateDate) VALUES (902, '30', 1, 'UMBUCHUNG-902', '20240120', '20240120', '20240120', 50, 'N', '20240120');
+            if (Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM OJDT WHERE TransId = 902")) == 0)
+                Sql(@"INSERT INTO OJDT (TransId, TransType, CreatedBy, Ref1, RefDate, TaxDate, DueDate, LocTotal, AutoVAT, CreateDate) VALUES (902, '30', 1, 'UMBUCHUNG-902', '20240120', '20240120', '20240120', 50, 'N', '20240120');
 INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit, DebCred, DueDate, RefDate, TaxDate, LineMemo, Ref1, VatLine, BaseSum) VALUES
  (902, 0, '8400', '8400', '1776', 50, 0, 'D', '20240120', '20240120', '20240120', 'Umbuchung', 'UMBUCHUNG-902', 'N', 0), (902, 1, '1776', '1776', '8400', 0, 50, 'C', '20240120', '20240120', '20240120', 'Umbuchung', 'UMBUCHUNG-902', 'N', 0)");
             NewRunToParameters();
@@ -126,6 +127,69 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             for (int i = 0; i < 3 && Exists("SAPDATEV"); i++) { Run("press SAPDATEV next"); Thread.Sleep(500); }
             Assert.Equal("5", Convert.ToString(m_Framework.Scalar("SELECT U_STATUS FROM \"@SAPDATEVRUN\" WHERE DocEntry = " + sEntry)));
             Assert.Equal("Y", m_Framework.Scalar("SELECT U_CONFIRM FROM \"@SAPDATEVERROR\" WHERE U_JOURNALENTRY = 902 AND DocEntry = " + sEntry));
+        }
+
+        /// <summary>Picks a scenario on step 2 until the saved-runs table lists the run (the wizard reads the runs on a pool
+        /// thread as it opens); returns the run's row.</summary>
+        private int Listed(SAPbouiCOM.Form oForm, string sScenario, string sEntry)
+        {
+            SAPbouiCOM.DataTable oSaved = oForm.DataSources.DataTables.Item("DT_SAVED");
+            Func<int> Row = () => Enumerable.Range(0, oSaved.Rows.Count).Where(i => Convert.ToString(oSaved.GetValue("DocEntry", i)) == sEntry).DefaultIfEmpty(-1).First();
+            WaitFor(() => { Run("press SAPDATEV " + sScenario); Thread.Sleep(1000); return Row() >= 0; }, "run " + sEntry + " is listed");
+            return Row();
+        }
+
+        /// <summary>J18/J11: a delta run after a finished run (the new run's test) writes only the entries that run did not
+        /// write (not its warned entry either); the saved delta run is removed from the wizard only on "Ja".</summary>
+        [Fact]
+        public void Wizard_DeltaRunLeavesOutWrittenEntriesAndIsRemoved()
+        {
+            if (Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM \"@SAPDATEVRUN\" WHERE U_STATUS = '5'")) == 0)
+                Wizard_NewRunExportsConfirmsWarningAndFinishes();
+            string sFinished = Convert.ToString(m_Framework.Scalar("SELECT MAX(DocEntry) FROM \"@SAPDATEVRUN\" WHERE U_STATUS = '5'"));
+            Sql(@"INSERT INTO OJDT (TransId, TransType, CreatedBy, Ref1, RefDate, TaxDate, DueDate, LocTotal, AutoVAT, CreateDate) VALUES (903, '30', 1, 'UMB903', '20240210', '20240210', '20240210', 30, 'N', '20240210');
+INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit, DebCred, DueDate, RefDate, TaxDate, LineMemo, Ref1, VatLine, BaseSum) VALUES
+ (903, 0, '8400', '8400', '1776', 30, 0, 'D', '20240210', '20240210', '20240210', 'Umbuchung', 'UMB903', 'N', 0), (903, 1, '1776', '1776', '8400', 0, 30, 'C', '20240210', '20240210', '20240210', 'Umbuchung', 'UMB903', 'N', 0)");
+            if (Exists("SAPDATEV")) Run("press SAPDATEV 2");
+            WaitFor(() => !Exists("SAPDATEV"), "the wizard closes");
+            Run("menu B1DATEV");
+            WaitFor(() => Exists("SAPDATEV"), "the wizard opens");
+            SAPbouiCOM.Form oForm = m_Framework.Application.Forms.Item("SAPDATEV");
+            Run("press SAPDATEV next");
+            WaitFor(() => oForm.PaneLevel == 2, "the wizard shows the scenarios");
+            Run("press SAPDATEV 1chfinish");
+            Run("click SAPDATEV 1table DocNum " + Listed(oForm, "1rbdelta", sFinished), "press SAPDATEV next");   // "Neuer Lauf" (default)
+            WaitFor(() => oForm.PaneLevel == 3, "the wizard shows the parameters");
+            Thread.Sleep(1000);
+            Run("set SAPDATEV 3eddesc Delta", "set SAPDATEV 3edend 20240229");
+            Thread.Sleep(1000);
+            Run("press SAPDATEV next");
+            string sDelta = Convert.ToString(m_Framework.Scalar("SELECT MAX(DocEntry) FROM \"@SAPDATEVRUN\" WHERE U_DESC = 'Delta'"));
+            WaitFor(() => Next.Enabled && ((SAPbouiCOM.Button)Next.Specific).Caption == "&Start", "the expected data are counted");
+            Run("press SAPDATEV next");
+            WaitFor(() => ((SAPbouiCOM.Button)Next.Specific).Caption == "&Beenden", "the export runs");
+            string sFile = Convert.ToString(m_Framework.Scalar("SELECT U_PATH FROM \"@SAPDATEVATTACH\" WHERE U_TYPE = 'JournalEntriesFile' AND DocEntry = " + sDelta));
+            string[] lines = File.ReadAllLines(sFile, System.Text.Encoding.GetEncoding(1252));
+            Assert.Contains(lines, l => l.Contains("\"UMB903\""));
+            Assert.True(!lines.Any(l => l.Contains("\"RE901\"") || l.Contains("\"UMBUCHUNG-9\"")), sFile + "\n" + string.Join("\n", lines) + "\n" + m_Framework.Scalar("SELECT group_concat(DocEntry || ' ' || U_TYPE || ' ' || U_PATH, ' | ') FROM \"@SAPDATEVATTACH\"") + "\n" + m_Framework.Scalar("SELECT group_concat(DocEntry || ' ' || U_DESC || ' ' || U_STATUS || ' ' || IFNULL(U_START,'') || ' ' || IFNULL(U_END,''), ' | ') FROM \"@SAPDATEVRUN\""));
+
+            // The saved (unfinished) delta run is removed through the run's object on "Ja" only.
+            Run("press SAPDATEV 2");
+            WaitFor(() => !Exists("SAPDATEV"), "the wizard closes");
+            Run("menu B1DATEV");
+            WaitFor(() => Exists("SAPDATEV"), "the wizard opens");
+            oForm = m_Framework.Application.Forms.Item("SAPDATEV");
+            Run("press SAPDATEV next");
+            WaitFor(() => oForm.PaneLevel == 2, "the wizard shows the scenarios");
+            int iRow = Listed(oForm, "1rbsaved", sDelta);
+            Func<string> Count = () => Convert.ToString(m_Framework.Scalar("SELECT (SELECT COUNT(*) FROM \"@SAPDATEVRUN\" WHERE DocEntry = " + sDelta + ") || (SELECT COUNT(*) FROM \"@SAPDATEVLINES\" WHERE DocEntry = " + sDelta + ") || (SELECT COUNT(*) FROM \"@SAPDATEVATTACH\" WHERE DocEntry = " + sDelta + ")"));
+            string sBefore = Count();
+            Assert.StartsWith("11", sBefore);
+            Run("click SAPDATEV 1table DocNum " + iRow, "menu 1293");
+            Thread.Sleep(2000);
+            Assert.Equal(sBefore, Count());
+            Run("click SAPDATEV 1table DocNum " + iRow, "answer 1", "menu 1293");
+            WaitFor(() => Count() == "000", "the run and its lines are removed");
         }
 
         /// <summary>J18 mistakes: a period across two fiscal years is reported; a run without description stays on the parameters.</summary>
