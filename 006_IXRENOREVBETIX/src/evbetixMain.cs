@@ -1110,6 +1110,8 @@ namespace IXRENOR.EVBETIX
             // its own.
             if (EventType == BoAppEventTypes.aet_ShutDown || EventType == BoAppEventTypes.aet_ServerTerminition)
             {
+                // An open object manager (its own thread) is closed there before anything else.
+                Main.CloseOpenWindows();
                 if (m_evbetixCompany.Connected)
                     m_evbetixCompany.Disconnect();
 
@@ -1150,6 +1152,7 @@ namespace IXRENOR.EVBETIX
             }
             else if (EventType == BoAppEventTypes.aet_CompanyChanged)
             {
+                Main.CloseOpenWindows();
                 RestartFramework();
             }
             else if (EventType == BoAppEventTypes.aet_LanguageChanged)

@@ -149,10 +149,25 @@ namespace IXRENOR.EVBETIX.Tests
             });
         }
 
-        /// <summary>The settings dialog's object manager button opens the object manager window with the company's user tables.</summary>
-        [Fact]
-        public void ObjectManager_OpensFromSettings()
+        /// <summary>Rows of a company's query, one line a row.</summary>
+        private static string Rows(SAPbobsCOM.Company oCompany, string sSql)
         {
+            var oRS = (SAPbobsCOM.Recordset)oCompany.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
+            oRS.DoQuery(sSql);
+            var sRows = new System.Collections.Generic.List<string>();
+            for (oRS.MoveFirst(); !oRS.EoF; oRS.MoveNext())
+                sRows.Add(string.Join("|", Enumerable.Range(0, oRS.Fields.Count).Select(i => oRS.Fields.Item(i).Value)));
+            return string.Join("\n", sRows);
+        }
+
+        /// <summary>The object manager (the settings dialog's button) lists the company's objects; the checked ones saved as a
+        /// definition file and applied to a new company create the same tables, fields and object there, and nothing else.</summary>
+        [Fact]
+        public void ObjectManager_SavedDefinitionAppliesToAnotherCompany()
+        {
+            string sFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b1f_" + Guid.NewGuid().ToString("N") + ".xml");
+            string sOtherFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "b1f_" + Guid.NewGuid().ToString("N") + ".db");
+            string[] sPicked = { "TSTPART - Test partners", "TSTHEAD - Test head", "TSTLINE - Test lines", "OCRD [SYSTEM]", "TSTDOC - Test document" };
             m_Framework.Run("close E999_5", "menu E999_5", "press E999_5 objmang");
             Main oMain = null;
             for (int i = 0; i < 100 && oMain == null; i++)
@@ -161,12 +176,47 @@ namespace IXRENOR.EVBETIX.Tests
                 oMain = System.Windows.Forms.Application.OpenForms.OfType<Main>().FirstOrDefault(f => f.Visible);
             }
             Assert.NotNull(oMain);
-            // The window is modal on its own thread; it is read and closed there.
-            var oTables = (System.Windows.Forms.ListBox)oMain.Invoke(new Func<object>(() => oMain.Controls.OfType<System.Windows.Forms.ListBox>().First()));
-            string[] sTables = (string[])oMain.Invoke(new Func<object>(() => oTables.Items.Cast<object>().Select(o => o.ToString()).ToArray()));
+            // The window is modal on its own thread; it is driven and closed there.
+            var oList = (System.Windows.Forms.CheckedListBox)oMain.Invoke(new Func<object>(() => oMain.Controls.OfType<System.Windows.Forms.CheckedListBox>().First()));
+            string[] sListed = (string[])oMain.Invoke(new Func<object>(() => oList.Items.Cast<object>().Select(o => o.ToString()).ToArray()));
+            oMain.Invoke(new Action(() => { foreach (string sItem in sPicked) oList.SetItemChecked(Array.IndexOf(sListed, sItem), true); }));
+            var oDialog = AnswerFileDialog(sFile);
+            oMain.Invoke(new Action(() => oMain.Controls.OfType<System.Windows.Forms.Button>().First(b => b.Text == "Speichern").PerformClick()));
+            oDialog.Join();
             oMain.Invoke(new Action(oMain.Close));
-            Assert.Contains("@B1FCONFIG", sTables);
-            Assert.Contains("@B1FTRANS", sTables);
+            Assert.Contains("B1FCONFIG - Configuration B1Framework", sListed);
+
+            string sPrevious = Environment.GetEnvironmentVariable("B1_COMPANY_DB");
+            Environment.SetEnvironmentVariable("B1_COMPANY_DB", sOtherFile);
+            var oOther = new SAPbobsCOM.Company();
+            try { Assert.Equal(0, oOther.Connect()); }
+            finally { Environment.SetEnvironmentVariable("B1_COMPANY_DB", sPrevious); }
+            try
+            {
+                SAPbouiCOM.Application oApp = m_Framework.Application;
+                Assert.True(new ObjectManager().UpdateDatadefinition("OBJ", System.IO.File.ReadAllText(sFile), ref oApp, ref oOther));
+                Assert.Equal("", ObjectManager.ObjectmanagerException);
+                Assert.Equal("3", Rows(oOther, "SELECT COUNT(*) FROM OUTB"));
+                // Sizes of text fields only: a number field's size 0, as an update of the definition stores it, is created with the type's default.
+                foreach (string sSql in new[] {
+                    "SELECT TableName, Descr, ObjectType FROM OUTB WHERE TableName LIKE 'TST%' ORDER BY TableName",
+                    "SELECT TableID, AliasID, Descr, TypeID, EditType, CASE TypeID WHEN 'A' THEN SizeID END, Dflt, RTable FROM CUFD WHERE TableID LIKE '@TST%' OR TableID = 'OCRD' ORDER BY TableID, AliasID",
+                    "SELECT T0.AliasID, T1.FldValue, T1.Descr FROM CUFD T0 JOIN UFD1 T1 ON T1.TableID = T0.TableID AND T1.FieldID = T0.FieldID WHERE T0.TableID = 'OCRD' ORDER BY T0.AliasID, T1.IndexID",
+                    "SELECT Code, Name, TableName, TYPE, CanFind FROM OUDO WHERE Code = 'TSTDOC'",
+                    "SELECT TableName FROM UDO1 WHERE Code = 'TSTDOC'",
+                    "SELECT ColAlias, ColumnDesc FROM UDO2 WHERE Code = 'TSTDOC' ORDER BY ColumnNum" })
+                {
+                    string sSource = Rows(m_Framework.Main.EVBETIX_Company, sSql);
+                    Assert.NotEqual("", sSource);
+                    Assert.Equal(sSource, Rows(oOther, sSql));
+                }
+            }
+            finally
+            {
+                oOther.Disconnect();
+                System.IO.File.Delete(sOtherFile);
+                System.IO.File.Delete(sFile);
+            }
         }
 
         /// <summary>Answers the next file dialog (the system's WinForms dialog on its own thread) with a file name.</summary>
