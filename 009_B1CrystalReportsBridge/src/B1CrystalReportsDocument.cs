@@ -47,7 +47,8 @@ namespace B1CrystalReportsBridge
         }
 
         /// <summary>
-        /// True when the report (and, if asked, its subreports) reads from more than one server and database.
+        /// True when the database connections of the report (and, if asked, its subreports) are on more than one
+        /// server and database; connections that take no login (XML, unknown) do not count.
         /// </summary>
         public bool IsMultiConnection(bool withSubreports)
         {
@@ -57,6 +58,7 @@ namespace B1CrystalReportsBridge
                 docs = docs.Concat(rptDoc.Subreports);
             }
             int count = docs.SelectMany(d => d.DataSourceConnections)
+                            .Where(c => Utilities.IsSupportedDBDataBase(B1CrystalReportsSource.GetTypeFromAttribute(c.Attributes)))
                             .Select(c => c.ServerName + "\n" + c.DatabaseName)
                             .Distinct().Count();
             Logger.LogInfo("B1CrystalReportsDocument::IsMultiConnection(), connections={0}", count);
@@ -64,14 +66,14 @@ namespace B1CrystalReportsBridge
         }
 
         /// <summary>
-        /// Points the connections and tables of the report (and, if asked, its subreports) at the login
-        /// given by SetLoginInfo.
+        /// Points the connections and tables of the report and, unless mainReportOnly, its subreports at the
+        /// login given by SetLoginInfo.
         /// </summary>
-        public void ApplyDataSource(bool runTime, bool withSubreports)
+        public void ApplyDataSource(bool runTime, bool mainReportOnly)
         {
             RptLoadTime loadTime = runTime ? RptLoadTime.RunTime : RptLoadTime.DesignTime;
             ApplyDataSource(rptDoc, loadTime);
-            if (withSubreports)
+            if (!mainReportOnly)
             {
                 foreach (ReportDocument subreport in rptDoc.Subreports)
                 {

@@ -1,5 +1,6 @@
 // Stand-in for Crystal Reports' CrystalDecisions.CrystalReports.Engine: a report is an XML file of its own format
 // (<report title subject orientation paperSize savedData> with <connection>, <table>, <page> and <subreport> elements).
+// A connection's password is not saved: it stays in memory for the run, as set by SetConnection.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -91,7 +92,6 @@ namespace CrystalDecisions.CrystalReports.Engine
                     ServerName = (string)c.Attribute("server") ?? String.Empty,
                     DatabaseName = (string)c.Attribute("database") ?? String.Empty,
                     UserID = (string)c.Attribute("user") ?? String.Empty,
-                    Password = (string)c.Attribute("password") ?? String.Empty,
                     IntegratedSecurity = (bool?)c.Attribute("integrated") ?? false,
                     Attributes = ReadAttributes(c)
                 };
@@ -161,7 +161,6 @@ namespace CrystalDecisions.CrystalReports.Engine
             e.Add(new XAttribute("server", c.ServerName ?? String.Empty),
                   new XAttribute("database", c.DatabaseName ?? String.Empty),
                   new XAttribute("user", c.UserID ?? String.Empty),
-                  new XAttribute("password", c.Password ?? String.Empty),
                   new XAttribute("integrated", c.IntegratedSecurity));
             WriteAttributes(e, c.Attributes);
             return e;
@@ -290,9 +289,9 @@ namespace CrystalDecisions.CrystalReports.Engine
         /// <summary>The table moves to a copy of the given connection, or joins a connection of the report that equals it.</summary>
         public void ApplyLogOnInfo(TableLogOnInfo logonInfo)
         {
-            string key = ReportDocument.WriteConnection(logonInfo.ConnectionInfo, null).ToString();
+            Func<ConnectionInfo, string> key = c => ReportDocument.WriteConnection(c, null) + "\n" + c.Password;
             connection = report.tables.Select(t => t.connection)
-                .FirstOrDefault(c => ReportDocument.WriteConnection(c, null).ToString() == key)
+                .FirstOrDefault(c => key(c) == key(logonInfo.ConnectionInfo))
                 ?? ((TableLogOnInfo)logonInfo.Clone()).ConnectionInfo;
         }
     }

@@ -16,9 +16,12 @@ namespace Tests
     public class ReportBridgeTests : IDisposable
     {
         const string Mssql = "SQL Server Native Client 11.0";
-        const string B1Conn = @"<connection id='c0' server='old' database='OLDDB' user='u0' password='p0'>
+        const string B1Conn = @"<connection id='c0' server='old' database='OLDDB' user='u0'>
             <attribute name='QE_DatabaseType' value='SAP Business One' /></connection>";
-        const string HanaConn = @"<connection id='c0' server='old' database='OLDDB' user='u0' password='p0'>
+        const string OdbcAndXmlConns = @"<connection id='c1' server='old' database='OLDDB' user='u0'>
+            <attribute name='QE_DatabaseType' value='ODBC (RDO)' /></connection>
+          <connection id='c2'><attribute name='QE_DatabaseType' value='ADO.NET (XML)' /></connection>";
+        const string HanaConn = @"<connection id='c0' server='old' database='OLDDB' user='u0'>
             <attribute name='QE_DatabaseType' value='ODBC (RDO)' />
             <attribute name='QE_LogonProperties'><attribute name='Connection String' value='SERVERNODE=old:30015;DRIVER={HDBODBC32};UID=u0' /></attribute>
           </connection>";
@@ -43,13 +46,14 @@ namespace Tests
         }
 
         // Edits the file as the client does and returns what the designer stand-in reported.
-        string Edit(string file, string driver, bool trusted = false, bool tls = false)
+        string Edit(string file, string driver, bool trusted = false, bool tls = false, string server = "srv", string database = "SBODEMO", string user = "manager")
         {
             string log = Path.Combine(dir, "crw32.log");
+            File.Delete(log);
             ICRDesigner designer = new CRDesigner();
             designer.SetEnvironment("SAP_B1_ReportCode", "RCRI0007");
             designer.SetEnvironment("CRW32_LOG", log);
-            designer.EditReport(file, "srv", "SBODEMO", "manager", "secret", driver, trusted, tls);
+            designer.EditReport(file, server, database, user, "secret", driver, trusted, tls);
             for (int i = 0; i < 200 && !File.Exists(log); i++)
             {
                 Thread.Sleep(100);
@@ -62,29 +66,36 @@ namespace Tests
         {
             ReportDocument doc = new ReportDocument();
             doc.Load(file);
-            return doc.Database.Tables.Select(t => (IConnectionInfo)t.LogOnInfo.ConnectionInfo).ToArray();
+            return doc.Database.Tables.Concat(doc.Subreports.SelectMany(s => s.Database.Tables))
+                .Select(t => (IConnectionInfo)t.LogOnInfo.ConnectionInfo).ToArray();
         }
 
         [Fact]
         public void EditReport_RewritesLogins_SavesFile_StartsDesignerWithEnvironment()
         {
-            string file = Report(B1Conn);
+            string tables = "<table name='OINV' connection='c0' /><table name='ORDR' connection='c1' /><table name='Rates' connection='c2' />";
+            string file = Report(B1Conn + OdbcAndXmlConns, tables + "<subreport name='Lines'>" + B1Conn + OdbcAndXmlConns + tables + "</subreport>");
 
-            string designerOutput = Edit(file, Mssql);
-
-            Assert.All(Logins(file), c =>
+            foreach (string[] login in new[] { new[] { "srv", "SBODEMO", "manager" }, new[] { "zweiter", "SBOTEST", "bert" } })
             {
-                Assert.Equal("srv", c.ServerName);
-                Assert.Equal("SBODEMO", c.DatabaseName);
-                Assert.Equal("manager", c.UserID);
-                Assert.Equal("secret", c.Password);
-                DbConnectionAttributes logon = (DbConnectionAttributes)c.Attributes.Collection.Lookup("QE_LogonProperties");
-                Assert.Equal("sqlncli11", logon.Collection.Lookup("Provider"));
-                Assert.Equal("MSSQL2012", logon.Collection.Lookup("Server Type"));
-            });
-            Assert.Contains("crw32: file " + file, designerOutput);
-            Assert.Contains("crw32: table OINV server=srv database=SBODEMO user=manager", designerOutput);
-            Assert.Contains("crw32: env SAP_B1_ReportCode=RCRI0007", designerOutput);
+                string designerOutput = Edit(file, Mssql, server: login[0], database: login[1], user: login[2]);
+
+                Assert.Contains("crw32: file " + file, designerOutput);
+                Assert.Contains("crw32: table OINV server=" + login[0] + " database=" + login[1] + " user=" + login[2], designerOutput);
+                Assert.Contains("crw32: env SAP_B1_ReportCode=RCRI0007", designerOutput);
+                IConnectionInfo[] logins = Logins(file);
+                Assert.Equal(6, logins.Length);
+                Assert.All(logins.Where((c, i) => i % 3 != 2), c =>
+                    Assert.Equal(login, new[] { c.ServerName, c.DatabaseName, c.UserID }));
+                Assert.All(logins.Where((c, i) => i % 3 == 0), c =>
+                {
+                    DbConnectionAttributes logon = (DbConnectionAttributes)c.Attributes.Collection.Lookup("QE_LogonProperties");
+                    Assert.Equal("sqlncli11", logon.Collection.Lookup("Provider"));
+                    Assert.Equal("MSSQL2012", logon.Collection.Lookup("Server Type"));
+                });
+                Assert.All(logins.Where((c, i) => i % 3 == 2), c => Assert.Equal("", c.ServerName));
+                Assert.DoesNotContain("secret", File.ReadAllText(file));
+            }
         }
 
         [Fact]
@@ -121,7 +132,6 @@ namespace Tests
                 "<table name='OINV' connection='c0' /><table name='OCRD' connection='c1' />");
 
             Assert.Contains("crw32: file " + tlsFile, Edit(tlsFile, Mssql, tls: true));
-            File.Delete(Path.Combine(dir, "crw32.log"));
             Assert.Contains("crw32: file " + multiFile, Edit(multiFile, Mssql));
 
             Assert.Equal("old", Logins(tlsFile)[0].ServerName);

@@ -53,7 +53,7 @@ namespace Tests
         string Report(string title)
         {
             string file = Path.Combine(dir, "r" + Guid.NewGuid().ToString("N") + ".rpt");
-            File.WriteAllText(file, "<report title='" + title + "' orientation='Landscape' paperSize='9'><connection id='c0' server='s' database='d' user='u' password='p' /><table name='OINV' connection='c0' /></report>");
+            File.WriteAllText(file, "<report title='" + title + "' orientation='Landscape' paperSize='9'><connection id='c0' server='s' database='d' user='u' /><table name='OINV' connection='c0' /></report>");
             return file;
         }
 
