@@ -3,18 +3,27 @@ using System;
 namespace B1CrystalReportsBridge
 {
     /// <summary>
-    /// Starts the report designer as a separate process on a given report file. The executable
-    /// path is resolved each time the designer is started.
+    /// Starts the report designer as a separate process on a given report file. The static
+    /// constructor below resolves the executable path before the first use of this type.
     /// </summary>
     class B1CrystalReportsDesigner : IB1CrystalReportsDesigner
     {
         private System.Diagnostics.Process process = new System.Diagnostics.Process();
+        private static String designerPathName = String.Empty;
+
+        static B1CrystalReportsDesigner()
+        {
+            // If the designer cannot be found, this throws inside a static constructor. The type
+            // then stays unusable for the rest of the AppDomain, failing with
+            // TypeInitializationException.
+            designerPathName = GetDesignerPathName();
+        }
 
         void IB1CrystalReportsDesigner.CreateProcess(String arguments)
         {
             Logger.LogInfo("B1CrystalReportsDesigner::CreateProcess()");
 
-            process.StartInfo.FileName = GetDesignerPathName();
+            process.StartInfo.FileName = designerPathName;
             // Wrapping the argument in quotes keeps a report path that contains spaces as one
             // argument.
             process.StartInfo.Arguments = "\"" + arguments +"\"";

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -145,17 +146,18 @@ namespace Tests
             Assert.Throws<FileNotFoundException>(() =>
                 designer.EditReport(Path.Combine(dir, "none.rpt"), "srv", "SBODEMO", "manager", "secret", Mssql, false, false));
 
-            string old = Environment.GetEnvironmentVariable("CR_DESIGNER_PATH");
-            Environment.SetEnvironmentVariable("CR_DESIGNER_PATH", dir);
-            try
+            // The designer's path is found once a process, so a client without the designer runs in a child process.
+            var psi = new ProcessStartInfo("csharp", "-r:\"" + typeof(CRDesigner).Assembly.Location + "\" -e \"new B1CrystalReportsBridge.CRDesigner();\"")
             {
-                Exception e = Assert.Throws<Exception>(() =>
-                    designer.EditReport(Report(B1Conn), "srv", "SBODEMO", "manager", "secret", Mssql, false, false));
-                Assert.Equal("@1", e.Message);
-            }
-            finally
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            psi.EnvironmentVariables["CR_DESIGNER_PATH"] = dir;
+            using (Process p = Process.Start(psi))
             {
-                Environment.SetEnvironmentVariable("CR_DESIGNER_PATH", old);
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.Contains("TypeInitializationException", output);
+                Assert.Contains("System.Exception: @1", output);
             }
         }
 
