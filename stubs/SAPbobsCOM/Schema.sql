@@ -61,6 +61,6 @@ INSERT INTO OADM (CompnyName, CompnyAddr, Country, Phone1, E_Mail, TaxIdNum, Mai
 INSERT INTO ADM1 (Street, StreetNo, City, ZipCode, Country) VALUES ('Hauptstrasse', '1', 'Berlin', '10115', 'DE');
 INSERT INTO CINF (LawsSet, Version) VALUES ('DE', 1000190);
 INSERT INTO OUSR (USERID, USER_CODE, U_NAME, SUPERUSER, INTERNAL_K, GROUPS, Locked, Language) VALUES (1, 'manager', 'Manager', 'Y', 1, 1, 'N', 9);
-INSERT INTO OLNG (Code, LangName, ShortName) VALUES (1, 'English', 'E'), (9, 'German', 'D');
+INSERT INTO OLNG (Code, LangName, ShortName) VALUES (3, 'English', 'E'), (9, 'German', 'D');
 INSERT INTO OCRY (Code, Name, AddrFormat) VALUES ('DE', 'Deutschland', 1);
 INSERT INTO OADF (Code, Name, Format) VALUES (1, 'DE', '');

@@ -175,12 +175,14 @@ namespace Tests
             Designer(file, Client("manager", "RCRI0001"), "dialog txtName Sales", "dialog OK", "saveas");
 
             string output = Designer(file, Client("manager", "RCRI0001"),
-                "dialog cboReport RCRI0001", "dialog clbLanguages German", "dialog txtTitle Verkauf", "dialog Generate", "translate",
+                "dialog cboReport RCRI0001", "dialog clbLanguages German", "dialog txtTitle Verkauf", "dialog clbLanguages English", "dialog txtTitle Sales report",
+                "dialog Generate", "translate",
                 "dialog OK", "logoff",
                 "dialog txtUserName manager", "dialog OK", "dialog txtName Again", "dialog OK", "save");
 
             Assert.Equal("Verkauf", Load((byte[])Sql("SELECT Template FROM RDC1 WHERE DocCode = 'RCRI0001' AND LangCode = 9"), Path.Combine(dir, "de.rpt")).SummaryInfo.ReportTitle);
             Assert.Equal("Verkauf", Sql("SELECT Text FROM EXT2 WHERE LangCode = 9"));
+            Assert.Equal("Sales report", Load((byte[])Sql("SELECT Template FROM RDC1 WHERE DocCode = 'RCRI0001' AND LangCode = 3"), Path.Combine(dir, "en.rpt")).SummaryInfo.ReportTitle);
             Assert.Contains("Log off from SAP Business One?", output);
             Assert.Contains("crw32: save: returned True", output);
             Assert.Equal("RCRI0002", Sql("SELECT DocCode FROM RDOC WHERE DocName = 'Again'"));
