@@ -53,8 +53,8 @@ namespace BELLERIA.Runtime
             {
                 TranslationItem item = m_flow.TranslationController.Data.Items[itemKey];
                 Code languageCode = (Code)Languages.ConvertFromB1Language(p_b1LanguageCode);
-                // Indexes the values directly, so a language missing from the item's values
-                // follows the indexer's own behaviour rather than returning null.
+                // Indexes the values directly; a language missing from the item's values reads
+                // as null.
                 string text = item.Values[languageCode];
                 if (text != null && text.Trim() == "")
                 {

@@ -41,7 +41,8 @@ namespace Tests.Runtime
                 "<xs:element name='Line' maxOccurs='unbounded'><xs:complexType><xs:attribute name='amount' type='xs:decimal' use='required' /></xs:complexType></xs:element>" +
                 "</xs:sequence></xs:complexType></xs:element></xs:schema>");
             File.WriteAllText(helper.TranslationFilePath, "<Translation><Item type='Menu'><Value language='xxXX'>Demo</Value>" +
-                "<Value language='enUS'>Demo export</Value><Value language='deDE'>Demo-Export</Value><Value language='frFR'> </Value></Item></Translation>");
+                "<Value language='enUS'>Demo export</Value><Value language='deDE'>Demo-Export</Value><Value language='frFR'> </Value></Item>" +
+                "<Item type='SCParam' sourceId='S1' parameter='Account'><Value language='deDE'>Konto</Value></Item></Translation>");
             using (XmlReader xr = XmlReader.Create(helper.FlowFilePath))
             {
                 return new FlowManager().GetInstance(xr, helper);
@@ -68,6 +69,9 @@ namespace Tests.Runtime
             Assert.Equal(new[] { 3, 9 }, info.GetTranslatedLanguagedCodeForMenu().OrderBy(x => x));
             Assert.Equal("Demo-Export", info.GetTranslatedTextForMenu(9));
             Assert.Null(info.GetTranslatedTextForMenu(22));
+            Assert.Null(info.GetTranslatedTextForMenu(14));
+            Assert.Equal("Konto", info.GetTranslationTextForSCParameter(9, "S1", "Account"));
+            Assert.Null(info.GetTranslationTextForSCParameter(3, "S1", "Account"));
             flow.SetDisplayLanguageUsingB1Language(9);
             Assert.Equal(BELLERIA.Data.Translation.Data.Languages.Code.deDE, flow.DisplayLanguage);
 

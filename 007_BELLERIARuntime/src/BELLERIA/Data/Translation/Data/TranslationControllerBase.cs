@@ -36,11 +36,23 @@ namespace BELLERIA.Data.Translation.Data
     }
 
     /// <summary>
+    /// The texts of an item by language; a language without text reads as null.
+    /// </summary>
+    public class TranslationValues : Dictionary<Languages.Code, string>
+    {
+        public new string this[Languages.Code code]
+        {
+            get { string text; return TryGetValue(code, out text) ? text : null; }
+            set { base[code] = value; }
+        }
+    }
+
+    /// <summary>
     /// One translatable text of a format, with its text per language.
     /// </summary>
     public class TranslationItem
     {
-        private readonly Dictionary<Languages.Code, string> values = new Dictionary<Languages.Code, string>();
+        private readonly TranslationValues values = new TranslationValues();
 
         public TranslationItem(string key, enumItemType type)
         {
@@ -51,7 +63,7 @@ namespace BELLERIA.Data.Translation.Data
         public string Key { get; private set; }
         public enumItemType ItemType { get; private set; }
 
-        public Dictionary<Languages.Code, string> Values
+        public TranslationValues Values
         {
             get { return values; }
         }
