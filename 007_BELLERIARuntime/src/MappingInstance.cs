@@ -19,6 +19,7 @@ namespace BELLERIA.Runtime
     [ClassInterface(ClassInterfaceType.None)]
     public class MappingInstance : IMappingInstance
     {
+        private const string FormatNamespace = "urn:SAPBusinessOne:schemas:formatdefinition";
         private readonly FlowInstance flow;
         private readonly mappingType definition;
         private readonly List<XMLTreeInstance> trees = new List<XMLTreeInstance>();
@@ -221,7 +222,8 @@ namespace BELLERIA.Runtime
                 {
                     throw new FlowRunTimeException("The rule parameter " + p.name + " refers to the unknown tree " + p.refID);
                 }
-                args.AddParam(p.name.Name, p.name.Namespace, doc.CreateNavigator());
+                // An unprefixed name reads in the format's default namespace; as an XSLT name it has none.
+                args.AddParam(p.name.Name, p.name.Namespace == FormatNamespace ? "" : p.name.Namespace, doc.CreateNavigator());
             }
             XsltHelper helper = XsltHelper.BuildHelper(xsl).SetInput(source).SetOutputToStream(false);
             try

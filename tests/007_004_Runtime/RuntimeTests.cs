@@ -18,13 +18,13 @@ namespace Tests.Runtime
     {
         private const string Xsl = "<xsl:stylesheet version='1.0' xmlns='' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>";
 
-        private static string Flow(string schemaVersion, string outputType, string template) =>
+        private static string Flow(string schemaVersion, string outputType, string template, string input = "", string parameters = "") =>
             "<FormatDefinition xmlns='urn:SAPBusinessOne:schemas:formatdefinition' name='Demo' version='1.2' schema_version='" + schemaVersion + "' category='Predefined'>" +
             "<property name='countries'>DE,AT</property>" +
             "<property name='description' encoding='base64'>" + Convert.ToBase64String(Encoding.UTF8.GetBytes("Demo format")) + "</property>" +
             "<property name='user_type'>Bank (BK1)</property>" +
-            "<flow><mapping id='1' name='Invoices'><input id='1' name='Invoice' type='XML' />" +
-            "<output id='2' type='" + outputType + "' final='true'><rule type='xslt' version='1.0'><content>" + Xsl + template +
+            "<flow><mapping id='1' name='Invoices'><input id='1' name='Invoice' type='XML' />" + input +
+            "<output id='2' type='" + outputType + "' final='true'><rule type='xslt' version='1.0'>" + parameters + "<content>" + Xsl + template +
             "</xsl:stylesheet></content></rule></output></mapping></flow></FormatDefinition>";
 
         private const string TotalTemplate = "<xsl:template match='/'><Total><xsl:value-of select='sum(/Invoice/Line/@amount)' /></Total></xsl:template>";
@@ -106,6 +106,22 @@ namespace Tests.Runtime
 
             Assert.Equal("<Total>30</Total>", XDoc(File.ReadAllText(mapping.GetOutputTempFilePath())));
             Assert.Equal(FlowExecutionState.Finished, flow.State);
+            flow.Clean();
+        }
+
+        [Fact]
+        public void SecondTreeIsTheStylesheetsParameter()
+        {
+            FlowInstance flow = Load(Flow("2.52", "XML",
+                "<xsl:param name='rates' /><xsl:template match='/'><Total><xsl:value-of select='sum(/Invoice/Line/@amount) * $rates/Rates/@factor' /></Total></xsl:template>",
+                "<input id='3' name='Rates' type='XML' />", "<parameters><parameter name='rates' refID='3' /></parameters>"));
+            MappingInstance mapping = flow.GetMappingInstances().Single();
+            XMLTreeInstance[] trees = mapping.GetTreeInstances();
+            trees[0].SetContent(Invoice, false);
+            trees[1].SetContent(Encoding.UTF8.GetBytes("<Rates factor='2' />"), false);
+
+            Assert.Empty(mapping.ExecuteAndValidateEx(true, null));
+            Assert.Equal("<Total>60</Total>", XDoc(File.ReadAllText(mapping.GetOutputTempFilePath())));
             flow.Clean();
         }
 
