@@ -3,7 +3,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using CrystalDecisions.Shared;
 
@@ -60,6 +62,32 @@ namespace CrystalDecisions.CrystalReports.Engine
             }
             HasSavedData = saveDataWithReport;
             new XDocument(Write(new XElement("report"))).Save(filename);
+        }
+
+        /// <summary>The rows become the data of the report's first table.</summary>
+        public void SetDataSource(DataTable dataTable)
+        {
+            tables[0].data = dataTable;
+        }
+
+        /// <summary>
+        /// Runs the report on its tables' data and writes the result as XML (the only export of the stand-in):
+        /// &lt;report title subject&gt; with a &lt;table name&gt; for each table, a &lt;record&gt; for each row, an element for each field.
+        /// </summary>
+        public void ExportToDisk(ExportFormatType formatType, string fileName)
+        {
+            XElement result = new XElement("report", new XAttribute("title", SummaryInfo.ReportTitle), new XAttribute("subject", SummaryInfo.ReportSubject));
+            foreach (Table t in tables)
+            {
+                XElement table = new XElement("table", new XAttribute("name", t.Name));
+                foreach (DataRow row in t.data == null ? new DataRow[0] : t.data.Rows.Cast<DataRow>())
+                {
+                    table.Add(new XElement("record", row.Table.Columns.Cast<DataColumn>()
+                        .Select(c => new XElement(XmlConvert.EncodeLocalName(c.ColumnName), row[c]))));
+                }
+                result.Add(table);
+            }
+            new XDocument(result).Save(fileName);
         }
 
         public void Close()
@@ -271,6 +299,7 @@ namespace CrystalDecisions.CrystalReports.Engine
     {
         readonly ReportDocument report;
         internal ConnectionInfo connection;
+        internal DataTable data;
 
         internal Table(ReportDocument report, string name, ConnectionInfo connection)
         {

@@ -141,6 +141,11 @@ namespace CrystalDecisions.Shared
         }
     }
 
+    public enum ExportFormatType
+    {
+        Xml
+    }
+
     public enum PaperOrientation
     {
         DefaultPaperOrientation = 0,

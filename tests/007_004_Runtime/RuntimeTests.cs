@@ -125,6 +125,23 @@ namespace Tests.Runtime
             flow.Clean();
         }
 
+        [Fact]
+        public void CrystalLayoutIsExportedWithTheTextFilesRecords()
+        {
+            FlowInstance flow = Load(Flow("2.52", "XML", TotalTemplate, "<input id='3' name='Payments' type='crystal' />"));
+            string rpt = flow.GetMappingInstances().Single().GetTreeInstances()[1].GetRptTempFilePath();
+            File.WriteAllText(rpt, "<report title='Payments'><connection id='c0' /><table name='OVPM' connection='c0' /></report>");
+            string text = Path.Combine(flow.Helper.PackageFolder, "payments.txt");
+            File.WriteAllText(text, "DocNum\tCardCode\tDocTotal\n1\tC1\t10.50\n2\tC2\t19.50\n3\tC1\t5.00\n");
+
+            XmlDocument export = new XmlDocument();
+            export.LoadXml(flow.ExportCRToXML(rpt, text));
+            Assert.Equal("Payments", export.DocumentElement.GetAttribute("title"));
+            Assert.Equal(new[] { "1 C1 10.50", "2 C2 19.50", "3 C1 5.00" }, export.SelectNodes("/report/table[@name='OVPM']/record").Cast<XmlElement>()
+                .Select(r => r["DocNum"].InnerText + " " + r["CardCode"].InnerText + " " + r["DocTotal"].InnerText));
+            flow.Clean();
+        }
+
         private static string XDoc(string xml)
         {
             XmlDocument d = new XmlDocument();
