@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
@@ -170,79 +169,102 @@ namespace Tests.Runtime
         }
 
         /// <summary>
-        /// A self-signed certificate made with openssl. Mono's X509Store hands certificates back
-        /// without their private keys, so the test gives the signer the certificate as the store would.
+        /// A self-signed certificate made with openssl and put with its private key into Mono's
+        /// CurrentUser/My store under the given settings folder, as README says.
         /// </summary>
-        private static X509Certificate2 MakeCertificate()
+        private static X509Certificate2 MakeCertificate(string config)
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(dir);
-            Run("req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=Runtime-Test", dir);
-            Run("pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg SHA1", dir);
-            X509Certificate2 cert = new X509Certificate2(File.ReadAllBytes(Path.Combine(dir, "c.pfx")), "pw", X509KeyStorageFlags.Exportable);
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -days 2 -subj /CN=Runtime-Test", dir, config);
+            Run("openssl", "pkcs12 -export -in c.pem -inkey k.pem -out c.pfx -passout pass:pw -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg SHA1", dir, config);
+            Run("certmgr", "-add -c -p pw My c.pfx", dir, config);
+            X509Certificate2 cert = new X509Certificate2(File.ReadAllBytes(Path.Combine(dir, "c.pem")));
             Directory.Delete(dir, true);
             return cert;
         }
 
-        private static void Run(string args, string dir)
+        private static void Run(string program, string args, string dir, string config)
         {
-            using (Process p = Process.Start(new ProcessStartInfo("openssl", args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardError = true }))
+            ProcessStartInfo start = new ProcessStartInfo(program, args) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+            using (Process p = Process.Start(start))
             {
-                p.StandardError.ReadToEnd();
+                p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
             }
         }
 
-        private static MappingInstance Signed(SignatureMethod method, string outputType, string template, X509Certificate2 cert)
+        /// <summary>
+        /// Runs a mapping with a signer that takes its certificate from the store. Mono reads the
+        /// store's folder once in an application domain, so this runs in a domain of its own.
+        /// </summary>
+        public class StoreSigner : MarshalByRefObject
         {
-            FlowInstance flow = Load(Flow("2.52", outputType, template));
-            MappingInstance mapping = flow.GetMappingInstances().Single();
-            mapping.GetTreeInstances().Single().SetContent(Invoice, true);
-            SignatureInstance signer = new SignatureManager().GetInstance(method);
-            typeof(SignatureInstance).GetField("signCert", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(signer, cert);
-            Assert.Empty(mapping.ExecuteAndValidateEx(true, signer));
-            return mapping;
+            public string Sign(SignatureMethod method, string outputType, string template, string thumbprint)
+            {
+                FlowInstance flow = Load(Flow("2.52", outputType, template));
+                MappingInstance mapping = flow.GetMappingInstances().Single();
+                mapping.GetTreeInstances().Single().SetContent(Invoice, true);
+                SignatureInstance signer = new SignatureManager().GetInstance(method);
+                signer.SetSignatureCertificate(thumbprint, true);
+                Assert.Empty(mapping.ExecuteAndValidateEx(true, signer));
+                return mapping.GetOutputTempFilePath();
+            }
         }
 
         [Fact]
         public void SignersSignTheOutputWithTheCertificatesKey()
         {
-            X509Certificate2 cert = MakeCertificate();
+            string config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            X509Certificate2 cert = MakeCertificate(config);
             RSA pub = cert.GetRSAPublicKey();
+            string previous = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            AppDomain domain = AppDomain.CreateDomain("store", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                StoreSigner store = (StoreSigner)domain.CreateInstanceAndUnwrap(typeof(StoreSigner).Assembly.FullName, typeof(StoreSigner).FullName);
+                XmlDocument es = new XmlDocument { PreserveWhitespace = true };
+                es.Load(store.Sign(SignatureMethod.SPANISH_ELECTRONIC_DOCUMENT, "XML",
+                    "<xsl:template match='/'><fe:Facturae xmlns:fe='http://www.facturae.es/Facturae/2009/v3.2/Facturae'><Total>30</Total></fe:Facturae></xsl:template>", cert.Thumbprint));
+                // SignedInfo canonicalized with the namespaces in scope where it sits, as a verifier does.
+                XmlNode signedInfo = es.GetElementsByTagName("SignedInfo", "http://www.w3.org/2000/09/xmldsig#")[0];
+                XmlDocument si = new XmlDocument { PreserveWhitespace = true };
+                si.LoadXml(signedInfo.OuterXml);
+                si.DocumentElement.SetAttribute("xmlns:fe", "http://www.facturae.es/Facturae/2009/v3.2/Facturae");
+                si.DocumentElement.SetAttribute("xmlns:etsi", "http://uri.etsi.org/01903/v1.3.2#");
+                XmlDsigC14NTransform c14n = new XmlDsigC14NTransform();
+                c14n.LoadInput(si);
+                byte[] canonical = ((MemoryStream)c14n.GetOutput(typeof(Stream))).ToArray();
+                byte[] value = Convert.FromBase64String(es.GetElementsByTagName("SignatureValue", "http://www.w3.org/2000/09/xmldsig#")[0].InnerText);
+                Assert.True(pub.VerifyData(canonical, value, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
 
-            XmlDocument es = new XmlDocument { PreserveWhitespace = true };
-            es.Load(Signed(SignatureMethod.SPANISH_ELECTRONIC_DOCUMENT, "XML",
-                "<xsl:template match='/'><fe:Facturae xmlns:fe='http://www.facturae.es/Facturae/2009/v3.2/Facturae'><Total>30</Total></fe:Facturae></xsl:template>", cert).GetOutputTempFilePath());
-            // SignedInfo canonicalized with the namespaces in scope where it sits, as a verifier does.
-            XmlNode signedInfo = es.GetElementsByTagName("SignedInfo", "http://www.w3.org/2000/09/xmldsig#")[0];
-            XmlDocument si = new XmlDocument { PreserveWhitespace = true };
-            si.LoadXml(signedInfo.OuterXml);
-            si.DocumentElement.SetAttribute("xmlns:fe", "http://www.facturae.es/Facturae/2009/v3.2/Facturae");
-            si.DocumentElement.SetAttribute("xmlns:etsi", "http://uri.etsi.org/01903/v1.3.2#");
-            XmlDsigC14NTransform c14n = new XmlDsigC14NTransform();
-            c14n.LoadInput(si);
-            byte[] canonical = ((MemoryStream)c14n.GetOutput(typeof(Stream))).ToArray();
-            byte[] value = Convert.FromBase64String(es.GetElementsByTagName("SignatureValue", "http://www.w3.org/2000/09/xmldsig#")[0].InnerText);
-            Assert.True(pub.VerifyData(canonical, value, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+                XmlDocument cr = new XmlDocument();
+                cr.Load(store.Sign(SignatureMethod.COSTA_RICA_ELECTRONIC_DOCUMENT, "XML",
+                    "<xsl:template match='/'><Doc><FirmaDigital><firma>x</firma><x509Certificado>x</x509Certificado></FirmaDigital></Doc></xsl:template>", cert.Thumbprint));
+                SignedCms cms = new SignedCms();
+                cms.Decode(Convert.FromBase64String(cr.SelectSingleNode("//firma").InnerText));
+                cms.CheckSignature(new X509Certificate2Collection(cert), true);
 
-            XmlDocument cr = new XmlDocument();
-            cr.Load(Signed(SignatureMethod.COSTA_RICA_ELECTRONIC_DOCUMENT, "XML",
-                "<xsl:template match='/'><Doc><FirmaDigital><firma>x</firma><x509Certificado>x</x509Certificado></FirmaDigital></Doc></xsl:template>", cert).GetOutputTempFilePath());
-            SignedCms cms = new SignedCms();
-            cms.Decode(Convert.FromBase64String(cr.SelectSingleNode("//firma").InnerText));
-            cms.CheckSignature(new X509Certificate2Collection(cert), true);
+                XmlDocument cz = new XmlDocument();
+                cz.Load(store.Sign(SignatureMethod.CZECH_EET, "XML",
+                    "<xsl:template match='/'><Trzba xmlns='http://fs.mfcr.cz/eet/schema/v3'><Data dic_popl='CZ1' id_provoz='1' id_pokl='P' porad_cis='7' dat_trzby='2024-01-01T10:00:00+01:00' celk_trzba='30.00' />" +
+                    "<KontrolniKody><pkp /><bkp /></KontrolniKody></Trzba></xsl:template>", cert.Thumbprint));
+                byte[] pkp = Convert.FromBase64String(cz.GetElementsByTagName("pkp", "http://fs.mfcr.cz/eet/schema/v3")[0].InnerText);
+                Assert.True(pub.VerifyData(Encoding.UTF8.GetBytes("CZ1|1|P|7|2024-01-01T10:00:00+01:00|30.00"), pkp, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
 
-            XmlDocument cz = new XmlDocument();
-            cz.Load(Signed(SignatureMethod.CZECH_EET, "XML",
-                "<xsl:template match='/'><Trzba xmlns='http://fs.mfcr.cz/eet/schema/v3'><Data dic_popl='CZ1' id_provoz='1' id_pokl='P' porad_cis='7' dat_trzby='2024-01-01T10:00:00+01:00' celk_trzba='30.00' />" +
-                "<KontrolniKody><pkp /><bkp /></KontrolniKody></Trzba></xsl:template>", cert).GetOutputTempFilePath());
-            byte[] pkp = Convert.FromBase64String(cz.GetElementsByTagName("pkp", "http://fs.mfcr.cz/eet/schema/v3")[0].InnerText);
-            Assert.True(pub.VerifyData(Encoding.UTF8.GetBytes("CZ1|1|P|7|2024-01-01T10:00:00+01:00|30.00"), pkp, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
-
-            string[] mx = File.ReadAllText(Signed(SignatureMethod.MEXICO_CFDI, "txt",
-                "<xsl:output method='text' /><xsl:template match='/'>||3.3|<xsl:value-of select='sum(//@amount)' />||</xsl:template>", cert).GetOutputTempFilePath()).Split(new[] { "\r\n" }, StringSplitOptions.None);
-            Assert.Equal("||3.3|30||", mx[0]);
-            Assert.True(pub.VerifyData(Encoding.UTF8.GetBytes(mx[0]), Convert.FromBase64String(mx[1]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+                string[] mx = File.ReadAllText(store.Sign(SignatureMethod.MEXICO_CFDI, "txt",
+                    "<xsl:output method='text' /><xsl:template match='/'>||3.3|<xsl:value-of select='sum(//@amount)' />||</xsl:template>", cert.Thumbprint)).Split(new[] { "\r\n" }, StringSplitOptions.None);
+                Assert.Equal("||3.3|30||", mx[0]);
+                Assert.True(pub.VerifyData(Encoding.UTF8.GetBytes(mx[0]), Convert.FromBase64String(mx[1]), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previous);
+                Directory.Delete(config, true);
+            }
         }
 
         [Fact]
