@@ -19,7 +19,16 @@ namespace Evbetix.ClientAgent
 
             if (Settings.IsHostingEnvironment())
             {
-                ExtensionDeployment.Run();
+                // A deployment that fails, such as one whose landscape server cannot be reached, is logged;
+                // the agent still serves its requests.
+                try
+                {
+                    ExtensionDeployment.Run();
+                }
+                catch (Exception e)
+                {
+                    LogManager.Instance.GetLogger().Error("Deployment failed: " + e.Message);
+                }
             }
 
             string line;

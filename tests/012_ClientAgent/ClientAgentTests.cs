@@ -270,6 +270,39 @@ namespace Tests.ClientAgent
         }
 
         [Fact]
+        public void Agent_LogsAnUnreachableServerAndServesItsRequests()
+        {
+            // Started the README's way in hosting mode, its registry kept as files, with nothing listening at the address.
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string registry = Path.Combine(Root, "unreachable-registry");
+            string key = Path.Combine(registry, "LocalMachine", "software", IntPtr.Size == 8 ? "wow6432node" : "", "sap", "sap manage");
+            Directory.CreateDirectory(key);
+            File.WriteAllText(Path.Combine(key, "values.xml"), "<values>\n<value name=\"Hosting\" type=\"string\">true</value>\n" +
+                "<value name=\"SLDAddress\" type=\"string\">http://127.0.0.1:" + port + "/sld.svc</value>\n</values>\n");
+
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Evbetix.ClientAgent.exe") + "\"")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = registry;
+            using (System.Diagnostics.Process agent = System.Diagnostics.Process.Start(start))
+            {
+                var log = agent.StandardError.ReadToEndAsync();
+                agent.StandardInput.WriteLine("GetAgentVersion");
+                agent.StandardInput.Close();
+                string output = agent.StandardOutput.ReadToEnd();
+                Assert.True(agent.WaitForExit(60000));
+
+                Assert.Equal(0, agent.ExitCode);
+                Assert.Contains("Failed to get extension list from SLD", log.Result);
+                Assert.Equal("Result=0 RequestID=0 Description=1.0", output.Trim());
+            }
+        }
+
+        [Fact]
         public void Deployment_RefusesAnAddOnOfTheOtherPlatform()
         {
             Serve("ToInstall", MakePackage("mismatched", true));
