@@ -4,6 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using EnvDTE;
 using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Project;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using B1Studio.Designer.FileManager;
@@ -43,7 +44,9 @@ namespace B1Studio.VSIntegration.B1DesignerVSPackage
         {
             Instance = this;
             uint cookie;
-            (GetService(typeof(SVsSolution)) as IVsSolution)?.AdviseSolutionEvents(new B1SolutionEventListener(this), out cookie);
+            var solution = GetService(typeof(SVsSolution)) as IVsSolution;
+            solution?.AdviseSolutionEvents(new B1SolutionEventListener(this), out cookie);
+            solution?.AdviseSolutionEvents(new PipeStarter(this), out cookie);
             (GetService(typeof(SVsShellMonitorSelection)) as IVsMonitorSelection)?.AdviseSelectionEvents(
                 new B1VSSelectionListener(new ServiceProvider(m_site), this), out cookie);
             (GetService(typeof(SVsSolutionBuildManager)) as IVsSolutionBuildManager)?.AdviseUpdateSolutionEvents(new BuildEventListener(this), out cookie);
@@ -51,8 +54,8 @@ namespace B1Studio.VSIntegration.B1DesignerVSPackage
         }
 
         /// <summary>
-        /// The open solution's package file (&lt;solution&gt;.b1s), loaded on first use; null when the
-        /// solution has none.
+        /// The open solution's package file (&lt;solution&gt;.b1s), loaded on first use; a solution without
+        /// one has an empty package; null when no solution is open.
         /// </summary>
         public B1SFileManagerEx B1sFileManager
         {
@@ -61,10 +64,9 @@ namespace B1Studio.VSIntegration.B1DesignerVSPackage
                 if (m_fileManager == null)
                 {
                     string solution = (GetService(typeof(DTE)) as DTE)?.Solution?.FullName;
-                    string path = string.IsNullOrEmpty(solution) ? null : Path.ChangeExtension(solution, ".b1s");
-                    if (path != null && File.Exists(path))
+                    if (!string.IsNullOrEmpty(solution))
                     {
-                        m_fileManager = new B1SFileManagerEx { B1sPackageName = path };
+                        m_fileManager = new B1SFileManagerEx { B1sPackageName = Path.ChangeExtension(solution, ".b1s") };
                         m_fileManager.Initialize();
                     }
                 }
@@ -120,6 +122,20 @@ namespace B1Studio.VSIntegration.B1DesignerVSPackage
         {
             m_site = null;
             return VSConstants.S_OK;
+        }
+
+        /// <summary>
+        /// Starts the pipe when a solution is opened: a package loaded on an empty solution has not started it.
+        /// </summary>
+        private sealed class PipeStarter : SolutionListener
+        {
+            public PipeStarter(IServiceProvider provider) : base(provider) { }
+
+            public override int OnAfterOpenSolution(object reserved, int newSolution)
+            {
+                B1NamepipeHelper.StartNamepipe();
+                return VSConstants.S_OK;
+            }
         }
 
         public int GetAutomationObject(string propName, out object auto) { auto = null; return VSConstants.E_NOTIMPL; }

@@ -15,11 +15,11 @@ namespace B1Studio.Designer.FileManager
         public string B1sPackageName { get; set; }
 
         /// <summary>
-        /// Loads the package file; a file that does not exist yet gives an empty package.
+        /// Loads the package file; a file that does not exist yet, or an empty one, gives an empty package.
         /// </summary>
         public void Initialize()
         {
-            m_root = File.Exists(B1sPackageName) ? XElement.Load(B1sPackageName) : new XElement("b1s");
+            m_root = File.Exists(B1sPackageName) && new FileInfo(B1sPackageName).Length > 0 ? XElement.Load(B1sPackageName) : new XElement("b1s");
         }
 
         public void SaveAllFiles()

@@ -102,10 +102,84 @@ namespace Tests.Studio
             shell.RemoveProject(2);
             Assert.DoesNotContain(XElement.Load(Path.Combine(m_dir, "S.b1s")).Elements("project"), p => (string)p.Attribute("id") == projects[1]);
 
-            File.Delete(Path.Combine(m_dir, "S.b1s"));
-            Assert.NotNull(package.B1sFileManager);
+            var loaded = package.B1sFileManager;
             shell.CloseSolution();
-            Assert.Null(package.B1sFileManager);
+            Assert.NotSame(loaded, package.B1sFileManager);
+        }
+
+        /// <summary>
+        /// Starts the shell stand-in in the solution folder on S.sln and the given projects, with a pipe of its own.
+        /// </summary>
+        private System.Diagnostics.Process StartShell(params string[] projects)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo("mono", string.Join(" ",
+                new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VisualStudioShell.exe"), "S.sln" }.Concat(projects).Select(a => "\"" + a + "\"")))
+            {
+                WorkingDirectory = m_dir, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["B1STUDIO_PIPE"] = "b1studio_shell_" + Guid.NewGuid().ToString("N");
+            return System.Diagnostics.Process.Start(start);
+        }
+
+        [Fact]
+        public void SolutionWithoutOrWithAnEmptyPackageFileHasAnEmptyPackage()
+        {
+            Write("S.sln", "");
+            Write("A/A.csproj", "<Project><ItemGroup><None Include='Form1.b1f'/></ItemGroup></Project>");
+            Write("A/Form1.b1f", "<form uid='F1' FormType='F1' type='UserForm'><item uid='1' left='5'/></form>");
+            foreach (bool empty in new[] { false, true })
+            {
+                File.Delete(Path.Combine(m_dir, "S.b1s"));
+                if (empty)
+                {
+                    Write("S.b1s", "");
+                }
+                using (var shell = StartShell("A/A.csproj", "Docs"))
+                {
+                    shell.StandardInput.Write("open\nbuild\nremove 0\nclose\nquit\n");
+                    shell.StandardInput.Close();
+                    string output = shell.StandardOutput.ReadToEnd();
+                    Assert.True(shell.WaitForExit(60000));
+
+                    Assert.Equal(0, shell.ExitCode);
+                    Assert.Contains("done: close", output);
+                    var built = XElement.Load(Path.Combine(m_dir, "A/bin/Debug/A.b1s")).Elements("project").Single(p => (string)p.Attribute("id") == "VSIcreated");
+                    Assert.Equal("F1", (string)built.Element("file").Attribute("id"));
+                }
+            }
+        }
+
+        [Fact]
+        public void PipeStartsWhenASolutionIsOpenedAfterThePackageLoaded()
+        {
+            Write("S.sln", "");
+            Write("A/A.csproj", "<Project/>");
+            using (var shell = StartShell())
+            {
+                Assert.Equal("package loaded", shell.StandardOutput.ReadLine());
+                string pipe = shell.StartInfo.EnvironmentVariables["B1STUDIO_PIPE"];
+                using (var client = new NamedPipeClientStream(".", pipe, PipeDirection.Out))
+                {
+                    Assert.Throws<TimeoutException>(() => client.Connect(500));
+                }
+
+                shell.StandardInput.WriteLine("add A/A.csproj");
+                shell.StandardInput.WriteLine("open");
+                Assert.Equal("done: add A/A.csproj", shell.StandardOutput.ReadLine());
+                Assert.Equal("done: open", shell.StandardOutput.ReadLine());
+                using (var client = new NamedPipeClientStream(".", pipe, PipeDirection.Out))
+                {
+                    client.Connect(5000);
+                    var writer = new StreamWriter(client);
+                    writer.WriteLine("form F1 opened");
+                    writer.Flush();
+                }
+                Assert.Equal("pipe: form F1 opened", shell.StandardOutput.ReadLine());
+
+                shell.StandardInput.WriteLine("quit");
+                Assert.True(shell.WaitForExit(60000));
+                Assert.Equal(0, shell.ExitCode);
+            }
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using B1Studio.Designer.MessageDispatcher;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace VisualStudioShell
@@ -11,7 +12,8 @@ namespace VisualStudioShell
     {
         /// <summary>
         /// VisualStudioShell.exe solution.sln project.csproj|folder-name ...; then one command a line on
-        /// standard input: open, build, remove N (the project's index), close, quit.
+        /// standard input: add project.csproj, open, build, remove N (the project's index), close, quit.
+        /// The lines that the client sends over the studio's pipe are printed as "pipe: line".
         /// </summary>
         public static int Main(string[] args)
         {
@@ -24,6 +26,7 @@ namespace VisualStudioShell
             string dir = Path.GetDirectoryName(typeof(Program).Assembly.Location);
             var package = (IVsPackage)Assembly.LoadFrom(Path.Combine(dir, "B1Studio.VSIntegration.B1DesignerVSPackage.dll"))
                 .CreateInstance("B1Studio.VSIntegration.B1DesignerVSPackage.B1DesignerPackage");
+            NamedPipeHandler.MessageReceived += message => Console.WriteLine("pipe: " + message);
             shell.LoadPackage(package);
             Console.WriteLine("package loaded");
             string line;
@@ -32,6 +35,7 @@ namespace VisualStudioShell
                 string[] words = line.Trim().Split(' ');
                 switch (words[0])
                 {
+                    case "add": shell.AddProject(words[1]); break;
                     case "open": shell.OpenSolution(); break;
                     case "build": shell.Build(); break;
                     case "remove": shell.RemoveProject(int.Parse(words[1])); break;

@@ -69,6 +69,14 @@ namespace VisualStudioShell
         }
 
         /// <summary>
+        /// Adds a project (a .csproj path) or a solution folder to the solution.
+        /// </summary>
+        public void AddProject(string project)
+        {
+            m_solution.Items.Add(new ProjectImpl(project));
+        }
+
+        /// <summary>
         /// Removes the project with the given index from the solution.
         /// </summary>
         public void RemoveProject(int index)
