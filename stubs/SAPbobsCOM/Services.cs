@@ -310,6 +310,16 @@ namespace SAPbobsCOM
 
         public MessageHeader SendMessage(Message pIMessage)
         {
+            try { return Send(pIMessage); }
+            catch (Exception ex)
+            {
+                m_Company.SetError((ex as COMException)?.ErrorCode ?? -1, ex.Message);
+                throw ex as COMException ?? new COMException(ex.Message, -1);
+            }
+        }
+
+        private MessageHeader Send(Message pIMessage)
+        {
             var users = pIMessage.RecipientCollection.Items.Select(r =>
             {
                 object oUser = m_Company.Scalar("SELECT USERID FROM OUSR WHERE USER_CODE = @p0", r.UserCode);
