@@ -102,30 +102,28 @@ namespace BELLERIA.Runtime
                 byte[] hashdata = sha256.ComputeHash(Encoding.UTF8.GetBytes(text));
 
                 // The certificate's own RSA key, which signs SHA-256 on every platform.
+                using (RSA rsa2 = System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(SignatureCertificate))
                 {
-                    using (RSA rsa2 = System.Security.Cryptography.X509Certificates.RSACertificateExtensions.GetRSAPrivateKey(SignatureCertificate))
+                    // `pkp` is the Base64 form of the RSA signature over the SHA-256 hash of
+                    // the joined text.
+                    byte[] signhashdata = rsa2.SignHash(hashdata, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+
+                    string b64SignHash = Convert.ToBase64String(signhashdata);
+
+                    // `bkp` is the SHA-1 of the signature bytes, written as 40 uppercase hex
+                    // digits in five groups of 8. For example, "0123456789ABCDEF..." becomes
+                    // "01234567-89ABCDEF-...".
+                    using (SHA1 sha1 = SHA1.Create())
                     {
-                        // `pkp` is the Base64 form of the RSA signature over the SHA-256 hash of
-                        // the joined text.
-                        byte[] signhashdata = rsa2.SignHash(hashdata, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                        byte[] hashdataSha1 = sha1.ComputeHash(signhashdata);
+                        string strSha1 = BitConverter.ToString(hashdataSha1).Replace("-", string.Empty);
+                        string strUUID = string.Format("{0}-{1}-{2}-{3}-{4}",
+                            strSha1.Substring(0, 8), strSha1.Substring(8, 8), strSha1.Substring(16, 8), strSha1.Substring(24, 8), strSha1.Substring(32, 8));
 
-                        string b64SignHash = Convert.ToBase64String(signhashdata);
-
-                        // `bkp` is the SHA-1 of the signature bytes, written as 40 uppercase hex
-                        // digits in five groups of 8. For example, "0123456789ABCDEF..." becomes
-                        // "01234567-89ABCDEF-...".
-                        using (SHA1 sha1 = SHA1.Create())
-                        {
-                            byte[] hashdataSha1 = sha1.ComputeHash(signhashdata);
-                            string strSha1 = BitConverter.ToString(hashdataSha1).Replace("-", string.Empty);
-                            string strUUID = string.Format("{0}-{1}-{2}-{3}-{4}",
-                                strSha1.Substring(0, 8), strSha1.Substring(8, 8), strSha1.Substring(16, 8), strSha1.Substring(24, 8), strSha1.Substring(32, 8));
-
-                            // Both codes are written into the request before it is wrapped and
-                            // signed, so the body signature covers them.
-                            xmlPkpElement.InnerText = b64SignHash;
-                            xmlBkpElement.InnerText = strUUID;
-                        }
+                        // Both codes are written into the request before it is wrapped and
+                        // signed, so the body signature covers them.
+                        xmlPkpElement.InnerText = b64SignHash;
+                        xmlBkpElement.InnerText = strUUID;
                     }
                 }
             }
