@@ -3,13 +3,15 @@ using System.Xml;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace XmlRuleValidator
 {
     /// <summary>
     /// XPath context that lets any function and variable resolve, so expressions compile regardless
     /// of prefix; binding happens in the returned function and variable objects.
     /// </summary>
-    public class CustomXsltContext : XsltContext
+    internal class CustomXsltContext : XsltContext
     {
         public CustomXsltContext()
         {
