@@ -18,7 +18,6 @@ namespace SAPbobsCOM
         private SqliteTransaction m_Transaction;
         private int m_LastErrorCode;
         private string m_LastErrorDescription = "";
-        private string m_NewObjectKey = "";
         private string m_AttachmentPath;
 
         public string Server { get; set; } = "localhost";
@@ -138,10 +137,7 @@ namespace SAPbobsCOM
 
         public UserTables UserTables { get { return new UserTables(this); } }
 
-        public string GetNewObjectKey() { return m_NewObjectKey; }
-
         public void GetLastError(out int errCode, out string errMsg) { errCode = m_LastErrorCode; errMsg = m_LastErrorDescription; }
-        public int GetLastErrorCode() { return m_LastErrorCode; }
         public string GetLastErrorDescription() { return m_LastErrorDescription; }
 
         public bool InTransaction { get { return m_Transaction != null; } }
@@ -179,11 +175,7 @@ namespace SAPbobsCOM
 
         internal int Fail(Exception ex) { return SetError(-1, ex.Message); }
 
-        internal int Done(string sNewKey)
-        {
-            if (sNewKey != null) m_NewObjectKey = sNewKey;
-            return SetError(0, "");
-        }
+        internal int Done() { return SetError(0, ""); }
 
         internal SqliteConnection Open()
         {

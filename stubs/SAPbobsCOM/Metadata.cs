@@ -111,7 +111,7 @@ namespace SAPbobsCOM
                     m_Company.Execute("CREATE TABLE " + Meta.Q("@" + sName) + " (" + SystemColumns(TableType) + ")");
                     m_Company.Execute("INSERT INTO OUTB (TableName, Descr, TblNum, ObjectType) VALUES (@p0, @p1, (SELECT IFNULL(MAX(TblNum), 0) + 1 FROM OUTB), @p2)", sName, TableDescription ?? "", (int)TableType);
                 });
-                return m_Company.Done(sName);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -122,7 +122,7 @@ namespace SAPbobsCOM
             {
                 if (m_Company.Execute("UPDATE OUTB SET Descr = @p1 WHERE TableName = @p0", TableName, TableDescription ?? "") == 0)
                     return m_Company.SetError(-2028, "No matching records found");
-                return m_Company.Done(null);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -139,7 +139,7 @@ namespace SAPbobsCOM
                     m_Company.Execute("DELETE FROM CUFD WHERE TableID = @p0", "@" + sName);
                     m_Company.Execute("DELETE FROM OUTB WHERE TableName = @p0", sName);
                 });
-                return m_Company.Done(null);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -224,7 +224,7 @@ namespace SAPbobsCOM
                         TableName, FieldID, sAlias, Description ?? "", Meta.TypeLetter(Type), SubTypeLetter, iSize, iSize, DefaultValue ?? "", Meta.Yn(Mandatory), LinkedTable ?? "", LinkedUDO ?? "");
                     SaveValidValues();
                 });
-                return m_Company.Done(TableName + "\t" + FieldID);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -241,7 +241,7 @@ namespace SAPbobsCOM
                         TableName, FieldID, Description ?? "", Meta.TypeLetter(Type), SubTypeLetter, EditSize > 0 ? EditSize : Size, EditSize > 0 ? EditSize : Size, DefaultValue ?? "", Meta.Yn(Mandatory), LinkedTable ?? "", LinkedUDO ?? "");
                     SaveValidValues();
                 });
-                return m_Company.Done(null);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -257,7 +257,7 @@ namespace SAPbobsCOM
                     m_Company.Execute("DELETE FROM UFD1 WHERE TableID = @p0 AND FieldID = @p1", TableName, FieldID);
                     m_Company.Execute("DELETE FROM CUFD WHERE TableID = @p0 AND FieldID = @p1", TableName, FieldID);
                 });
-                return m_Company.Done(null);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -294,7 +294,6 @@ namespace SAPbobsCOM
 
     public class UserObjectMD_FormColumns : MDLines
     {
-        public string Code { get { return Get("Code", ""); } }
         public string FormColumnAlias { get { return Get("ColAlias", ""); } set { Set("ColAlias", value); } }
         public string FormColumnDescription { get { return Get("ColumnDesc", ""); } set { Set("ColumnDesc", value); } }
         public int SonNumber { get { return Get("SonNum", 0); } set { Set("SonNum", value); } }
@@ -303,7 +302,6 @@ namespace SAPbobsCOM
 
     public class UserObjectMD_EnhancedFormColumns : MDLines
     {
-        public string Code { get { return Get("Code", ""); } }
         public int ChildNumber { get { return Get("SonNum", 0); } set { Set("SonNum", value); } }
         public int ColumnNumber { get { return Get("ColumnNum", 0); } set { Set("ColumnNum", value); } }
         public string ColumnAlias { get { return Get("ColAlias", ""); } set { Set("ColAlias", value); } }
@@ -383,16 +381,6 @@ namespace SAPbobsCOM
             return Save();
         }
 
-        public int Remove()
-        {
-            try
-            {
-                m_Company.Atomic(() => { foreach (var t in new[] { "OUDO", "UDO1", "UDO2", "UDO3", "UDO4" }) m_Company.Execute("DELETE FROM " + t + " WHERE Code = @p0", Code); });
-                return m_Company.Done(null);
-            }
-            catch (Exception ex) { return m_Company.Fail(ex); }
-        }
-
         private int Save()
         {
             try
@@ -422,7 +410,7 @@ namespace SAPbobsCOM
                         m_Company.Execute("INSERT OR REPLACE INTO UDO4 (Code, ColumnNum, SonNum, ColAlias, ColumnDesc, ColIsUsed, Editable) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)", Code, l.TryGetValue("ColumnNum", out var cn) ? cn : 0, l.TryGetValue("SonNum", out var sn) ? sn : 0, Text(l, "ColAlias"), Text(l, "ColumnDesc"), Text(l, "ColIsUsed", "N"), Text(l, "Editable", "N"));
                 });
                 m_Exists = true;
-                return m_Company.Done(Code);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -462,7 +450,6 @@ namespace SAPbobsCOM
             UserFields = new UserFields { Fields = new Fields(fields.ToList()) };
         }
 
-        public string TableName { get { return m_Table.Substring(1); } }
         public string Code { get { return Convert.ToString(m_Values.TryGetValue("Code", out var v) ? v : ""); } set { m_Values["Code"] = value; } }
         public string Name { get { return Convert.ToString(m_Values.TryGetValue("Name", out var v) ? v : ""); } set { m_Values["Name"] = value; } }
         public UserFields UserFields { get; }
@@ -486,7 +473,7 @@ namespace SAPbobsCOM
                 m_Company.Execute("INSERT INTO " + Meta.Q(m_Table) + " (" + string.Join(", ", cols.Select(Meta.Q)) + ") VALUES (" + string.Join(", ", cols.Select((c, i) => "@p" + i)) + ")",
                     cols.Select(c => m_Values[c]).ToArray());
                 m_LoadedCode = Code;
-                return m_Company.Done(Code);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -501,7 +488,7 @@ namespace SAPbobsCOM
                 args.Add(m_LoadedCode);
                 m_Company.Execute("UPDATE " + Meta.Q(m_Table) + " SET " + string.Join(", ", cols.Select((c, i) => Meta.Q(c) + " = @p" + i)) + " WHERE Code = @p" + cols.Count, args.ToArray());
                 m_LoadedCode = Code;
-                return m_Company.Done(null);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }
@@ -513,7 +500,7 @@ namespace SAPbobsCOM
                 if (m_LoadedCode == null) return m_Company.SetError(-2028, "No matching records found");
                 m_Company.Execute("DELETE FROM " + Meta.Q(m_Table) + " WHERE Code = @p0", m_LoadedCode);
                 m_LoadedCode = null;
-                return m_Company.Done(null);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }

@@ -75,11 +75,8 @@ namespace SAPbobsCOM
 
         public int RecordCount { get { return RowValues.Count; } }
         public bool EoF { get { return m_Position >= RowValues.Count; } }
-        public bool BoF { get { return m_Position <= 0; } }
         public void MoveFirst() { m_Position = 0; }
-        public void MoveLast() { m_Position = Math.Max(0, RowValues.Count - 1); }
         public void MoveNext() { if (m_Position < RowValues.Count) m_Position++; }
-        public void MovePrevious() { if (m_Position > 0) m_Position--; }
 
         public Fields Fields { get { return new Fields(this, m_Position); } }
 

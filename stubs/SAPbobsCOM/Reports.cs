@@ -109,7 +109,7 @@ namespace SAPbobsCOM
                     sCode, oReportLayout.Name ?? "", oReportLayout.TypeCode ?? "", (int)oReportLayout.Category, oReportLayout.Author ?? "", DateTime.Today, (int)oReportLayout.Orientation, oReportLayout.PaperSize ?? "");
             });
             oReportLayout.LayoutCode = sCode;
-            m_Company.Done(sCode);
+            m_Company.Done();
             return new ReportLayoutParams { LayoutCode = sCode, LayoutName = oReportLayout.Name, Category = oReportLayout.Category };
         }
 

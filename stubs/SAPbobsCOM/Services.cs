@@ -52,7 +52,7 @@ namespace SAPbobsCOM
                 if (m_Company.Execute("UPDATE " + Meta.Q(blobParams.Table) + " SET " + Meta.Q(blobParams.Field) + " = @p0 WHERE " + sWhere, args.ToArray()) == 0)
                     m_Company.Execute("INSERT INTO " + Meta.Q(blobParams.Table) + " (" + Meta.Q(blobParams.Field) + ", " + string.Join(", ", keys.Select(k => Meta.Q(k.Name))) + ") VALUES (" + string.Join(", ", args.Select((a, i) => "@p" + i)) + ")", args.ToArray());
             });
-            m_Company.Done(null);
+            m_Company.Done();
         }
     }
 
@@ -68,8 +68,6 @@ namespace SAPbobsCOM
     public class BlobTableKeySegments
     {
         internal readonly List<BlobTableKeySegment> Segments = new List<BlobTableKeySegment>();
-        public int Count { get { return Segments.Count; } }
-        public BlobTableKeySegment Item(object Index) { return Segments[Convert.ToInt32(Index)]; }
         public BlobTableKeySegment Add() { var s = new BlobTableKeySegment(); Segments.Add(s); return s; }
     }
 
@@ -212,7 +210,7 @@ namespace SAPbobsCOM
                     }
                     result.Values[Key] = oKey;
                 });
-                m_Company.Done(Convert.ToString(result.Values[Key]));
+                m_Company.Done();
                 return result;
             }
             catch (Exception ex)
@@ -268,25 +266,13 @@ namespace SAPbobsCOM
                         }
                     }
                 });
-                m_Company.Done(null);
+                m_Company.Done();
             }
             catch (Exception ex)
             {
                 m_Company.Fail(ex);
                 throw ex as COMException ?? new COMException(ex.Message, -1);
             }
-        }
-
-        public void Delete(GeneralDataParams Params)
-        {
-            object oKey = Params.GetProperty(Key);
-            m_Company.Atomic(() =>
-            {
-                foreach (string sChild in m_ChildTables) m_Company.Execute("DELETE FROM " + Meta.Q("@" + sChild) + " WHERE " + Key + " = @p0", oKey);
-                if (m_Company.Execute("DELETE FROM " + Meta.Q(m_Table) + " WHERE " + Key + " = @p0", oKey) == 0)
-                    throw Company.NotFound();
-            });
-            m_Company.Done(null);
         }
 
         private void Insert(string table, Dictionary<string, object> values, ICollection<string> columns)
@@ -345,7 +331,7 @@ namespace SAPbobsCOM
                     iLocation++;
                 }
             });
-            m_Company.Done(iCode.ToString());
+            m_Company.Done();
             return new MessageHeader { Code = iCode };
         }
     }
@@ -363,7 +349,6 @@ namespace SAPbobsCOM
     public class RecipientCollection
     {
         internal readonly List<Recipient> Items = new List<Recipient>();
-        public int Count { get { return Items.Count; } }
         public Recipient Item(object Index) { return Items[Convert.ToInt32(Index)]; }
         public Recipient Add() { var r = new Recipient(); Items.Add(r); return r; }
     }
@@ -378,8 +363,6 @@ namespace SAPbobsCOM
     public class MessageDataColumns
     {
         internal readonly List<MessageDataColumn> Items = new List<MessageDataColumn>();
-        public int Count { get { return Items.Count; } }
-        public MessageDataColumn Item(object Index) { return Items[Convert.ToInt32(Index)]; }
         public MessageDataColumn Add() { var c = new MessageDataColumn(); Items.Add(c); return c; }
     }
 
@@ -393,8 +376,6 @@ namespace SAPbobsCOM
     public class MessageDataLines
     {
         internal readonly List<MessageDataLine> Items = new List<MessageDataLine>();
-        public int Count { get { return Items.Count; } }
-        public MessageDataLine Item(object Index) { return Items[Convert.ToInt32(Index)]; }
         public MessageDataLine Add() { var l = new MessageDataLine(); Items.Add(l); return l; }
     }
 
@@ -456,7 +437,7 @@ namespace SAPbobsCOM
                     iLevel = Convert.ToInt32(oParent) + 1;
                 }
                 m_Company.Execute("INSERT INTO OUPT (AbsId, Name, FathId, Levels, Options, IsItem) VALUES (@p0, @p1, @p2, @p3, @p4, 'Y')", PermissionID, Name ?? "", ParentID ?? "", iLevel, (int)Options);
-                return m_Company.Done(PermissionID);
+                return m_Company.Done();
             }
             catch (Exception ex) { return m_Company.Fail(ex); }
         }

@@ -281,9 +281,6 @@ namespace SAPbouiCOM
         }
 
         public string UserName { get { return Db.Company.UserName; } }
-        public string ServerName { get { return Db.Company.Server; } }
-        public string DatabaseName { get { return Db.Company.CompanyDB; } }
-        public string Name { get { return Db.Company.CompanyName; } }
 
         /// <summary>The connection context for the cookie of a data-API company (single sign-on).</summary>
         public string GetConnectionContext(string Cookie)

@@ -188,8 +188,6 @@ namespace SAPbouiCOM
 
         public void RemoveRecord(int RecordNumber) { lock (Application.Sync) m_Rows.RemoveAt(RecordNumber); }
 
-        public void Clear() { lock (Application.Sync) { m_Rows.Clear(); Offset = 0; } }
-
         /// <summary>Reads the table's rows that meet the conditions.</summary>
         public void Query(Conditions Conditions = null)
         {
@@ -350,7 +348,6 @@ namespace SAPbouiCOM
         public string UniqueID { get; }
         public DataColumns Columns { get; }
         public DataRows Rows { get; }
-        public bool IsEmpty { get { return Rows.Count == 0; } }
 
         internal int ColumnIndex(object column)
         {
@@ -396,53 +393,7 @@ namespace SAPbouiCOM
             }
         }
 
-        public string SerializeAsXML(BoDataTableXmlSelect XmlSelect = BoDataTableXmlSelect.dxs_All)
-        {
-            var sb = new StringBuilder();
-            var settings = new XmlWriterSettings { OmitXmlDeclaration = true };
-            lock (Application.Sync)
-                using (XmlWriter w = XmlWriter.Create(sb, settings))
-                {
-                    w.WriteStartElement("DataTable");
-                    w.WriteAttributeString("Uid", UniqueID);
-                    if (XmlSelect != BoDataTableXmlSelect.dxs_DataOnly)
-                    {
-                        w.WriteStartElement("Columns");
-                        foreach (DataColumn c in Cols)
-                        {
-                            w.WriteStartElement("Column");
-                            w.WriteAttributeString("Uid", c.Name);
-                            w.WriteAttributeString("Type", ((int)c.Type).ToString());
-                            w.WriteAttributeString("MaxLength", c.MaxLength.ToString());
-                            w.WriteEndElement();
-                        }
-                        w.WriteEndElement();
-                    }
-                    if (XmlSelect != BoDataTableXmlSelect.dxs_ColumnsOnly)
-                    {
-                        w.WriteStartElement("Rows");
-                        foreach (List<object> row in Data)
-                        {
-                            w.WriteStartElement("Row");
-                            w.WriteStartElement("Cells");
-                            for (int c = 0; c < Cols.Count; c++)
-                            {
-                                w.WriteStartElement("Cell");
-                                w.WriteElementString("ColumnUid", Cols[c].Name);
-                                w.WriteElementString("Value", Values.ToText(row[c]));
-                                w.WriteEndElement();
-                            }
-                            w.WriteEndElement();
-                            w.WriteEndElement();
-                        }
-                        w.WriteEndElement();
-                    }
-                    w.WriteEndElement();
-                }
-            return sb.ToString();
-        }
-
-        /// <summary>Loads columns and/or rows from the XML that SerializeAsXML writes.</summary>
+        /// <summary>Loads columns and/or rows from DataTable XML: Columns/Column (Uid, Type, MaxLength) and Rows/Row/Cells/Cell (ColumnUid, Value).</summary>
         public void LoadSerializedXML(BoDataTableXmlSelect XmlSelect, string XmlData)
         {
             var doc = new XmlDocument { XmlResolver = null };
@@ -491,7 +442,6 @@ namespace SAPbouiCOM
         private readonly List<Condition> m_Items = new List<Condition>();
 
         public int Count { get { return m_Items.Count; } }
-        public Condition Item(int Index) { return m_Items[Index]; }
         public Condition Add() { var c = new Condition(); m_Items.Add(c); return c; }
 
         public void LoadFromXML(string XmlString)
@@ -551,12 +501,10 @@ namespace SAPbouiCOM
 
     public class ChooseFromList
     {
-        private Conditions m_Conditions = new Conditions();
         internal ChooseFromList(string uid, string objectType) { UniqueID = uid; ObjectType = objectType; }
         public string UniqueID { get; }
         public string ObjectType { get; set; }
-        public Conditions GetConditions() { return m_Conditions; }
-        public void SetConditions(Conditions Conditions) { m_Conditions = Conditions ?? new Conditions(); }
+        public void SetConditions(Conditions Conditions) { }
     }
 
     public class ChooseFromListCollection : NamedCollection<ChooseFromList>

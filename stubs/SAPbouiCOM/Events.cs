@@ -18,11 +18,9 @@ namespace SAPbouiCOM
         public bool BeforeAction { get; set; }
         public bool Before_Action { get { return BeforeAction; } set { BeforeAction = value; } }
         public bool ActionSuccess { get; set; }
-        public bool InnerEvent { get; set; }
         public bool ItemChanged { get; set; }
         public int CharPressed { get; set; }
         public BoModifiersEnum Modifiers { get; set; }
-        public string PopUpIndicator { get; set; } = "";
 
         internal ItemEvent Copy(bool before)
         {
@@ -49,7 +47,6 @@ namespace SAPbouiCOM
     {
         public string MenuUID { get; set; } = "";
         public bool BeforeAction { get; set; }
-        public bool InnerEvent { get; set; }
         public bool ActionSuccess { get; set; }
     }
 
@@ -80,8 +77,6 @@ namespace SAPbouiCOM
     {
         private readonly List<EventFilter> m_Filters = new List<EventFilter>();
 
-        public int Count { get { lock (m_Filters) return m_Filters.Count; } }
-
         public EventFilter Add(BoEventTypes EventType)
         {
             lock (m_Filters)
@@ -92,8 +87,6 @@ namespace SAPbouiCOM
                 return f;
             }
         }
-
-        public EventFilter Item(int Index) { lock (m_Filters) return m_Filters[Index]; }
 
         public void Reset() { lock (m_Filters) m_Filters.Clear(); }
 
@@ -113,8 +106,6 @@ namespace SAPbouiCOM
 
         public BoEventTypes EventType { get; }
 
-        public void Add(int FormType) { AddEx(FormType.ToString()); }
-
         public void AddEx(string FormType)
         {
             if (string.IsNullOrEmpty(FormType))
@@ -122,8 +113,6 @@ namespace SAPbouiCOM
             lock (m_FormTypes)
                 if (!m_FormTypes.Contains(FormType)) m_FormTypes.Add(FormType);
         }
-
-        public void Clear() { lock (m_FormTypes) m_FormTypes.Clear(); }
 
         internal bool Accepts(string formTypeEx)
         {

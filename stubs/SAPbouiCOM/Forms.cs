@@ -11,7 +11,6 @@ namespace SAPbouiCOM
         public string FormType { get; set; } = "";
         public string XmlData { get; set; } = "";
         public string ObjectType { get; set; } = "";
-        public int BorderStyle { get; set; }
     }
 
     public class Forms
@@ -66,13 +65,6 @@ namespace SAPbouiCOM
                     throw new ArgumentException("Form - Not found: type " + Type + ", count " + Count);
                 return form;
             }
-        }
-
-        public Form Add(string FormType, int Count = 0) { return Add(FormType, FormType, Count); }
-
-        public Form Add(string UniqueID, string FormType, int Count)
-        {
-            return AddEx(new FormCreationParams { UniqueID = UniqueID, FormType = FormType });
         }
 
         public Form AddEx(FormCreationParams CreationPackage)
@@ -149,10 +141,8 @@ namespace SAPbouiCOM
     public class Form : IForm
     {
         private readonly Application m_App;
-        private int m_Frozen;
         private BoFormMode m_Mode = BoFormMode.fm_OK_MODE;
         private bool m_Selected;
-        private readonly HashSet<string> m_DisabledMenus = new HashSet<string>();
 
         internal Form(Application app, string uid, string typeEx, string title)
         {
@@ -170,7 +160,6 @@ namespace SAPbouiCOM
         public string UniqueID { get; }
         public string TypeEx { get; }
         public int Type { get { int t; return int.TryParse(TypeEx, out t) ? t : -1; } }
-        public int TypeCount { get { return Count; } }
         internal int Count { get; set; } = 1;
         public string Title { get; set; }
         public bool Visible { get; set; }
@@ -187,7 +176,6 @@ namespace SAPbouiCOM
         public string DefButton { get; set; } = "";
         public bool AutoManaged { get; set; }
         public string ActiveItem { get; set; } = "";
-        public bool Frozen { get { return m_Frozen > 0; } }
         public Items Items { get; }
         public DataSource DataSources { get; }
         public Menus Menu { get; }
@@ -204,15 +192,7 @@ namespace SAPbouiCOM
 
         internal void SetSelected(bool selected) { m_Selected = selected; }
 
-        /// <summary>Nested: only the last Freeze(false) unfreezes.</summary>
-        public void Freeze(bool newVal)
-        {
-            lock (Application.Sync)
-            {
-                if (newVal) m_Frozen++;
-                else if (m_Frozen > 0) m_Frozen--;
-            }
-        }
+        public void Freeze(bool newVal) { }
 
         public void Select()
         {
@@ -246,16 +226,7 @@ namespace SAPbouiCOM
         public void Refresh() { }
         public void Update() { }
 
-        public void EnableMenu(string MenuUID, bool EnableFlag)
-        {
-            lock (Application.Sync)
-            {
-                if (EnableFlag) m_DisabledMenus.Remove(MenuUID);
-                else m_DisabledMenus.Add(MenuUID);
-            }
-        }
-
-        internal bool MenuEnabled(string uid) { lock (Application.Sync) return !m_DisabledMenus.Contains(uid); }
+        public void EnableMenu(string MenuUID, bool EnableFlag) { }
 
         public string GetAsXML() { return FormXml.Write(this); }
 
@@ -367,11 +338,6 @@ namespace SAPbouiCOM
         public string LinkTo { get; set; } = "";
         public bool AffectsFormMode { get; set; } = true;
         public bool DisplayDesc { get; set; }
-        public bool RightJustified { get; set; }
-        public int TextStyle { get; set; }
-        public int FontSize { get; set; }
-        public int ForeColor { get; set; } = -1;
-        public int BackColor { get; set; } = -1;
         internal DataBind DataBind { get; }
         internal string Caption { get; set; } = "";
         internal string ValOn { get; set; } = "Y";

@@ -27,7 +27,6 @@ namespace SAPbouiCOM
         public Item Item { get { return m_Item; } }
         public Columns Columns { get; }
         public int RowCount { get { lock (Application.Sync) return Rows.Count; } }
-        public int VisualRowCount { get { return RowCount; } }
         public int SelectionMode { get; set; }
         public int Layout { get; set; }
 
@@ -110,22 +109,6 @@ namespace SAPbouiCOM
             }
         }
 
-        /// <summary>Copies the user data sources of bound columns into a row (1-based).</summary>
-        public void SetLineData(int lRow)
-        {
-            lock (Application.Sync)
-                foreach (Column c in Columns.All().Where(c => c.DataBind.DataBound))
-                    Rows[lRow - 1][c.UniqueID] = c.DataBind.Read(-1);
-        }
-
-        /// <summary>Copies a row (1-based) into the user data sources of bound columns.</summary>
-        public void GetLineData(int lRow)
-        {
-            lock (Application.Sync)
-                foreach (Column c in Columns.All().Where(c => c.DataBind.DataBound && string.IsNullOrEmpty(c.DataBind.TableName)))
-                    c.DataBind.Write(-1, Rows[lRow - 1][c.UniqueID]);
-        }
-
         /// <summary>The next selected row after lRow (0 starts), or -1.</summary>
         public int GetNextSelectedRow(int lRow = 0, BoOrderType Order = BoOrderType.ot_RowOrder)
         {
@@ -155,11 +138,7 @@ namespace SAPbouiCOM
             }
         }
 
-        public void ClearSelections() { lock (Application.Sync) Selection.Clear(); }
-
         public void AutoResizeColumns() { }
-
-        public dynamic GetCellSpecific(object ColumnUID, int RowNumber) { return Columns.Item(ColumnUID).Cells.Item(RowNumber).Specific; }
 
         internal string Get(string col, int row)
         {
@@ -238,16 +217,11 @@ namespace SAPbouiCOM
         public int Width { get; set; } = 40;
         public string Description { get; set; } = "";
         public bool DisplayDesc { get; set; }
-        public bool RightJustified { get; set; }
         public bool AffectsFormMode { get; set; } = true;
         public string ValOn { get; set; } = "Y";
         public string ValOff { get; set; } = "N";
         public ColumnTitle TitleObject { get; } = new ColumnTitle();
         public ValidValues ValidValues { get; } = new ValidValues();
-        public BoExpandType ExpandType { get; set; }
-        public string ChooseFromListUID { get; set; } = "";
-        public string ChooseFromListAlias { get; set; } = "";
-        public string LinkedObjectType { get; set; } = "";
         public string Title { get { return TitleObject.Caption; } set { TitleObject.Caption = value; } }
     }
 
@@ -304,19 +278,16 @@ namespace SAPbouiCOM
 
     public class Grid
     {
-        private readonly Item m_Item;
         private DataTable m_DataTable;
         private readonly List<GridColumn> m_Columns = new List<GridColumn>();
 
-        internal Grid(Item item)
+        internal Grid()
         {
-            m_Item = item;
             Columns = new GridColumns(this);
             Rows = new GridRows(this);
-            CommonSetting = new CommonSetting(this);
+            CommonSetting = new CommonSetting();
         }
 
-        public Item Item { get { return m_Item; } }
         public GridColumns Columns { get; }
         public GridRows Rows { get; }
         public CommonSetting CommonSetting { get; }
@@ -403,9 +374,6 @@ namespace SAPbouiCOM
         public string UniqueID { get; }
         public bool Editable { get; set; } = true;
         public bool Visible { get; set; } = true;
-        public int Width { get; set; } = 60;
-        public string Description { get; set; } = "";
-        public bool RightJustified { get; set; }
         public ColumnTitle TitleObject { get; private set; } = new ColumnTitle();
 
         public BoGridColumnType Type
@@ -416,8 +384,7 @@ namespace SAPbouiCOM
 
         internal void CopyFrom(GridColumn o)
         {
-            Editable = o.Editable; Visible = o.Visible; Width = o.Width; Description = o.Description;
-            RightJustified = o.RightJustified; TitleObject = o.TitleObject;
+            Editable = o.Editable; Visible = o.Visible; TitleObject = o.TitleObject;
         }
     }
 
@@ -425,8 +392,6 @@ namespace SAPbouiCOM
     {
         internal EditTextColumn(Grid grid, string uid) : base(grid, uid, BoGridColumnType.gct_EditText) { }
         public string LinkedObjectType { get; set; } = "";
-        public string ChooseFromListUID { get; set; } = "";
-        public string ChooseFromListAlias { get; set; } = "";
     }
 
     public class ComboBoxColumn : GridColumn
@@ -443,35 +408,12 @@ namespace SAPbouiCOM
         internal CheckBoxColumn(Grid grid, string uid) : base(grid, uid, BoGridColumnType.gct_CheckBox) { }
     }
 
-    /// <summary>Per-cell settings of a grid; rows count from 1, columns from 1.</summary>
+    /// <summary>Per-cell settings of a grid; nothing here makes a single cell read-only, so every cell is editable.</summary>
     public class CommonSetting
     {
-        private readonly Grid m_Grid;
-        private readonly Dictionary<long, bool> m_Editable = new Dictionary<long, bool>();
+        internal CommonSetting() { }
 
-        internal CommonSetting(Grid grid) { m_Grid = grid; }
-
-        private static long Key(int row, int col) { return ((long)row << 32) | (uint)col; }
-
-        public bool GetCellEditable(int Row, int Column)
-        {
-            lock (Application.Sync)
-            {
-                bool v;
-                return m_Editable.TryGetValue(Key(Row, Column), out v) ? v : true;
-            }
-        }
-
-        public void SetCellEditable(int Row, int Column, bool Editable)
-        {
-            lock (Application.Sync) m_Editable[Key(Row, Column)] = Editable;
-        }
-
-        public void SetRowEditable(int Row, bool Editable)
-        {
-            int n = m_Grid.Columns.Count;
-            for (int c = 1; c <= n; c++) SetCellEditable(Row, c, Editable);
-        }
+        public bool GetCellEditable(int Row, int Column) { return true; }
     }
 
     public class GridRows
@@ -510,8 +452,6 @@ namespace SAPbouiCOM
             if (RowIndex < 0 || RowIndex >= m_Grid.Rows.Count) throw new ArgumentOutOfRangeException(nameof(RowIndex), "Row - Invalid row " + RowIndex);
             lock (m_Rows) if (!m_Rows.Contains(RowIndex)) m_Rows.Add(RowIndex);
         }
-
-        public void Remove(int RowIndex) { lock (m_Rows) m_Rows.Remove(RowIndex); }
 
         public void Clear() { lock (m_Rows) m_Rows.Clear(); }
     }

@@ -17,11 +17,11 @@ namespace SAPbouiCOM
                 case BoFormItemTypes.it_OPTION_BUTTON: return new OptionBtn(item);
                 case BoFormItemTypes.it_COMBO_BOX: return new ComboBox(item, item.ValidValues, item);
                 case BoFormItemTypes.it_BUTTON_COMBO: return new ButtonCombo(item);
-                case BoFormItemTypes.it_FOLDER: return new Folder(item);
+                case BoFormItemTypes.it_FOLDER: return new Folder();
                 case BoFormItemTypes.it_MATRIX: return new Matrix(item);
-                case BoFormItemTypes.it_GRID: return new Grid(item);
-                case BoFormItemTypes.it_LINKED_BUTTON: return new LinkedButton(item);
-                case BoFormItemTypes.it_PICTURE: return new PictureBox(item);
+                case BoFormItemTypes.it_GRID: return new Grid();
+                case BoFormItemTypes.it_LINKED_BUTTON: return new LinkedButton();
+                case BoFormItemTypes.it_PICTURE: return new PictureBox();
                 default: return new EditText(item, item);
             }
         }
@@ -37,16 +37,11 @@ namespace SAPbouiCOM
         public string Value { get { return m_Slot.Get(); } set { m_Slot.Set(value); } }
         public string String { get { return m_Slot.Get(); } set { m_Slot.Set(value); } }
         public DataBind DataBind { get { return (m_Slot as Item)?.DataBind ?? (m_Slot as Cell)?.Column.DataBind; } }
-        public Item Item { get { return m_Item; } }
         public bool Active
         {
             get { return m_Item != null && m_Item.Form.ActiveItem == m_Item.UniqueID; }
             set { if (value && m_Item != null) m_Item.Form.ActiveItem = m_Item.UniqueID; }
         }
-        public string ChooseFromListUID { get; set; } = "";
-        public string ChooseFromListAlias { get; set; } = "";
-        public bool IsPassword { get; set; }
-        public int TabOrder { get; set; }
     }
 
     public class StaticText
@@ -54,7 +49,6 @@ namespace SAPbouiCOM
         private readonly Item m_Item;
         internal StaticText(Item item) { m_Item = item; }
         public string Caption { get { return m_Item.Get(); } set { m_Item.Set(value); } }
-        public Item Item { get { return m_Item; } }
         public int FontSize { get; set; }
     }
 
@@ -68,16 +62,12 @@ namespace SAPbouiCOM
 
     public class LinkedButton
     {
-        internal LinkedButton(Item item) { Item = item; }
-        public Item Item { get; }
-        public string LinkedObjectType { get; set; } = "";
+        internal LinkedButton() { }
     }
 
     public class PictureBox
     {
-        internal PictureBox(Item item) { Item = item; }
-        public Item Item { get; }
-        public string Picture { get; set; } = "";
+        internal PictureBox() { }
     }
 
     public class CheckBox
@@ -107,9 +97,6 @@ namespace SAPbouiCOM
             set { m_Slot.Set(value ? ValOn : ValOff); }
         }
 
-        public string Caption { get { return m_Item?.Caption ?? ""; } set { if (m_Item != null) m_Item.Caption = value ?? ""; } }
-        public DataBind DataBind { get { return m_Item?.DataBind ?? Col.DataBind; } }
-        public Item Item { get { return m_Item; } }
     }
 
     public class OptionBtn
@@ -120,26 +107,13 @@ namespace SAPbouiCOM
         public string Caption { get { return m_Item.Caption; } set { m_Item.Caption = value ?? ""; } }
         public string ValOn { get { return m_Item.ValOn; } set { m_Item.ValOn = value; } }
         public string ValOff { get { return m_Item.ValOff; } set { m_Item.ValOff = value; } }
-        public bool Selected { get { return m_Item.Get() == m_Item.ValOn; } set { if (value) m_Item.SelectInGroup(); else if (!m_Item.DataBind.DataBound) m_Item.Set(m_Item.ValOff); } }
         public DataBind DataBind { get { return m_Item.DataBind; } }
         public void GroupWith(string ItemUID) { m_Item.JoinGroup(ItemUID); }
-        public Item Item { get { return m_Item; } }
     }
 
     public class Folder
     {
-        private readonly Item m_Item;
-        internal Folder(Item item) { m_Item = item; }
-
-        public string Caption { get { return m_Item.Caption; } set { m_Item.Caption = value ?? ""; } }
-        public string ValOn { get { return m_Item.ValOn; } set { m_Item.ValOn = value; } }
-        public string ValOff { get { return m_Item.ValOff; } set { m_Item.ValOff = value; } }
-        public bool Selected { get { return m_Item.Get() == m_Item.ValOn; } }
-        public DataBind DataBind { get { return m_Item.DataBind; } }
-        public void GroupWith(string ItemUID) { m_Item.JoinGroup(ItemUID); }
-        /// <summary>Selects the folder without a click event.</summary>
-        public void Select() { m_Item.SelectInGroup(); }
-        public Item Item { get { return m_Item; } }
+        internal Folder() { }
     }
 
     public class ValidValue
@@ -208,12 +182,6 @@ namespace SAPbouiCOM
 
         public ValidValues ValidValues { get; }
         public BoExpandType ExpandType { get; set; } = BoExpandType.et_ValueOnly;
-        public DataBind DataBind { get { return m_Item?.DataBind ?? (m_Slot as Cell)?.Column.DataBind; } }
-        public Item Item { get { return m_Item; } }
-        public string Value { get { return m_Slot.Get(); } }
-
-        /// <summary>The chosen entry; null when the value is none of the valid values.</summary>
-        public ValidValue Selected { get { return ValidValues.Find(m_Slot.Get(), BoSearchKey.psk_ByValue); } }
 
         public void Select(object Index, BoSearchKey SearchKey = BoSearchKey.psk_Index)
         {
@@ -236,14 +204,5 @@ namespace SAPbouiCOM
         private readonly Item m_Item;
         internal ButtonCombo(Item item) { m_Item = item; }
         public ValidValues ValidValues { get { return m_Item.ValidValues; } }
-        public string Caption { get { return m_Item.Caption; } set { m_Item.Caption = value ?? ""; } }
-        public ValidValue Selected { get { return ValidValues.Find(m_Item.Get(), BoSearchKey.psk_ByValue); } }
-        public void Select(object Index, BoSearchKey SearchKey = BoSearchKey.psk_Index)
-        {
-            ValidValue v = Index is int i && SearchKey == BoSearchKey.psk_Index ? ValidValues.Item(i) : ValidValues.Find(Convert.ToString(Index), SearchKey);
-            if (v == null) throw new ArgumentException("Value not found in button combo: " + Index);
-            m_Item.Set(v.Value);
-        }
-        public Item Item { get { return m_Item; } }
     }
 }
