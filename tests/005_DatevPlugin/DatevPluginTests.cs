@@ -79,17 +79,10 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             WaitFor(() => m_Framework.Application.Forms.Item("SAPDATEV").PaneLevel == 3, "the wizard shows the parameters");
         }
 
-        /// <summary>J18: the wizard opens from its menu (after the journal-setting question) and its scenario step leads a new run to the parameters.</summary>
-        [Fact]
-        public void Wizard_NewRunReachesParameters()
-        {
-            NewRunToParameters();
-            Assert.Equal("1", m_Framework.Application.Forms.Item("SAPDATEV").DataSources.UserDataSources.Item("newrun").ValueEx);
-        }
-
         private SAPbouiCOM.Item Next { get { return m_Framework.Application.Forms.Item("SAPDATEV").Items.Item("next"); } }
 
-        /// <summary>J18: a new run saved through the UDO and started; its files and rows are recorded, its warning is confirmed and the run finished.</summary>
+        /// <summary>J18: the wizard opens from its menu (after the journal-setting question) and its scenario step leads a new run to the
+        /// parameters; the run is saved through the UDO and started, its files and rows are recorded, its warning is confirmed and the run finished.</summary>
         [Fact]
         public void Wizard_NewRunExportsConfirmsWarningAndFinishes()
         {
@@ -99,6 +92,7 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
 INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit, DebCred, DueDate, RefDate, TaxDate, LineMemo, Ref1, VatLine, BaseSum) VALUES
  (902, 0, '8400', '8400', '1776', 50, 0, 'D', '20240120', '20240120', '20240120', 'Umbuchung', 'UMBUCHUNG-902', 'N', 0), (902, 1, '1776', '1776', '8400', 0, 50, 'C', '20240120', '20240120', '20240120', 'Umbuchung', 'UMBUCHUNG-902', 'N', 0)");
             NewRunToParameters();
+            Assert.Equal("1", m_Framework.Application.Forms.Item("SAPDATEV").DataSources.UserDataSources.Item("newrun").ValueEx);
             Run("set SAPDATEV 3eddesc Januar", "set SAPDATEV 3edstart 20240101", "set SAPDATEV 3edend 20240131", "set SAPDATEV 3edfiscal 20240101", "press SAPDATEV 3chedit");
             WaitFor(() => m_Framework.Application.Forms.Item("SAPDATEV").Items.Item("3edcid").Enabled, "the DATEV settings can be edited");
             Run("set SAPDATEV 3edcid 1001", "set SAPDATEV 3edcname Berater", "set SAPDATEV 3edclid 7", "set SAPDATEV 3eddfv AB", "set SAPDATEV 3edgllen 4", "set SAPDATEV 3edintacc 1590");
@@ -110,9 +104,9 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             Run("press SAPDATEV next");
             WaitFor(() => ((SAPbouiCOM.Button)Next.Specific).Caption == "&Beenden", "the export runs");
 
-            Assert.Equal("901", Convert.ToString(m_Framework.Scalar("SELECT group_concat(U_JOURNALENTRY) FROM \"@SAPDATEVLINES\" WHERE DocEntry = " + sEntry)));
-            Assert.Equal("WN", Convert.ToString(m_Framework.Scalar("SELECT group_concat(U_TYPE || U_CONFIRM) FROM \"@SAPDATEVERROR\" WHERE U_JOURNALENTRY = 902 AND DocEntry = " + sEntry)));
-            string sFile = Convert.ToString(m_Framework.Scalar("SELECT U_PATH FROM \"@SAPDATEVATTACH\" WHERE U_TYPE = 'JournalEntriesFile' AND DocEntry = " + sEntry));
+            Assert.Equal("901", Convert.ToString(m_Framework.Scalar("SELECT group_concat(U_JOURNALENTRY) FROM \"@SAPDATEVLINES\" WHERE DocEntry = @p0", sEntry)));
+            Assert.Equal("WN", Convert.ToString(m_Framework.Scalar("SELECT group_concat(U_TYPE || U_CONFIRM) FROM \"@SAPDATEVERROR\" WHERE U_JOURNALENTRY = 902 AND DocEntry = @p0", sEntry)));
+            string sFile = Convert.ToString(m_Framework.Scalar("SELECT U_PATH FROM \"@SAPDATEVATTACH\" WHERE U_TYPE = 'JournalEntriesFile' AND DocEntry = @p0", sEntry));
             string[] lines = File.ReadAllLines(sFile, System.Text.Encoding.GetEncoding(1252));
             Assert.Contains(";1001;7;20240101;4;20240101;20240131;Januar;", lines[0]);
             Assert.Contains(lines, l => l.StartsWith("119;\"S\";\"\";;;\"\";10900;8400;;1501;\"RE901\""));
@@ -124,8 +118,8 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             Run("click SAPDATEV 6gr1 U_CONFIRM 0");
             WaitFor(() => Next.Enabled, "the confirmed warning lets the run finish");
             for (int i = 0; i < 3 && Exists("SAPDATEV"); i++) { Run("press SAPDATEV next"); Thread.Sleep(500); }
-            Assert.Equal("5", Convert.ToString(m_Framework.Scalar("SELECT U_STATUS FROM \"@SAPDATEVRUN\" WHERE DocEntry = " + sEntry)));
-            Assert.Equal("Y", m_Framework.Scalar("SELECT U_CONFIRM FROM \"@SAPDATEVERROR\" WHERE U_JOURNALENTRY = 902 AND DocEntry = " + sEntry));
+            Assert.Equal("5", Convert.ToString(m_Framework.Scalar("SELECT U_STATUS FROM \"@SAPDATEVRUN\" WHERE DocEntry = @p0", sEntry)));
+            Assert.Equal("Y", m_Framework.Scalar("SELECT U_CONFIRM FROM \"@SAPDATEVERROR\" WHERE U_JOURNALENTRY = 902 AND DocEntry = @p0", sEntry));
         }
 
         /// <summary>J18 mistakes: a period across two fiscal years is reported; a run without description stays on the parameters.</summary>

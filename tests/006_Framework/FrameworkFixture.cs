@@ -34,10 +34,11 @@ namespace IXRENOR.EVBETIX.Tests
             return output;
         }
 
-        public object Scalar(string sql)
+        /// <summary>The first value of the query; the values are bound as @p0, @p1, ...</summary>
+        public object Scalar(string sql, params object[] values)
         {
             SAPbobsCOM.Recordset oRS = (SAPbobsCOM.Recordset)Main.EVBETIX_Company.GetBusinessObject(SAPbobsCOM.BoObjectTypes.BoRecordset);
-            oRS.DoQuery(sql);
+            oRS.DoQuery(sql, values);
             return oRS.RecordCount > 0 ? oRS.Fields.Item(0).Value : null;
         }
     }

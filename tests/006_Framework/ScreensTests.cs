@@ -24,7 +24,7 @@ namespace IXRENOR.EVBETIX.Tests
 
         private string Config(string sKey, string sUser = "")
         {
-            return Convert.ToString(m_Framework.Scalar("SELECT U_VALUE FROM [@B1FCONFIG] WHERE U_ID = 'E000' AND U_KEY = '" + sKey + "' AND ifnull(U_USER, '') = '" + sUser + "'"));
+            return Convert.ToString(m_Framework.Scalar("SELECT U_VALUE FROM [@B1FCONFIG] WHERE U_ID = 'E000' AND U_KEY = @p0 AND ifnull(U_USER, '') = @p1", sKey, sUser));
         }
 
         /// <summary>Open settings (Administration entry), edit, OK: the values land in @B1FCONFIG / @B1FPLUGIN and come back on reopening (each plug-in listed once).</summary>

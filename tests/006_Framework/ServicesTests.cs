@@ -90,7 +90,7 @@ namespace IXRENOR.EVBETIX.Tests
         {
             m_Framework.Run("menu TSTM");
             object oCode = m_Framework.Scalar("SELECT MAX(Code) FROM OALR WHERE Subject = 'Test document'");
-            Assert.Equal("7", m_Framework.Scalar("SELECT Value FROM ALR3 WHERE Code = " + oCode));
+            Assert.Equal("7", m_Framework.Scalar("SELECT Value FROM ALR3 WHERE Code = @p0", oCode));
             string sLog = Path.Combine(m_Framework.Main.EVBETIX_Company.AttachMentPath, "B1Framework", "MessageLog", m_Framework.Main.EVBETIX_Company.CompanyDB + "Log.xml");
             Assert.Contains("Nothing to open.", File.ReadAllText(sLog));
 

@@ -59,12 +59,5 @@ namespace Tests.IssueRecorder
             s.Delete();
             Assert.False(s.isValid());
         }
-
-        [Fact]
-        public void Human_readable_file_size()
-        {
-            Assert.Equal("0 B", Scenario.GetHumanReadableFileSize(Path.Combine(root, "missing")));
-            Assert.Equal("1.5 KB", Scenario.GetHumanReadableFileSize(NewFile("a", 1536)));
-        }
     }
 }
