@@ -21,39 +21,58 @@ namespace SAPbouiCOM
 
         internal Commands(Application app) { m_App = app; }
 
-        /// <summary>Reads standard input once the caller's message loop (Application.Run) runs; each line runs on the caller's (UI) thread.</summary>
+        /// <summary>
+        /// Reads standard input. Answers typed before any other command are kept at once for the message boxes of the
+        /// start, which come before the caller's message loop; every other line runs on the caller's (UI) thread once
+        /// that loop (Application.Run) runs.
+        /// </summary>
         internal void StartReader()
         {
+            var loop = new ManualResetEvent(false);
             try
             {
                 m_UiThread = new System.Windows.Forms.Control();
                 m_UiThread.CreateControl();
                 IntPtr handle = m_UiThread.Handle;
-                // Only the program's own message loop (Application.Run) starts the reader, not a
+                // Only the program's own message loop (Application.Run) runs the commands, not a
                 // DoEvents or a modal window of a host that runs the client inside another loop.
                 var start = new System.Windows.Forms.Timer { Interval = 50 };
                 start.Tick += (s, e) =>
                 {
                     if (!System.Windows.Forms.Application.MessageLoop) return;
                     start.Stop();
-                    Reader(true);
+                    loop.Set();
                 };
                 start.Start();
             }
             catch (Exception)
             {
                 m_UiThread = null;
-                Reader(false);
+                loop.Set();
             }
+            Reader(loop);
         }
 
-        private void Reader(bool onUiThread)
+        private void Reader(WaitHandle loop)
         {
             var t = new Thread(() =>
             {
                 string line;
+                bool leading = true;
                 while ((line = Console.In.ReadLine()) != null && Volatile.Read(ref m_Quit) == 0)
+                {
+                    string[] w = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                    int button;
+                    if (leading && w.Length == 2 && w[0].Equals("answer", StringComparison.OrdinalIgnoreCase) && int.TryParse(w[1], out button))
+                    {
+                        m_App.QueueAnswer(button);
+                        continue;
+                    }
+                    leading = false;
+                    loop.WaitOne();
                     OnUi(() => Execute(line));
+                }
+                loop.WaitOne();
                 OnUi(() => Execute("quit"));
             }) { IsBackground = true, Name = "client commands" };
             t.Start();
