@@ -19,9 +19,19 @@ namespace IXRENOR.EVBETIX.Tests
 
         private string Run(params string[] commands) { return m_Framework.Run(commands); }
 
+        /// <summary>Waits until the condition holds and still holds half a second later: the wizard sets its items on
+        /// pool threads and passes through states on the way (the Start button is enabled before the count begins).</summary>
         private static void WaitFor(Func<bool> condition, string what)
         {
-            for (int i = 0; i < 600 && !condition(); i++) Thread.Sleep(100);
+            for (int i = 0; i < 600; i++)
+            {
+                if (condition())
+                {
+                    Thread.Sleep(500);
+                    if (condition()) break;
+                }
+                Thread.Sleep(100);
+            }
             Assert.True(condition(), what);
         }
 
