@@ -38,7 +38,9 @@ namespace B1Studio.Designer.B1SysForm
                 {
                     using (var server = new NamedPipeServerStream(name, PipeDirection.In))
                     {
-                        server.WaitForConnection();
+                        // Waited for asynchronously: a listener blocked in the pipe's accept keeps the process
+                        // from ending under Mono (its socket cannot be closed then).
+                        server.WaitForConnectionAsync().Wait();
                         var reader = new StreamReader(server);
                         string line;
                         while ((line = reader.ReadLine()) != null)
