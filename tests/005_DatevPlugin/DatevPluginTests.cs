@@ -175,7 +175,7 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             string sFile = Convert.ToString(m_Framework.Scalar("SELECT U_PATH FROM \"@SAPDATEVATTACH\" WHERE U_TYPE = 'JournalEntriesFile' AND DocEntry = @p0", sDelta));
             string[] lines = File.ReadAllLines(sFile, System.Text.Encoding.GetEncoding(1252));
             Assert.Contains(lines, l => l.Contains("\"UMB903\""));
-            Assert.True(!lines.Any(l => l.Contains("\"RE901\"") || l.Contains("\"UMBUCHUNG-9\"")), sFile + "\n" + string.Join("\n", lines) + "\n" + m_Framework.Scalar("SELECT group_concat(DocEntry || ' ' || U_TYPE || ' ' || U_PATH, ' | ') FROM \"@SAPDATEVATTACH\"") + "\n" + m_Framework.Scalar("SELECT group_concat(DocEntry || ' ' || U_DESC || ' ' || U_STATUS || ' ' || IFNULL(U_START,'') || ' ' || IFNULL(U_END,''), ' | ') FROM \"@SAPDATEVRUN\""));
+            Assert.DoesNotContain(lines, l => l.Contains("\"RE901\"") || l.Contains("\"UMBUCHUNG-9\""));
 
             // The saved (unfinished) delta run is removed through the run's object on "Ja" only.
             Run("press SAPDATEV 2");
