@@ -252,22 +252,31 @@ namespace SAPbouiCOM
 
         internal bool RaiseForm(BoEventTypes type) { return Raise(NewEvent(type)); }
 
+        /// <summary>The service of the user-defined object that the form is bound to; null when it is bound to none.</summary>
+        internal SAPbobsCOM.GeneralService ObjectService()
+        {
+            try { return Db.Company.GetCompanyService().GetGeneralService(BusinessObject.Type); }
+            catch (System.Runtime.InteropServices.COMException) { return null; }
+        }
+
+        /// <summary>The object's header rows: the form's first DB data source, if it has one.</summary>
+        internal DBDataSource HeaderSource { get { return DataSources.DBDataSources.Count > 0 ? DataSources.DBDataSources.Item(0) : null; } }
+
         /// <summary>Menu 1283 on a form bound to a user-defined object: the record shown (its first DB data source's
         /// current row) is removed with its child rows through the object's service, between the data-delete events.</summary>
         internal void RemoveRecord()
         {
-            SAPbobsCOM.GeneralService service;
-            try { service = Db.Company.GetCompanyService().GetGeneralService(BusinessObject.Type); }
-            catch (System.Runtime.InteropServices.COMException) { return; }
-            DBDataSource source = DataSources.DBDataSources.Count > 0 ? DataSources.DBDataSources.Item(0) : null;
-            if (source == null || source.Size == 0)
+            SAPbobsCOM.GeneralService service = ObjectService();
+            DBDataSource source = HeaderSource;
+            if (service == null || source == null || source.Size == 0)
                 return;
             SAPbobsCOM.GeneralDataParams keys = service.GetDataInterface(SAPbobsCOM.GeneralServiceDataInterfaces.gsGeneralDataParams);
             string objectKey = "";
             foreach (string column in new[] { "DocEntry", "Code" }.Where(source.Columns.Contains))
             {
-                keys.SetProperty(column, source.GetValue(column, source.Offset));
-                objectKey += "<" + column + ">" + source.GetValue(column, source.Offset) + "</" + column + ">";
+                string value = source.GetValue(column, source.Offset);
+                keys.SetProperty(column, value);
+                objectKey += "<" + column + ">" + value + "</" + column + ">";
             }
             var info = new BusinessObjectInfo { FormUID = UniqueID, FormTypeEx = TypeEx, EventType = BoEventTypes.et_FORM_DATA_DELETE, Type = BusinessObject.Type, ObjectKey = objectKey, BeforeAction = true };
             if (!m_App.RaiseFormData(info))
@@ -445,11 +454,9 @@ namespace SAPbouiCOM
         /// <summary>A document UDO form adds the header row of its first DB data source through the object; returns its key.</summary>
         private string AddObject()
         {
-            SAPbobsCOM.GeneralService service;
-            try { service = Db.Company.GetCompanyService().GetGeneralService(m_Form.BusinessObject.Type); }
-            catch (System.Runtime.InteropServices.COMException) { return ""; }
-            DBDataSource source = m_Form.DataSources.DBDataSources.Count > 0 ? m_Form.DataSources.DBDataSources.Item(0) : null;
-            if (source == null || source.Size == 0 || !source.Columns.Contains("DocEntry"))
+            SAPbobsCOM.GeneralService service = m_Form.ObjectService();
+            DBDataSource source = m_Form.HeaderSource;
+            if (service == null || source == null || source.Size == 0 || !source.Columns.Contains("DocEntry"))
                 return "";
             SAPbobsCOM.GeneralData data = service.GetDataInterface(SAPbobsCOM.GeneralServiceDataInterfaces.gsGeneralData);
             foreach (string column in source.Columns.Where(c => c != "DocEntry"))
