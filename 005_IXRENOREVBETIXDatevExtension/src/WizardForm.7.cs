@@ -45,7 +45,7 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 case "DT_ERRCU":
                 case "DT_ERRSU":
                     evbetixRef.evbetixDI.EVBETIXExecuteCommand(string.Format(@"UPDATE dbo.[{0}] SET [U_CONFIRM] = '{3}'
-              WHERE [DocEntry] = {1} and [LineId] = {2}", "@SAPDATEVERROR", CurrentDatevRun.DocEntry.ToString(), sLineId, bConfirm ? "Y" : "N"));
+              WHERE [DocEntry] = {1} and [LineId] = {2}", "@SAPDATEVERROR3", CurrentDatevRun.DocEntry.ToString(), sLineId, bConfirm ? "Y" : "N"));
                     CurrentDatevRun.ErrorPartner.FirstOrDefault(j => j.DataSourceRow.Equals(int.Parse(sLineId))).U_CONFIRM = bConfirm;
                     break;
                 default:

@@ -8,8 +8,8 @@ namespace SAPbobsCOM
 {
     /// <summary>
     /// Rewrites TOP n, dbo., N'..', isnull, len, getdate(), nvarchar(max), CONVERT(type, x[, style]),
-    /// CAST(x AS datetime), information_schema.tables, WITH (NOLOCK) and + next to a string literal;
-    /// string literals themselves are never changed.
+    /// CAST(x AS datetime), information_schema.tables, WITH (NOLOCK), + next to a string literal and
+    /// LIKE with a [..] class (as GLOB); other string literals are never changed.
     /// </summary>
     internal static class SqlDialect
     {
@@ -71,6 +71,11 @@ namespace SAPbobsCOM
                     RewriteConvert(t, i, n);
                 else if (w == "top" && Prev(t, i) is int p && (t[p].Is("select") || t[p].Is("distinct")))
                     RewriteTop(t, i);
+                else if (w == "like" && n >= 0 && t[n].Kind == Kind.Literal && t[n].Text.Contains("["))
+                {
+                    tok.Text = "GLOB";
+                    t[n].Text = LikeToGlob(t[n].Text);
+                }
             }
             // a T-SQL batch runs statements one after another without a separator: ") INSERT ..."
             for (int i = 0, depth = 0; i < t.Count; i++)
@@ -85,6 +90,23 @@ namespace SAPbobsCOM
                     t[i].Text = "||";
             var sb = new StringBuilder();
             foreach (var tok in t) sb.Append(tok.Text);
+            return sb.ToString();
+        }
+
+        /// <summary>A LIKE pattern with a [..] class as a GLOB pattern: % → *, _ → ?, a literal * or ? in brackets, the class kept.</summary>
+        private static string LikeToGlob(string literal)
+        {
+            var sb = new StringBuilder();
+            bool bClass = false;
+            foreach (char c in literal)
+            {
+                if (bClass) { sb.Append(c); bClass = c != ']'; }
+                else if (c == '[') { sb.Append(c); bClass = true; }
+                else if (c == '%') sb.Append('*');
+                else if (c == '_') sb.Append('?');
+                else if (c == '*' || c == '?') sb.Append('[').Append(c).Append(']');
+                else sb.Append(c);
+            }
             return sb.ToString();
         }
 

@@ -205,13 +205,13 @@ namespace SAPbouiCOM
         }
     }
 
-    /// <summary>Conversions between database values and the client's texts (dates yyyyMMdd, invariant numbers).</summary>
+    /// <summary>Conversions between database values and the client's texts (dates yyyyMMdd, the data API's empty date 1899-12-30 empty, invariant numbers).</summary>
     internal static class Values
     {
         internal static string ToText(object v)
         {
             if (v == null || v is DBNull) return "";
-            if (v is DateTime d) return d.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            if (v is DateTime d) return d == new DateTime(1899, 12, 30) ? "" : d.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
             if (v is IFormattable f) return f.ToString(null, CultureInfo.InvariantCulture);
             return v.ToString();
         }

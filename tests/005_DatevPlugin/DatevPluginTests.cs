@@ -75,16 +75,49 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             WaitFor(() => Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM \"@DATEV_SACHVERHALTE\"")) == 15, "the L+L facts are filled");
         }
     
-        /// <summary>Opens the wizard and walks a new run to the parameter step (step 3).</summary>
-        private void NewRunToParameters()
+        /// <summary>With the old add-on's five BD fields, the plug-in's start asks to take over their DATEV numbers; on "Ja" only
+        /// numbers made of digits are taken.</summary>
+        [Fact]
+        public void Start_TakesOverOldAddOnNumbersOfDigitsOnly()
         {
-            CompanyData();
+            Sql(@"ALTER TABLE OACT ADD COLUMN U_BD_Datev NVARCHAR(20);
+ALTER TABLE OACT ADD COLUMN U_BD_Erst NVARCHAR(1);
+ALTER TABLE OACT ADD COLUMN U_BD_IsAut NVARCHAR(1);
+ALTER TABLE OCRD ADD COLUMN U_BD_Datev NVARCHAR(20);
+INSERT INTO CUFD (TableID, FieldID, AliasID) VALUES ('OACT', 901, 'BD_Datev'), ('OACT', 902, 'BD_Erst'), ('OACT', 903, 'BD_IsAut'), ('OCRD', 901, 'BD_Datev'), ('OCRD', 902, 'BD_Kost');
+INSERT INTO OACT (AcctCode, AcctName, U_BD_Datev, U_BD_Erst, U_BD_IsAut) VALUES ('T4711', 'Alt', '4711', 'N', 'Y'), ('T14A0', 'Alt', '14A0', 'N', 'N');
+INSERT INTO OCRD (CardCode, CardName, CardType, U_BD_Datev) VALUES ('T10400', 'Alt', 'C', '10400'), ('T104O0', 'Alt', 'C', '104O0')");
+            try
+            {
+                Run("answer 1", "lang English");   // the plug-in is initialized again
+                Assert.Equal("T10400=10400Y,T104O0=,T14A0=,T4711=4711Y", m_Framework.Scalar(@"SELECT group_concat(c, ',') FROM (SELECT AcctCode || '=' || IFNULL(DatevAcct || DatevAutoA, '') AS c FROM OACT WHERE AcctCode LIKE 'T%'
+ UNION ALL SELECT CardCode || '=' || IFNULL(DatevAcct || DatevFirst, '') FROM OCRD WHERE CardCode IN ('T10400', 'T104O0') ORDER BY 1)"));
+            }
+            finally
+            {
+                Sql("DELETE FROM CUFD WHERE FieldID > 900 AND AliasID LIKE 'BD%'");
+                m_Framework.Run("lang German");
+            }
+        }
+
+        /// <summary>Opens the wizard anew and walks it to the scenario step (step 2).</summary>
+        private SAPbouiCOM.Form ScenarioStep()
+        {
             if (Exists("SAPDATEV")) Run("press SAPDATEV 2");
             WaitFor(() => !Exists("SAPDATEV"), "the wizard closes");
             Run("menu B1DATEV");
             WaitFor(() => Exists("SAPDATEV"), "the wizard opens");
+            SAPbouiCOM.Form oForm = m_Framework.Application.Forms.Item("SAPDATEV");
             Run("press SAPDATEV next");
-            WaitFor(() => m_Framework.Application.Forms.Item("SAPDATEV").PaneLevel == 2, "the wizard shows the scenarios");
+            WaitFor(() => oForm.PaneLevel == 2, "the wizard shows the scenarios");
+            return oForm;
+        }
+
+        /// <summary>Opens the wizard and walks a new run to the parameter step (step 3).</summary>
+        private void NewRunToParameters()
+        {
+            CompanyData();
+            ScenarioStep();
             Run("press SAPDATEV 1rbnew", "press SAPDATEV next");
             WaitFor(() => m_Framework.Application.Forms.Item("SAPDATEV").PaneLevel == 3, "the wizard shows the parameters");
         }
@@ -144,7 +177,8 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
         }
 
         /// <summary>J18/J11: a delta run after a finished run (the new run's test) writes only the entries that run did not
-        /// write (not its warned entry either); the saved delta run is removed from the wizard only on "Ja".</summary>
+        /// write (not its warned entry either); the saved delta run, shown again, gives its creator and confirms a partner
+        /// warning in the partners' table; it is removed from the wizard only on "Ja".</summary>
         [Fact]
         public void Wizard_DeltaRunLeavesOutWrittenEntriesAndIsRemoved()
         {
@@ -154,13 +188,7 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             Sql(@"INSERT INTO OJDT (TransId, TransType, CreatedBy, Ref1, RefDate, TaxDate, DueDate, LocTotal, AutoVAT, CreateDate) VALUES (903, '30', 1, 'UMB903', '20240210', '20240210', '20240210', 30, 'N', '20240210');
 INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit, DebCred, DueDate, RefDate, TaxDate, LineMemo, Ref1, VatLine, BaseSum) VALUES
  (903, 0, '8400', '8400', '1776', 30, 0, 'D', '20240210', '20240210', '20240210', 'Umbuchung', 'UMB903', 'N', 0), (903, 1, '1776', '1776', '8400', 0, 30, 'C', '20240210', '20240210', '20240210', 'Umbuchung', 'UMB903', 'N', 0)");
-            if (Exists("SAPDATEV")) Run("press SAPDATEV 2");
-            WaitFor(() => !Exists("SAPDATEV"), "the wizard closes");
-            Run("menu B1DATEV");
-            WaitFor(() => Exists("SAPDATEV"), "the wizard opens");
-            SAPbouiCOM.Form oForm = m_Framework.Application.Forms.Item("SAPDATEV");
-            Run("press SAPDATEV next");
-            WaitFor(() => oForm.PaneLevel == 2, "the wizard shows the scenarios");
+            SAPbouiCOM.Form oForm = ScenarioStep();
             Run("press SAPDATEV 1chfinish");
             Run("click SAPDATEV 1table DocNum " + Listed(oForm, "1rbdelta", sFinished), "press SAPDATEV next");   // "Neuer Lauf" (default)
             WaitFor(() => oForm.PaneLevel == 3, "the wizard shows the parameters");
@@ -177,14 +205,23 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             Assert.Contains(lines, l => l.Contains("\"UMB903\""));
             Assert.DoesNotContain(lines, l => l.Contains("\"RE901\"") || l.Contains("\"UMBUCHUNG-9\""));
 
-            // The saved (unfinished) delta run is removed through the run's object on "Ja" only.
-            Run("press SAPDATEV 2");
-            WaitFor(() => !Exists("SAPDATEV"), "the wizard closes");
-            Run("menu B1DATEV");
-            WaitFor(() => Exists("SAPDATEV"), "the wizard opens");
-            oForm = m_Framework.Application.Forms.Item("SAPDATEV");
+            // A partner warning of the saved run, stored as the plug-in's partner save writes it, is confirmed in its own table.
+            Sql(@"INSERT INTO ""@SAPDATEVERROR"" (DocEntry, LineId, VisOrder, Object, U_CONFIRM, U_JOURNALENTRY, U_TEXT, U_DETAIL, U_TYPE) VALUES (" + sDelta + @", 1, 0, 'SAPDATEVRUN', 'N', 903, 'Warnung', '', 'W');
+INSERT INTO ""@SAPDATEVERROR3"" (DocEntry, LineId, VisOrder, Object, U_CONFIRM, U_CARDCODE, U_CARDNAME, U_CARDTYPE, U_TEXT, U_DETAIL, U_TYPE) VALUES (" + sDelta + ", 1, 0, 'SAPDATEVRUN', 'N', 'C900', 'Kunde Neun', 'C', 'Warnung', '', 'W')");
+            Func<string> Confirmed = () => Convert.ToString(m_Framework.Scalar("SELECT (SELECT U_CONFIRM FROM \"@SAPDATEVERROR\" WHERE DocEntry = @p0) || (SELECT U_CONFIRM FROM \"@SAPDATEVERROR3\" WHERE DocEntry = @p0)", sDelta));
+            oForm = ScenarioStep();
+            Run("click SAPDATEV 1table DocNum " + Listed(oForm, "1rbfinish", sDelta), "answer 2", "press SAPDATEV next");   // "Nur Anzeigen"
+            WaitFor(() => oForm.PaneLevel == 3, "the wizard shows the run");
             Run("press SAPDATEV next");
-            WaitFor(() => oForm.PaneLevel == 2, "the wizard shows the scenarios");
+            WaitFor(() => oForm.PaneLevel == 4 && oForm.DataSources.DataTables.Item("DT_ERRCU").Rows.Count == 1, "the summary lists the partner warning");
+            // Step 4: created by the company user; never changed, so no change date.
+            Assert.Equal("manager", oForm.DataSources.UserDataSources.Item("4creby").ValueEx);
+            Assert.Equal("", oForm.DataSources.UserDataSources.Item("4chaon").ValueEx);
+            Run("press SAPDATEV folder6", "click SAPDATEV 6gr3 U_CONFIRM 0");
+            WaitFor(() => Confirmed() == "NY", "the partner warning is confirmed, the journal warning is not");
+
+            // The saved (unfinished) delta run is removed through the run's object on "Ja" only.
+            oForm = ScenarioStep();
             int iRow = Listed(oForm, "1rbsaved", sDelta);
             Func<string> Count = () => Convert.ToString(m_Framework.Scalar("SELECT (SELECT COUNT(*) FROM \"@SAPDATEVRUN\" WHERE DocEntry = @p0) || (SELECT COUNT(*) FROM \"@SAPDATEVLINES\" WHERE DocEntry = @p0) || (SELECT COUNT(*) FROM \"@SAPDATEVATTACH\" WHERE DocEntry = @p0)", sDelta));
             string sBefore = Count();
