@@ -428,7 +428,7 @@ namespace SAPbouiCOM
         public bool IsLeaf(int RowIndex) { return true; }
     }
 
-    /// <summary>Selected rows of a grid (0-based), in the order selected.</summary>
+    /// <summary>Selected rows of a grid (0-based), in the order selected; with single selection (SelectionMode 2) an added row replaces them.</summary>
     public class SelectedRows
     {
         private readonly Grid m_Grid;
@@ -450,7 +450,11 @@ namespace SAPbouiCOM
         public void Add(int RowIndex)
         {
             if (RowIndex < 0 || RowIndex >= m_Grid.Rows.Count) throw new ArgumentOutOfRangeException(nameof(RowIndex), "Row - Invalid row " + RowIndex);
-            lock (m_Rows) if (!m_Rows.Contains(RowIndex)) m_Rows.Add(RowIndex);
+            lock (m_Rows)
+            {
+                if (m_Grid.SelectionMode == 2) m_Rows.Clear();
+                if (!m_Rows.Contains(RowIndex)) m_Rows.Add(RowIndex);
+            }
         }
 
         public void Clear() { lock (m_Rows) m_Rows.Clear(); }

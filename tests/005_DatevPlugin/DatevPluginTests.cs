@@ -177,7 +177,7 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
         }
 
         /// <summary>J18/J11: a delta run after a finished run (the new run's test) writes only the entries that run did not
-        /// write (not its warned entry either); the saved delta run, shown again, gives its creator and confirms a partner
+        /// write (not its warned entry either); of two filters in a row the second picks the run shown; the saved delta run, shown again, gives its creator and confirms a partner
         /// warning in the partners' table; it is removed from the wizard only on "Ja".</summary>
         [Fact]
         public void Wizard_DeltaRunLeavesOutWrittenEntriesAndIsRemoved()
@@ -204,6 +204,18 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
             string[] lines = File.ReadAllLines(sFile, System.Text.Encoding.GetEncoding(1252));
             Assert.Contains(lines, l => l.Contains("\"UMB903\""));
             Assert.DoesNotContain(lines, l => l.Contains("\"RE901\"") || l.Contains("\"UMBUCHUNG-9\""));
+
+            // Two filters in a row at step 2 (the runs' table selects one run): "next" opens the run that the second one found.
+            oForm = ScenarioStep();
+            Run("press SAPDATEV 1chfinish");
+            int iDelta = Listed(oForm, "1rbfinish", sDelta), iFinished = Listed(oForm, "1rbfinish", sFinished);
+            SAPbouiCOM.SelectedRows oSelected = ((SAPbouiCOM.Grid)oForm.Items.Item("1table").Specific).Rows.SelectedRows;
+            Run("set SAPDATEV 1edfilter Delta", "key SAPDATEV 1edfilter - -1 108");
+            WaitFor(() => oSelected.Count > 0 && oSelected.Item(oSelected.Count - 1) == iDelta, "the first filter selects the delta run");
+            Run("set SAPDATEV 1edfilter Januar", "key SAPDATEV 1edfilter - -1 108");
+            WaitFor(() => oSelected.Item(oSelected.Count - 1) == iFinished, "the second filter selects the finished run");
+            Run("answer 2", "press SAPDATEV next");   // "Nur Anzeigen"
+            WaitFor(() => oForm.PaneLevel == 3 && ((SAPbouiCOM.EditText)oForm.Items.Item("3eddesc").Specific).Value == "Januar", "the finished run is shown");
 
             // A partner warning of the saved run, stored as the plug-in's partner save writes it, is confirmed in its own table.
             Sql(@"INSERT INTO ""@SAPDATEVERROR"" (DocEntry, LineId, VisOrder, Object, U_CONFIRM, U_JOURNALENTRY, U_TEXT, U_DETAIL, U_TYPE) VALUES (" + sDelta + @", 1, 0, 'SAPDATEVRUN', 'N', 903, 'Warnung', '', 'W');

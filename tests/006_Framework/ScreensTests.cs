@@ -86,7 +86,7 @@ namespace IXRENOR.EVBETIX.Tests
             Assert.Equal("", Errors());
         }
 
-        /// <summary>Translations kept in @B1FTRANS (as a .keys import leaves them), loaded as at the start; removed again afterwards.</summary>
+        /// <summary>Translations kept in @B1FTRANS (as a .keys import leaves them), loaded as at the start; removed again afterwards (a save renumbers the codes).</summary>
         private void WithTranslations(Action oJob)
         {
             m_Framework.Scalar("INSERT INTO [@B1FTRANS] (Code, Name, U_PROP, U_LANGUAGE, U_VALUE) VALUES ('9001', '9001', 'TST|FormItem|9001', '_ORIG_', 'Kunde'), ('9002', '9002', 'TST|FormItem|9001', 'ln_English', 'Customer'), " +
@@ -100,7 +100,7 @@ namespace IXRENOR.EVBETIX.Tests
             finally
             {
                 m_Framework.Run("close PlugSett");
-                m_Framework.Scalar("DELETE FROM [@B1FTRANS] WHERE Code IN ('9001', '9002', '9003', '9004', '9005')");
+                m_Framework.Scalar("DELETE FROM [@B1FTRANS] WHERE U_PROP IN ('TST|FormItem|9001', 'TST|FormItem|9003', 'E000|FormItem|9004')");
                 m_Framework.Main.Translation.CheckTable(out bCreated);
             }
         }
@@ -251,7 +251,7 @@ namespace IXRENOR.EVBETIX.Tests
             }
         }
 
-        /// <summary>Export of a language's texts to a .keys file; its import into another language is refused, into its own it replaces the texts.</summary>
+        /// <summary>Export of a language's texts to a .keys file; its import into another language is refused, into its own it replaces the texts, shown and kept by OK.</summary>
         [Fact]
         public void PluginSettings_KeysExportAndImport()
         {
@@ -283,6 +283,13 @@ namespace IXRENOR.EVBETIX.Tests
                 oDialog.Join();
                 Assert.Contains("Importiert.", sOut);
                 Assert.Equal(1, Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM [@B1FTRANS] WHERE U_LANGUAGE = 'ln_English' AND U_VALUE = 'Client'")));
+                // The grid shows the imported texts, and OK (save, which rewrites the table from memory, renumbered) keeps them.
+                SAPbouiCOM.DataTable oDT = m_Framework.Application.Forms.Item("PlugSett").DataSources.DataTables.Item("DT_1");
+                Assert.Contains("Client", Enumerable.Range(0, oDT.Rows.Count).Select(i => oDT.GetValue("Value", i).ToString()));
+                m_Framework.Run("press PlugSett save");
+                for (int i = 0; i < 100 && Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM [@B1FTRANS] WHERE Code = '9001'")) > 0; i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.Equal("Client", m_Framework.Scalar("SELECT group_concat(U_VALUE) FROM [@B1FTRANS] WHERE U_LANGUAGE = 'ln_English' AND U_PROP = 'TST|FormItem|9001'"));
             });
             System.IO.File.Delete(sFile);
             Assert.Equal("", Errors());
