@@ -192,8 +192,7 @@ namespace SAPbobsCOM
                         throw new COMException("The object needs a code", -5002);
                     values["Object"] = m_Code;
                     values["Canceled"] = "N";
-                    if (m_Document) values["Status"] = "O";
-                    if (m_Document) values["Creator"] = m_Company.UserName;
+                    if (m_Document) { values["Status"] = "O"; values["Creator"] = m_Company.UserName; }
                     values["CreateDate"] = DateTime.Today;
                     values["CreateTime"] = int.Parse(DateTime.Now.ToString("HHmm"));
                     values["UserSign"] = m_Company.UserSignature;

@@ -96,7 +96,7 @@ INSERT INTO OCRD (CardCode, CardName, CardType, U_BD_Datev) VALUES ('T10400', 'A
             finally
             {
                 Sql("DELETE FROM CUFD WHERE FieldID > 900 AND AliasID LIKE 'BD%'");
-                m_Framework.Run("lang German");
+                Run("lang German");
             }
         }
 
@@ -177,8 +177,9 @@ INSERT INTO JDT1 (TransId, Line_ID, Account, ShortName, ContraAct, Debit, Credit
         }
 
         /// <summary>J18/J11: a delta run after a finished run (the new run's test) writes only the entries that run did not
-        /// write (not its warned entry either); of two filters in a row the second picks the run shown; the saved delta run, shown again, gives its creator and confirms a partner
-        /// warning in the partners' table; it is removed from the wizard only on "Ja".</summary>
+        /// write (not its warned entry either); of two filters in a row the second picks the run shown; the saved delta run,
+        /// shown again, gives its creator and confirms a partner warning in the partners' table; it is removed from the
+        /// wizard only on "Ja".</summary>
         [Fact]
         public void Wizard_DeltaRunLeavesOutWrittenEntriesAndIsRemoved()
         {
