@@ -289,6 +289,9 @@ namespace IXRENOR.EVBETIX.Tests
                 m_Framework.Run("press PlugSett save");
                 for (int i = 0; i < 100 && Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM [@B1FTRANS] WHERE Code = '9001'")) > 0; i++)
                     System.Threading.Thread.Sleep(100);
+                // The save deletes the table first and then writes it again; the check waits for the rewrite.
+                for (int i = 0; i < 100 && Convert.ToInt32(m_Framework.Scalar("SELECT COUNT(*) FROM [@B1FTRANS] WHERE U_LANGUAGE = 'ln_English' AND U_PROP = 'TST|FormItem|9001'")) == 0; i++)
+                    System.Threading.Thread.Sleep(100);
                 Assert.Equal("Client", m_Framework.Scalar("SELECT group_concat(U_VALUE) FROM [@B1FTRANS] WHERE U_LANGUAGE = 'ln_English' AND U_PROP = 'TST|FormItem|9001'"));
             });
             System.IO.File.Delete(sFile);
