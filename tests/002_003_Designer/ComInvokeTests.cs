@@ -26,6 +26,7 @@ namespace Tests.Designer
             Assert.Equal("C100", ComInvoke.Get(obj, "CardCode"));
             Assert.Equal(3, ComInvoke.Get(obj, "Count"));
             Assert.Equal("x-C100", ComInvoke.Call(obj, "Describe", new object[] { "x-" }));
+            Assert.Equal(long.MaxValue, ComInvoke.Call(obj, "Big", new object[0]));
             Assert.Null(ComInvoke.Get(null, "CardCode"));
         }
 
@@ -34,7 +35,6 @@ namespace Tests.Designer
         {
             var obj = new DataObject();
             Assert.Throws<MissingMethodException>(() => ComInvoke.Get(obj, "NoSuchMember"));
-            Assert.Throws<OverflowException>(() => ComInvoke.Call(obj, "Big", new object[0]));
         }
 
         [Fact]

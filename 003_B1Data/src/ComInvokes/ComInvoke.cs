@@ -50,16 +50,15 @@ namespace B1.Data.ComInvokes
                                                    obj,
                                                    methodValue);
 
-           // The conversion result is discarded. Values that cannot be cast or parsed are still
-           // returned. Other failures, such as an OverflowException for a number outside the Int32
-           // range, are rethrown.
+           // The conversion result is discarded. Values that cannot be cast or parsed, or that lie
+           // outside the Int32 range, are still returned. Other failures are rethrown.
            try
            {
                Convert.ToInt32(result);
            }
            catch (Exception ex)
            {
-               if (ex is InvalidCastException || ex is FormatException)
+               if (ex is InvalidCastException || ex is FormatException || ex is OverflowException)
                {
                    return result;
                }
