@@ -144,6 +144,8 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 {
                     sQry1 = sQry1.Replace("LEN", "LENGTH");
                     sQry2 = sQry2.Replace("LEN", "LENGTH");
+                    sQry1 = sQry1.Replace("NOT LIKE '%[^0-9]%'", "NOT LIKE_REGEXPR '[^0-9]'");
+                    sQry2 = sQry2.Replace("NOT LIKE '%[^0-9]%'", "NOT LIKE_REGEXPR '[^0-9]'");
                 }
 
                 Recordset oRecSet = (Recordset)evbetixRef.EVBETIX_Company.GetBusinessObject(BoObjectTypes.BoRecordset);
