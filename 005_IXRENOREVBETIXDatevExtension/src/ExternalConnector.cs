@@ -256,7 +256,10 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 case ExportType.Debitor_Kreditor:
                     // Both customers and suppliers arrive as ExportType.Debitor_Kreditor and share one
                     // partner queue.
-                    this.oProcessPartners.AddRange(arg4);
+                    lock (this.oProcessPartners)
+                    {
+                        this.oProcessPartners.AddRange(arg4);
+                    }
 
                     if (arg2 == TaskState.Finish)
                     {
@@ -725,7 +728,11 @@ namespace IXRENOR.EVBETIX.DatevExtension
                 }
                 else
                 {
-                    ProcessInformation oProcess = this.oProcessPartners.First();
+                    ProcessInformation oProcess;
+                    lock (this.oProcessPartners)
+                    {
+                        oProcess = this.oProcessPartners.First();
+                    }
                     try
                     {
                         string sCommand = "";
@@ -792,7 +799,10 @@ namespace IXRENOR.EVBETIX.DatevExtension
                     {
                         this.iActualPartners += 1;
                         this.oLogPartners.Add(oProcess);
-                        this.oProcessPartners.Remove(oProcess);
+                        lock (this.oProcessPartners)
+                        {
+                            this.oProcessPartners.Remove(oProcess);
+                        }
                         this.CalculateProgressBar();
                     }
                 }
