@@ -159,7 +159,10 @@ namespace IXRENOR.EVBETIX
                 //Load the Translations
                 try
                 {
-                    oERWTRANSDataTable = LoadTranslations();
+                    List<TranslationLine> oLoaded = LoadTranslations();
+                    if (oLoaded == null)
+                        return false;
+                    oERWTRANSDataTable = oLoaded;
                     bool bModify = false;
                     int iCode = -1;
 
@@ -285,7 +288,7 @@ namespace IXRENOR.EVBETIX
         /// <summary>
         /// Function to load the translations from the database
         /// </summary>
-        /// <returns>the loaded translations or null if the database is not connected</returns>
+        /// <returns>the loaded translations or null if the database is not connected or reading fails</returns>
         public List<TranslationLine> LoadTranslations()
         {
             if (!DataBaseConnected)
@@ -294,8 +297,9 @@ namespace IXRENOR.EVBETIX
             while (SaveStarted)
                 Thread.Sleep(100);
             List<TranslationLine> oRetVal = new List<TranslationLine>();
-            // Any error while reading leaves the rows read so far, so the caller may get a partial
-            // or empty list rather than an exception.
+            // Any error while reading returns null, so the caller never gets a partial list. A
+            // failed query leaves no exception but its error message.
+            m_evbetixDI.LastSQLErrorMessage = "";
             try
             {
                 foreach (DataRow oRow in m_evbetixDI.EVBETIXExecuteCommandDataTable(@"SELECT cast([Code] as int) as [Code]
@@ -314,8 +318,8 @@ namespace IXRENOR.EVBETIX
                     });
                 }
             }
-            catch { }
-            return oRetVal;
+            catch { return null; }
+            return m_evbetixDI.LastSQLErrorMessage == "" ? oRetVal : null;
         }
         /// <summary>
         /// Function to save the translations
@@ -398,7 +402,7 @@ namespace IXRENOR.EVBETIX
                 SaveStarted = false;
                 // Reloading replaces the list with the saved rows. Entries added to the list
                 // during the save are dropped unless they were written.
-                oERWTRANSDataTable = LoadTranslations();
+                oERWTRANSDataTable = LoadTranslations() ?? oERWTRANSDataTable;
             }
         }
         /// <summary>
@@ -627,10 +631,9 @@ namespace IXRENOR.EVBETIX
                     sXML = sXML.Replace(sText, sNewValue);
                 }
 
-                // The search restarts just before the old closing brace because the replacement
-                // changes the string length. Text before iPos has no braces left, so nothing is
-                // scanned twice.
-                iPos = sXML.IndexOf('{', iPosE - 1);
+                // The search restarts at iPos because the replacement changes the string length.
+                // Text before iPos has no braces left, so nothing is skipped.
+                iPos = sXML.IndexOf('{', iPos);
 
             }
         }
@@ -678,7 +681,7 @@ namespace IXRENOR.EVBETIX
                     sXML = sXML.Replace(sText, sNewValue);
                 }
 
-                iPos = sXML.IndexOf('{', iPosE - 1);
+                iPos = sXML.IndexOf('{', iPos);
             }
         }
 
@@ -695,7 +698,10 @@ namespace IXRENOR.EVBETIX
 
             if (oERWTRANSDataTable == null || oERWTRANSDataTable.Count == 0)
             {
-                oERWTRANSDataTable = LoadTranslations();
+                List<TranslationLine> oLoaded = LoadTranslations();
+                if (oLoaded == null)
+                    return;
+                oERWTRANSDataTable = oLoaded;
             }
 
             bool bModify = false;

@@ -2328,7 +2328,7 @@ namespace IXRENOR.EVBETIX
                                             }
                                         }
                                         m_clsDI.EVBETIXExecuteCommitTransaktion();
-                                        Translation.oERWTRANSDataTable = Translation.LoadTranslations();
+                                        Translation.oERWTRANSDataTable = Translation.LoadTranslations() ?? Translation.oERWTRANSDataTable;
                                         GetTranslations(ref oForm);
                                         EVBETIX_Application.StatusBar.SetText(m_clsTranslation.GetText("E000", TranslationFieldTyp.Message, "Importiert."), BoMessageTime.bmt_Short, BoStatusBarMessageType.smt_Success);
                                     }

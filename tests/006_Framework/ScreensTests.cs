@@ -149,6 +149,27 @@ namespace IXRENOR.EVBETIX.Tests
             });
         }
 
+        /// <summary>Braced texts that follow one another in a form's XML: each is translated, also after a shorter translation.</summary>
+        [Fact]
+        public void Translations_FormTextsOneAfterAnother()
+        {
+            m_Framework.Scalar("INSERT INTO [@B1FTRANS] (Code, Name, U_PROP, U_LANGUAGE, U_VALUE) VALUES ('9006', '9006', 'TST|FormItem|9006', '_ORIG_', 'Rechnungsbetrag'), ('9007', '9007', 'TST|FormItem|9006', 'ln_German', 'Summe'), " +
+                "('9008', '9008', 'TST|FormItem|9008', '_ORIG_', 'Kunde'), ('9009', '9009', 'TST|FormItem|9008', 'ln_German', 'Partner')");
+            bool bCreated;
+            try
+            {
+                m_Framework.Main.Translation.CheckTable(out bCreated);
+                string sXml = "<item description=\"{Rechnungsbetrag}{Kunde}\"/>";
+                m_Framework.Main.Translation.GetForm("TST", ref sXml);
+                Assert.Equal("<item description=\"SummePartner\"/>", sXml);
+            }
+            finally
+            {
+                m_Framework.Scalar("DELETE FROM [@B1FTRANS] WHERE U_PROP IN ('TST|FormItem|9006', 'TST|FormItem|9008')");
+                m_Framework.Main.Translation.CheckTable(out bCreated);
+            }
+        }
+
         /// <summary>Rows of a company's query, one line a row.</summary>
         private static string Rows(SAPbobsCOM.Company oCompany, string sSql)
         {
