@@ -427,6 +427,7 @@ namespace IXRENOR.EVBETIX
             GetLicence();
             string sAddon = "";
             m_Plugins.LoadPlugins(ActualDataBase.ConnectionString, m_evbetixApplication.Company.UserName,bIsSuperUser,ref sAddon,ref m_clsDI);
+            CurrentLog += sAddon;
 
             // Initialize all plugin modules ...
             try

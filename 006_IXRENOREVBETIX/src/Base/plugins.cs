@@ -45,8 +45,9 @@ namespace IXRENOR.EVBETIX.Base
                         MessageBox.Show(sLoadPluginFileName + "\r\n" + ex.LoaderExceptions[i].Message);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    sLoadErrors += sLoadPluginFileName + "\r\n" + ex.Message + "\r\n";
                 }
 
             }
