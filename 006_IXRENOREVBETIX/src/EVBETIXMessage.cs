@@ -123,17 +123,17 @@ namespace IXRENOR.EVBETIX
                 }
     
             }
-            else
+            // Every message is logged with its object type and each of its codes, so a
+            // CheckExisting lookup can match it later.
+            foreach (string code in ObjectCode)
             {
-                // Only unlinked messages are logged, and with empty object fields, so a
-                // CheckExisting lookup with a real code never matches them.
                 IXRENOR.EVBETIX.Base.MessageLogDataSet.MessagesRow msRow = msDataSet.Messages.NewMessagesRow();
                 msRow.TimeStamp = System.DateTime.Now;
                 msRow.User = Recipient;
                 msRow.Title = MessageTitle;
                 msRow.Message = Message;
-                msRow.ObjectCode = "";
-                msRow.ObjectNumber = "";
+                msRow.ObjectCode = ObjectTyp ?? "";
+                msRow.ObjectNumber = code ?? "";
                 
                 msDataSet.Messages.AddMessagesRow(msRow);
 

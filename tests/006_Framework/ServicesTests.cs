@@ -96,6 +96,11 @@ namespace IXRENOR.EVBETIX.Tests
 
             m_Framework.Run("message " + oCode, "link 198_1 6 c0 1");
             Assert.Equal("TSTDOC 7", TestPlugin.Current.Opened);
+
+            // A message checked against the log is sent once for the same document.
+            for (int i = 0; i < 2; i++)
+                m_Framework.Main.evbetixMessages.SendMessage(m_Framework.Main.EVBETIX_Company.UserName, "Check once", "Please check document 8.", new List<string> { "8" }, "TSTDOC", true, true);
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM OALR WHERE Subject = 'Check once'"));
         }
 
         [Fact]
