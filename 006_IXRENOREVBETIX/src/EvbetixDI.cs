@@ -173,6 +173,8 @@ namespace IXRENOR.EVBETIX
                 x = oField.Add();
                 if (x != 0)
                 {
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(oField);
+                    System.GC.Collect();
                     return false;
                 }
                 else
@@ -694,7 +696,7 @@ namespace IXRENOR.EVBETIX
                 System.Data.DataTable Result = 
                     this.EVBETIXExecuteCommandDataTable("SELECT MAX([DocEntry]) AS [docentry] from dbo.[" + sTableName + "]");
 
-                if (Result.Rows.Count > 0)
+                if (Result.Rows.Count > 0 && !(Result.Rows[0]["docentry"] is DBNull))
                 {
                     iTemp = (int)Result.Rows[0]["docentry"];
 
@@ -986,6 +988,7 @@ namespace IXRENOR.EVBETIX
                         catch (Exception ex)
                         {
                             LastSQLErrorMessage = ex.Message;
+                            bResult = false;
                         }
                     }
                     else
@@ -1006,6 +1009,7 @@ namespace IXRENOR.EVBETIX
                             catch (Exception ex)
                             {
                                 LastSQLErrorMessage = ex.Message;
+                                bResult = false;
                             }
                         }
                     }
@@ -1027,6 +1031,7 @@ namespace IXRENOR.EVBETIX
                         catch (Exception ex)
                         {
                             LastSQLErrorMessage = ex.Message;
+                            bResult = false;
                         }
                     }
                     else
@@ -1047,6 +1052,7 @@ namespace IXRENOR.EVBETIX
                             catch (Exception ex)
                             {
                                 LastSQLErrorMessage = ex.Message;
+                                bResult = false;
                             }
                         }
                     }
@@ -1068,7 +1074,7 @@ namespace IXRENOR.EVBETIX
                 catch (Exception ex)
                 {
                     LastSQLErrorMessage = ex.Message;
-                    bResult = true;
+                    bResult = false;
                 }
                 finally
                 {
@@ -1296,7 +1302,7 @@ namespace IXRENOR.EVBETIX
                 catch (Exception ex)
                 {
                     this.LastSQLErrorMessage = string.Format("Error: {0} (Command: {1})", ex.Message, sSQLCommand);
-                    oReturnTable = null;
+                    oReturnTable = new System.Data.DataTable();
                 }
                 finally
                 {
@@ -1631,7 +1637,7 @@ namespace IXRENOR.EVBETIX
                 }
             }
 
-            if (sAddValString != "" && sAddValString != null) result.Add(new ComboBoxValidValues("-1", sAddValString));
+            if (result != null && sAddValString != "" && sAddValString != null) result.Add(new ComboBoxValidValues("-1", sAddValString));
 
             return result;
         }
@@ -2022,6 +2028,7 @@ namespace IXRENOR.EVBETIX
                     case "int16":
                     case "int32":
                     case "bool":
+                    case "boolean":
                         sType = "int";
                         break;
 
@@ -2092,6 +2099,10 @@ namespace IXRENOR.EVBETIX
                                     m_evbetixHelp.GetEVBETIXDataSourceDate(DateTime.Parse(oRow[oKey].ToString()))));
                             }
                         }
+                        else if (oRow[oKey] is bool)
+                        {
+                            Values.Add((bool)oRow[oKey] ? "1" : "0");
+                        }
                         else
                         {
                             Values.Add(string.Format("{0}", oRow[oKey].ToString().Replace(",", ".")));
@@ -2138,6 +2149,7 @@ namespace IXRENOR.EVBETIX
             bool bOldTimeout = this.OverwriteTimeout;
 
             this.OverwriteTimeout = true;
+            this.LastSQLErrorMessage = string.Empty;
 
             try
             {
@@ -3149,7 +3161,7 @@ namespace IXRENOR.EVBETIX
             for (int i = sTemp.IndexOf("["); i > -1; i = sTemp.IndexOf("["))
             {
                 string s = m_evbetixHelp.GetSubstringInclusive("[", "]", sTemp);
-                sTemp = sTemp.Replace(s.ToUpper(), "");
+                sTemp = sTemp.Replace(s, "");
             }
         }
 

@@ -104,6 +104,13 @@ namespace IXRENOR.EVBETIX.Tests
         }
 
         [Fact]
+        public void DataApi_FailedStatementReported()
+        {
+            Assert.False(m_Framework.Main.evbetixDI.EVBETIXExecuteCommand("UPDATE [@NOSUCHTABLE] SET Name = 'x'"));
+            Assert.NotEqual("", m_Framework.Main.evbetixDI.LastSQLErrorMessage);
+        }
+
+        [Fact]
         public void Permissions_TreeFromRights_UserPermissionRead()
         {
             Assert.Equal("Test", m_Framework.Scalar("SELECT FathId FROM OUPT WHERE AbsId = 'Orders'"));
