@@ -1239,10 +1239,13 @@ namespace IXRENOR.EVBETIX
                     }
                 }
 
-                // If no row matched, iRow stays 0. Cells.Item(0) is then passed to the matrix.
-                oMatrix.Columns.Item("3").Cells.Item(iRow).Click();
-                oForm3.Items.Item("1").Click();
-                oForm3.Items.Item("2").Click();
+                // If no row matched, iRow stays 0 and no row is opened.
+                if (iRow > 0)
+                {
+                    oMatrix.Columns.Item("3").Cells.Item(iRow).Click();
+                    oForm3.Items.Item("1").Click();
+                    oForm3.Items.Item("2").Click();
+                }
             }
 
             return;
@@ -3029,6 +3032,15 @@ namespace IXRENOR.EVBETIX
         { //where BPLId in( '1', '2' )
             StringBuilder sBuilder = new StringBuilder();
 
+            int iCount = 0;
+            foreach (DataRow oCountRow in oTable.Rows)
+            {
+                if (!string.IsNullOrEmpty(oCountRow[0].ToString()))
+                {
+                    iCount++;
+                }
+            }
+
             int i = 0;
             foreach (DataRow oRow in oTable.Rows)
             {
@@ -3037,11 +3049,10 @@ namespace IXRENOR.EVBETIX
                     // The conditions are chained with OR (relationship 99). The first condition
                     // opens two brackets and the last closes two, so for values 1, 2 this gives
                     // ((alias = 1 OR alias = 2)).
-                    sBuilder.AppendLine(string.Format("<condition alias=\"{4}\" bracket_close_num=\"{2}\" bracket_open_num=\"{1}\" cond_value=\"{0}\" operation=\"1\" relationship=\"{3}\" cond_end_val=\"\" compare_fields=\"0\" compared_field_alias=\"\"/>", oRow[0].ToString(), i == 0 ? "2" : "1", i == oTable.Rows.Count - 1 ? "2" : "1", i == oTable.Rows.Count - 1 ? "0" : "99", sCheckColumn));
+                    sBuilder.AppendLine(string.Format("<condition alias=\"{4}\" bracket_close_num=\"{2}\" bracket_open_num=\"{1}\" cond_value=\"{0}\" operation=\"1\" relationship=\"{3}\" cond_end_val=\"\" compare_fields=\"0\" compared_field_alias=\"\"/>", oRow[0].ToString(), i == 0 ? "2" : "1", i == iCount - 1 ? "2" : "1", i == iCount - 1 ? "0" : "99", sCheckColumn));
+                    // Empty values are skipped, and i counts only the emitted conditions.
+                    i++;
                 }
-                // Empty values are skipped, but i still advances. If the last value is empty, no
-                // condition closes the brackets or ends the chain.
-                i++;
             }
 
             SAPbouiCOM.ChooseFromList oForm1Cfl1;
