@@ -92,19 +92,17 @@ namespace IXRENOR.EVBETIX
                         }
                         else
                         {
-                            // This compares against the full, untruncated description, while
-                            // creation stored at most 30 characters. A description longer than 30
-                            // characters therefore never matches and is written again on every
-                            // run.
-                            if (tUsTabs.TableDescription != tUDT.TableDescription)
+                            // This compares against the description cut to 30 characters, the
+                            // same form that creation stores.
+                            if (tUsTabs.TableDescription != (tUDT.TableDescription.Length > 30 ? tUDT.TableDescription.Substring(0, 30) : tUDT.TableDescription))
                             {
                                 // The flag is set on both the update path and the unchanged path,
                                 // so UpdateUdf always compares against the fields already in the
                                 // table.
                                 bTableExists = true;
-                                // The full description is assigned here without the 30 character
+                                // The description is assigned here with the same 30 character
                                 // cut applied on creation.
-                                tUsTabs.TableDescription = tUDT.TableDescription;
+                                tUsTabs.TableDescription = tUDT.TableDescription.Length > 30 ? tUDT.TableDescription.Substring(0, 30) : tUDT.TableDescription;
                                 iUresult = tUsTabs.Update();
                                 if (iUresult != 0)
                                 {
