@@ -286,6 +286,7 @@ namespace BELLERIA.Runtime {
             System.IO.MemoryStream bufStream = new System.IO.MemoryStream();
             byte[] buffer = System.Text.Encoding.UTF8.GetBytes(strContent);
             bufStream.Write(buffer, 0, buffer.Length);
+            bufStream.Seek(0, SeekOrigin.Begin);
             return bufStream;
         }
 
