@@ -244,16 +244,28 @@ namespace BELLERIA.Runtime
         ~PackageHelper()
         {
             // Closes writers still open; a writer that was replaced or set to null was already
-            // closed by its setter.
-            if (manifestWriter != null)
+            // closed by its setter. Their streams may already be finalized, so errors are ignored.
+            try
             {
-                manifestWriter.Close();
-                manifestWriter = null;
+                if (manifestWriter != null)
+                {
+                    manifestWriter.Close();
+                    manifestWriter = null;
+                }
             }
-            if (flowWriter != null)
+            catch (Exception)
             {
-                flowWriter.Close();
-                flowWriter = null;
+            }
+            try
+            {
+                if (flowWriter != null)
+                {
+                    flowWriter.Close();
+                    flowWriter = null;
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 
