@@ -148,7 +148,7 @@ namespace BELLERIA.Runtime {
                 // itself is skipped so it is not declared twice.
                 if (ns.LocalName == "xml") continue;
                 if (ns.Prefix != sigDoc.DocumentElement.Prefix) {
-                    sigDoc.DocumentElement.SetAttributeNode(xmlDoc.ImportNode(ns, true) as XmlAttribute);
+                    sigDoc.DocumentElement.SetAttributeNode(sigDoc.ImportNode(ns, true) as XmlAttribute);
                 }
             }
             // Set extra namespaces
