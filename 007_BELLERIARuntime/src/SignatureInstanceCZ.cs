@@ -208,7 +208,7 @@ namespace BELLERIA.Runtime
 
             XmlElement xmlReference = xmlDoc.CreateElement("wsse", "Reference", NS_WSSE);
             // The reference points at the BinarySecurityToken by its `X509-` id.
-            xatt_WsuId = xmlDoc.CreateAttribute("wsu", "URI", NS_WSU);
+            xatt_WsuId = xmlDoc.CreateAttribute("URI");
             xatt_WsuId.Value = "#X509-" + uniqueId;
             xmlReference.Attributes.Append(xatt_WsuId);
             xatt_WsuId = xmlDoc.CreateAttribute("ValueType");
