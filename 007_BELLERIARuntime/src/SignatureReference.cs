@@ -121,7 +121,7 @@ namespace BELLERIA.Runtime
             {
                 if (nsPrefix.LocalName != "xml")
                 {
-                    xsignedInfo.DocumentElement.SetAttributeNode(xmlDoc.ImportNode(nsPrefix, true) as XmlAttribute);
+                    xsignedInfo.DocumentElement.SetAttributeNode(xsignedInfo.ImportNode(nsPrefix, true) as XmlAttribute);
                 }
             }
             // + namespaces from `nsList`
