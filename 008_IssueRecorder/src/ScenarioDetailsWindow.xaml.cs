@@ -20,7 +20,7 @@ namespace IssueRecorder {
         public Scenario editScenario { get; set; }
         public String btnReportTooltip { get; set; }
         public bool btnReportEnable { get; set; }
-        public static ObservableCollection<Attachment> attachmentsToView { get; set; }
+        public ObservableCollection<Attachment> attachmentsToView { get; set; }
         public String sizeInfo { get; set; }
 
         public ScenarioDetailsWindow(Scenario scenarioDetails) {
