@@ -490,7 +490,7 @@ namespace SAP_Datev_AdddOn
                         }
                         else
                         {
-                            JLTax1 = JLineMA.TAX1;
+                            JLTax1 = JLineMA.TAX1.ToList();
                         }
 
                         // Code-Verkürzung und allgemeine Zusammenfassung, Unterteilung JLineMA und Count() - Vor/Nach Split
@@ -686,9 +686,9 @@ namespace SAP_Datev_AdddOn
                             // A redirected group books on its own side; all others use the side of
                             // the range's first line.
                             if (JLineMA.SetNewAccount)
-                                DLine.SetLineAmount(JLineMA.DebCred, (JLineMA.GrossSum + MultiAccountVatRevese));
+                                DLine.SetLineAmount(JLineMA.DebCred, (JLineMA.GrossSum - MultiAccountVatRevese));
                             else
-                                DLine.SetLineAmount(FirstRow.DebCred, (JLineMA.GrossSum + MultiAccountVatRevese));
+                                DLine.SetLineAmount(FirstRow.DebCred, (JLineMA.GrossSum - MultiAccountVatRevese));
                         }
                         else
                         {
@@ -774,8 +774,7 @@ namespace SAP_Datev_AdddOn
                             if (!JLine.DatevAutoA)
                             {
                                 // This plain Exception is caught below: the entry gets an error
-                                // status and the lines built so far, including the current one,
-                                // are returned.
+                                // status and no lines are returned.
                                 throw new Exception("Interim + 40er Schlüssel, da unterschiedliche Steuerkennzeichen/Buchungschlüssel für ein Nicht-Automatikkonto verwendet wurden.");
                             }
                         }
@@ -797,9 +796,10 @@ namespace SAP_Datev_AdddOn
             }
             catch (Exception exc)
             {
-                // As in the regular path, the error status is recorded only when a log writer
-                // exists.
-                if (_Log != null) { JEntry.AddStatus(exc, InformationLevel.Error); _Log.WriteError(exc, GetType().Name, 2); }
+                // The error status is always recorded and the incomplete lines are discarded.
+                ListOfDatevBuchungen.Clear();
+                JEntry.AddStatus(exc, InformationLevel.Error);
+                if (_Log != null) { _Log.WriteError(exc, GetType().Name, 2); }
             }
 
             return ListOfDatevBuchungen;
