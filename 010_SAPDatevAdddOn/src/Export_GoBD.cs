@@ -43,6 +43,9 @@ namespace SAP_Datev_AdddOn
 		private string					_JournalDateColumn	= String.Empty;
 		private DateTime				_DateFrom;
 		private DateTime				_DateTo;
+		private readonly object			_SyncRoot			= new object();
+		private bool					_EndOfWorkSent		= false;
+		private string					_ExportDirectory	= null;
 		#endregion
 		#region Constructors
 		public Export_GoBD(ref Company COMP, ExportDateType DateType, DateTime From, DateTime To)
@@ -80,6 +83,11 @@ namespace SAP_Datev_AdddOn
 				if (CheckDirectory(Path))
 				{
 					_ClassReturnValue = new GoBD_ReturnObject();
+					lock (_SyncRoot)
+					{
+						_EndOfWorkSent = false;
+						_ExportDirectory = null;
+					}
 					string _NewPath = DateTime.Now.ToString("yyyyMMdd_HHmmsss");
 					WorkerClass WP = null;
 					List<WorkerClass> WL = new List<WorkerClass>();
@@ -94,6 +102,7 @@ namespace SAP_Datev_AdddOn
 					// Set after the loop so the end-of-work check cannot pass before all workers
 					// exist.
 					_Initcomplete = true;
+					TrySendEndOfWork();
 				}
 			}
 			catch (Exception ex)
@@ -108,33 +117,49 @@ namespace SAP_Datev_AdddOn
 		{
 			try
 			{
-				if (arg1.Result)
+				lock (_SyncRoot)
 				{
-					// Each worker reports through this handler, so results collect in one shared
-					// list per export run.
-					_ClassReturnValue.FilesCreated.Add(arg1.SubFolder);
-				}
-				else
-				{
-					_ClassReturnValue.FilesNotCreated.Add(arg1.SubFolder);
+					if (arg1.Result)
+					{
+						// Each worker reports through this handler, so results collect in one shared
+						// list per export run.
+						_ClassReturnValue.FilesCreated.Add(arg1.SubFolder);
+					}
+					else
+					{
+						_ClassReturnValue.FilesNotCreated.Add(arg1.SubFolder);
+					}
+					_ExportDirectory = arg2.ExportDirectory;
 				}
 				// This fires only when the worker count is zero and every worker has been started;
 				// a worker that finishes while DoExport is still looping sees _Initcomplete false,
-				// so the index and DTD are written once, by the last callback after startup.
-				if (SendEndOfWork != null && WorkerClass._ThreadCount == 0 && _Initcomplete)
-				{
-					// create index file 
-					CreateIndexFile(arg2.ExportDirectory);
-					// create dtd file 
-					CreateDtdFile(arg2.ExportDirectory);
-					// all threads are done -> send message back to datev class
-					SendEndOfWork(this._ClassReturnValue);
-				}
+				// so the index and DTD are written once, by the last callback after startup or by
+				// DoExport itself when all workers finished before startup completed.
+				TrySendEndOfWork();
 			}
 			catch (Exception ex)
 			{
 				ProgramError(ex);
 			}
+		}
+		private void TrySendEndOfWork()
+		{
+			string _Dir;
+			lock (_SyncRoot)
+			{
+				if (_EndOfWorkSent || SendEndOfWork == null || WorkerClass._ThreadCount != 0 || !_Initcomplete || _ExportDirectory == null)
+				{
+					return;
+				}
+				_EndOfWorkSent = true;
+				_Dir = _ExportDirectory;
+			}
+			// create index file 
+			CreateIndexFile(_Dir);
+			// create dtd file 
+			CreateDtdFile(_Dir);
+			// all threads are done -> send message back to datev class
+			SendEndOfWork(this._ClassReturnValue);
 		}
 		private bool CreateIndexFile(string Path)
 		{
