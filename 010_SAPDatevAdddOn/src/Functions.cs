@@ -63,9 +63,9 @@ namespace SAP_Datev_AdddOn
 
             if (strValue.Length > intLenght)
             {
-                // Remove(intLenght - 1) keeps intLenght - 1 characters, so a length 5 limit turns
-                // "ABCDEFG" into "ABCD"; a limit of 0 throws.
-                strValue = strValue.Remove(intLenght - 1);
+                // Remove(intLenght) keeps intLenght characters, so a length 5 limit turns
+                // "ABCDEFG" into "ABCDE"; a negative limit throws.
+                strValue = strValue.Remove(intLenght);
             }
             return strValue;
         }

@@ -289,6 +289,8 @@ INSERT INTO OACP (PeriodCat, FinancYear, Year) VALUES ('2022', '20220101', 2022)
             Assert.Equal("", oValues.Beraternummer);
             Assert.Equal("1590", oValues.DatevIterim);
             Assert.Equal("1", oValues.Buchungstyp);
+            oValues.Bezeichnung = "Buchungen Januar bis Februar 2024";
+            Assert.Equal("Buchungen Januar bis Februar 2", oValues.Bezeichnung);
             errors.Clear();
             var oFresh = new Configuration.B1Values();
             oFresh.ErrorOccurred += (f, m) => errors.Add(f + ": " + m);
