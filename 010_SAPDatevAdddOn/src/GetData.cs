@@ -340,7 +340,7 @@ namespace SAP_Datev_AdddOn
                         {
                             // An interim line of type 1 followed directly by a line of type 0 is
                             // rebooked when its amount differs from the summed tax base: its debit
-                            // or credit becomes the first tax line's base, and the next line gets
+                            // or credit becomes the summed tax base, and the next line gets
                             // this line's account as contra account. The bounds check on i + 1
                             // keeps the last line from reading past the list.
                             if (TempLines[i].InterimType == 1 && TempLines[i].TAX1 != null && TempLines[i].TAX1.Count() > 0 && TempLines.Count > i + 1 && TempLines[i + 1].InterimType == 0)
@@ -353,11 +353,11 @@ namespace SAP_Datev_AdddOn
                                     {
                                         if (TempLines[i].DebCred == 'C')
                                         {
-                                            TempLines[i].Credit = TempLines[i].TAX1[0].BaseSum;
+                                            TempLines[i].Credit = TempLines[i].TAX1.Sum(x => x.BaseSum);
                                         }
                                         else
                                         {
-                                            TempLines[i].Debit = TempLines[i].TAX1[0].BaseSum;
+                                            TempLines[i].Debit = TempLines[i].TAX1.Sum(x => x.BaseSum);
                                         }
                                     }
 
