@@ -338,7 +338,7 @@ namespace SAP_Datev_AdddOn
                         {
                             resortMine.Add(i);
 
-                            if (Lines[0].DebCred == Lines[1].DebCred)
+                            if (Lines[CloneLastIndex].DebCred == Lines[CloneLastIndex + 1].DebCred)
                             {
                                 DebitEqualsCredit = true;
                             }
