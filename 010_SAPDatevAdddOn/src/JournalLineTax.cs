@@ -113,11 +113,11 @@ namespace SAP_Datev_AdddOn
             SrcObjAbs = ToCopy.SrcObjAbs;
             BaseArrTyp = ToCopy.BaseArrTyp;
             BaseLinNum = ToCopy.BaseLinNum;
-            // These assignments go through the setters into the stored fields, but the getters on
-            // ToCopy may already return the base values, so the copy can hold base values in its
-            // own fields.
-            SrcLineNum = ToCopy.SrcLineNum;
-            SrcArrType = ToCopy.SrcArrType;
+            // The stored fields and IsIterim76 are copied directly, so the getters on the copy
+            // apply the same rule as on ToCopy.
+            IsIterim76 = ToCopy.IsIterim76;
+            _SrcLineNum = ToCopy._SrcLineNum;
+            _SrcArrType = ToCopy._SrcArrType;
         }
         #endregion
 
