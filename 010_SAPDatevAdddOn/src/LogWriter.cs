@@ -61,7 +61,8 @@ namespace SAP_Datev_AdddOn
         /// <param name="strFileName">Optionaler Dateiname</param>
         internal void CreateLogWriter(string strPath, string strFileName = "")
         {
-            // Replaces any earlier writer without stopping it, so its thread can keep waiting.
+            // Stops any earlier writer before replacing it.
+            StopLog();
             _Log = new LogWriter_Object(strPath, strFileName);
 
             WriteSeparator();
