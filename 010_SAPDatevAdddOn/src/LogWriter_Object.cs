@@ -188,17 +188,24 @@ namespace SAP_Datev_AdddOn
 
                 // The file is opened in append mode per batch and closed again, so other processes
                 // can read it between batches.
-                using (StreamWriter sw = new StreamWriter(_fileName, true))
+                try
                 {
-                    OneLineClassic x;
-
-                    while (_queue.TryDequeue(out x))
+                    using (StreamWriter sw = new StreamWriter(_fileName, true))
                     {
-                        sw.WriteLine($"{TimeStamp(x.boSetTimeStamp)}{x.strLine}");
-                    }
+                        OneLineClassic x;
 
-                    sw.Flush();
-                    sw.Close();
+                        while (_queue.TryDequeue(out x))
+                        {
+                            sw.WriteLine($"{TimeStamp(x.boSetTimeStamp)}{x.strLine}");
+                        }
+
+                        sw.Flush();
+                        sw.Close();
+                    }
+                }
+                catch (IOException)
+                {
+                    // The file is busy; lines not yet written stay queued for the next wake-up.
                 }
             }
         }
