@@ -213,7 +213,7 @@ namespace SAP_Datev_AdddOn
                     int Work = -1;
                     if (int.TryParse(Wert, out Work))
                         if (Wert.Length <= FD.FMaxLaenge)
-                            Ret = Work.ToString("0,000", new Configuration.File().CultureDE);
+                            Ret = Work.ToString("#,##0", new Configuration.File().CultureDE);
                         else
                             SendError(Value, FD);
                     else
@@ -222,10 +222,10 @@ namespace SAP_Datev_AdddOn
                 else
                 {
                     decimal Work = -1;
-                    // Only AllowDecimalPoint is given, so a sign, thousands separators or spaces
-                    // inside the text make the parse fail. The point is read as the decimal
-                    // separator, whatever the current culture is.
-                    if (decimal.TryParse(Wert, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out Work))
+                    // Only a leading sign and a decimal point are accepted, so thousands
+                    // separators or spaces inside the text make the parse fail. The point is read
+                    // as the decimal separator, whatever the current culture is.
+                    if (decimal.TryParse(Wert, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out Work))
                     {
                         // The decimal scale sits in bits 16-23 of the fourth element of GetBits;
                         // it counts the decimal places as parsed, trailing zeros included, so
@@ -235,15 +235,16 @@ namespace SAP_Datev_AdddOn
                             SendError(Value, FD);
                         else
                         {
-                            // With FNKS = 3 the format is "0,000.0##": one decimal place is always
-                            // written and at most FNKS are shown; the 0,000 part pads the integer
-                            // part to at least four digits.
-                            string Format = string.Format("0,000.{0}", "0".PadRight(FD.FNKS, '#'));
+                            // With FNKS = 3 the format is "#,##0.0##": one decimal place is always
+                            // written and at most FNKS are shown.
+                            string Format = string.Format("#,##0.{0}", "0".PadRight(FD.FNKS, '#'));
                             // In this branch the parsed length is not checked against FMaxLaenge;
                             // only the count of decimal places is checked.
                             Ret = Work.ToString(Format, new Configuration.File().CultureDE);
                         }
                     }
+                    else
+                        SendError(Value, FD);
                 }
             }
             catch (Exception e)
@@ -292,7 +293,7 @@ namespace SAP_Datev_AdddOn
                     decimal Work = -1;
                     // This parse uses the current culture, not the invariant one, so the decimal
                     // separator it accepts depends on the machine running the export.
-                    if (decimal.TryParse(Wert, NumberStyles.AllowDecimalPoint, CultureInfo.CurrentCulture, out Work))
+                    if (decimal.TryParse(Wert, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.CurrentCulture, out Work))
                     {
                         int CountNKS = (decimal.GetBits(Work)[3] & 0x00FF0000) >> 16;
                         if (CountNKS > FD.FNKS)
@@ -300,6 +301,8 @@ namespace SAP_Datev_AdddOn
                         else
                             Ret = Work.ToString("G", new Configuration.File().CultureDE);
                     }
+                    else
+                        SendError(Value, FD);
                 }
             }
             catch (Exception e)
@@ -345,14 +348,16 @@ namespace SAP_Datev_AdddOn
                 else
                 {
                     decimal Work = -1;
-                    if (decimal.TryParse(Wert, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out Work))
+                    if (decimal.TryParse(Wert, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out Work))
                     {
                         int CountNKS = (decimal.GetBits(Work)[3] & 0x00FF0000) >> 16;
                         if (CountNKS > FD.FNKS)
                             SendError(Value, FD);
                         else
-                            Ret = Work.ToString("G", new Configuration.File().CultureDE).Replace(",", "");
+                            Ret = Work.ToString("F" + FD.FNKS, new Configuration.File().CultureDE).Replace(",", "");
                     }
+                    else
+                        SendError(Value, FD);
                 }
             }
             catch (Exception e)

@@ -183,10 +183,10 @@ namespace SAP_Datev_AdddOn
                     int FiTmp;
                     if (int.TryParse(Tmp, out FiTmp) && Tmp.Length <= FD.FMaxLaenge)
                     {
-                        // The "0,000" pattern pads small values to four digits, so 12 becomes
-                        // "0.012"; the length check runs on the raw text, so a sign counts towards
+                        // The "#,##0" pattern groups thousands without padding, so 12 stays
+                        // "12"; the length check runs on the raw text, so a sign counts towards
                         // FMaxLaenge.
-                        RValue = FiTmp.ToString("0,000", new Configuration.File().CultureDE);
+                        RValue = FiTmp.ToString("#,##0", new Configuration.File().CultureDE);
                     }
                     else
                     {
@@ -196,10 +196,9 @@ namespace SAP_Datev_AdddOn
                 else
                 {
                     decimal FdTmp;
-                    // Only a decimal point is accepted, so values with a sign, thousands
-                    // separators or a German comma fail to parse and give an empty result with no
-                    // error raised.
-                    if (decimal.TryParse(Tmp, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out FdTmp))
+                    // Only a leading sign and a decimal point are accepted, so values with thousands
+                    // separators or a German comma fail to parse and raise an error.
+                    if (decimal.TryParse(Tmp, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out FdTmp))
                     {
                         // The decimal scale sits in bits 16-23 of the flags word, so "12.50"
                         // yields 2 because the trailing zero is kept; the check counts written
@@ -211,12 +210,16 @@ namespace SAP_Datev_AdddOn
                         }
                         else
                         {
-                            // With FNKS = 3 the pattern is "0,000.0##", so 1234.5 becomes
+                            // With FNKS = 3 the pattern is "#,##0.0##", so 1234.5 becomes
                             // "1.234,5" with the German culture: at least one and at most FNKS
-                            // decimals, and a leading zero group is forced.
-                            string Format = string.Format("0,000.{0}", "0".PadRight(FD.FNKS, '#'));
+                            // decimals.
+                            string Format = string.Format("#,##0.{0}", "0".PadRight(FD.FNKS, '#'));
                             RValue = FdTmp.ToString(Format, new Configuration.File().CultureDE);
                         }
+                    }
+                    else
+                    {
+                        SendError(Value, FD);
                     }
                 }
 
@@ -261,7 +264,7 @@ namespace SAP_Datev_AdddOn
                 else
                 {
                     decimal FdTmp;
-                    if (decimal.TryParse(Tmp, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out FdTmp))
+                    if (decimal.TryParse(Tmp, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out FdTmp))
                     {
                         int NKS = (decimal.GetBits(FdTmp)[3] & 0x00FF0000) >> 16;
                         if (NKS > FD.FNKS)
@@ -274,6 +277,10 @@ namespace SAP_Datev_AdddOn
                             // "12,50" with a comma separator.
                             RValue = FdTmp.ToString("G", new Configuration.File().CultureDE);
                         }
+                    }
+                    else
+                    {
+                        SendError(Value, FD);
                     }
                 }
             }
@@ -318,7 +325,7 @@ namespace SAP_Datev_AdddOn
                 else
                 {
                     decimal FdTmp;
-                    if (decimal.TryParse(Tmp, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out FdTmp))
+                    if (decimal.TryParse(Tmp, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out FdTmp))
                     {
                         int NKS = (decimal.GetBits(FdTmp)[3] & 0x00FF0000) >> 16;
 
@@ -329,10 +336,14 @@ namespace SAP_Datev_AdddOn
                         else
                         {
                             // Removing commas from the German output leaves the digits only, so
-                            // 12.5 becomes "125"; the field's meaning depends on a fixed number of
+                            // with two decimals 12.5 becomes "1250"; the field's meaning depends on a fixed number of
                             // decimals agreed with the receiver.
-                            RValue = FdTmp.ToString("G", new Configuration.File().CultureDE).Replace(",", "");
+                            RValue = FdTmp.ToString("F" + FD.FNKS, new Configuration.File().CultureDE).Replace(",", "");
                         }
+                    }
+                    else
+                    {
+                        SendError(Value, FD);
                     }
                 }
 
