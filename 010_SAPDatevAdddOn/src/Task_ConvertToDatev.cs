@@ -7,7 +7,7 @@ namespace SAP_Datev_AdddOn
 {
     /// <summary>
     /// Converts queued journals on one background thread and raises SendResult per journal, with
-    /// true only for the last one.
+    /// true only for the last one (or for an empty result when no journal is left at the end).
     /// </summary>
     internal class Task_ConvertToDatev
     {
@@ -18,7 +18,7 @@ namespace SAP_Datev_AdddOn
         private EventWaitHandle _waiter = new EventWaitHandle(false, EventResetMode.AutoReset);
         private ConcurrentQueue<Journal> _Queue = new ConcurrentQueue<Journal>();
 
-        private bool _EndOfData = false;
+        private volatile bool _EndOfData = false;
 
         private ConvertData _Converter;
 
@@ -31,14 +31,15 @@ namespace SAP_Datev_AdddOn
         {
             try
             {
-                // Set before the empty-list check so an end-of-data call without entries is still
-                // recorded.
-                _EndOfData = EoD;
-
-                // An empty end-of-data call neither starts the thread nor wakes it, so no result
-                // with true is sent for it.
+                // An empty end-of-data call does not start the thread, but wakes a running one so
+                // that it can send the result with true.
                 if (JEntry_List == null || JEntry_List.Count == 0)
+                {
+                    _EndOfData = EoD;
+                    if (EoD && _WriterThread != null)
+                        _waiter.Set();
                     return true;
+                }
 
                 CheckAndStart();
 
@@ -46,6 +47,9 @@ namespace SAP_Datev_AdddOn
                 {
                     _Queue.Enqueue(Entry);
                 }
+
+                // Set after the entries are queued so the worker never sees the flag without them.
+                _EndOfData = EoD;
 
                 _waiter.Set();
 
@@ -70,19 +74,24 @@ namespace SAP_Datev_AdddOn
 
         private void ConvertMethod()
         {
-            // The loop only ends after a drained batch that follows the end-of-data flag.
+            // The loop only ends after the result with the end-of-data flag has been sent.
             while (true)
             {
                 _waiter.WaitOne();
                 if (_Queue.Count == 0)
                 {
-                    continue;
+                    if (!_EndOfData || _Queue.Count != 0)
+                        continue;
+                    if (SendResult != null)
+                        SendResult(new List<string[]>(), new List<ProcessInformation>(), true);
+                    break;
                 }
                 else
                 {
                     Journal x = null;
                     List<string[]> lines = null;
                     List<ProcessInformation> procInfo;
+                    bool sentEnd = false;
 
                     while (_Queue.TryDequeue(out x))
                     {
@@ -104,6 +113,7 @@ namespace SAP_Datev_AdddOn
                                 if (_Queue.Count == 0)
                                 {
                                     SendResult(lines, procInfo, true);
+                                    sentEnd = true;
                                 }
                                 else
                                 {
@@ -113,7 +123,7 @@ namespace SAP_Datev_AdddOn
                         }
                     }
 
-                    if (_EndOfData)
+                    if (sentEnd)
                     {
                         break;
                     }
