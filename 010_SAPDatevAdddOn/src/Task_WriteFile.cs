@@ -71,7 +71,8 @@ namespace SAP_Datev_AdddOn
                 
                 // The batch is copied so the caller may reuse or clear its list after queueing.
                 List<string[]> Essay = new List<string[]>();
-                Essay.AddRange(Lines);
+                if (Lines != null)
+                    Essay.AddRange(Lines);
 
                 _Queue.Enqueue(Essay);
 
@@ -88,6 +89,12 @@ namespace SAP_Datev_AdddOn
             }
             catch
             {
+                // If the writer never started, the waiting export still receives a result.
+                if (EoF && _WriterThread == null && SendFileNames != null)
+                {
+                    SendFileNames(new List<string>());
+                }
+
                 return false;
             }
         }
@@ -123,37 +130,49 @@ namespace SAP_Datev_AdddOn
 
         private void WriterMethod()
         {
-            while (_RunForrestRun)
+            try
             {
-                _waiter.WaitOne();
-                if (_Queue.Count == 0)
+                while (_RunForrestRun || !_Queue.IsEmpty)
                 {
-                    continue;
-                }
-                else
-                {
-                    List<string[]> x;
-
-                    while (_Queue.TryDequeue(out x))
+                    _waiter.WaitOne();
+                    if (_Queue.Count == 0)
                     {
-                        foreach (string[] Line in x)
-                        {
-                            // Checked before every line so the file switch can happen in the
-                            // middle of a batch.
-                            SetFileName();
-                            string OneLine = string.Join(";", Line);
-                            _Writer.WriteLine(OneLine);
+                        continue;
+                    }
+                    else
+                    {
+                        List<string[]> x;
 
-                            _LineCounter++;
+                        while (_Queue.TryDequeue(out x))
+                        {
+                            foreach (string[] Line in x)
+                            {
+                                // Checked before every line so the file switch can happen in the
+                                // middle of a batch.
+                                SetFileName();
+                                string OneLine = string.Join(";", Line);
+                                _Writer.WriteLine(OneLine);
+
+                                _LineCounter++;
+                            }
                         }
                     }
                 }
             }
+            catch
+            {
+            }
 
             // Closed only after the loop ends, so the file names are reported once all lines are
             // written.
-            _Writer.Close();
-            _Writer.Dispose();
+            try
+            {
+                _Writer.Close();
+                _Writer.Dispose();
+            }
+            catch
+            {
+            }
 
             if (SendFileNames != null)
             {
