@@ -370,6 +370,7 @@ namespace cscB1CRAddIn
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
@@ -747,17 +748,19 @@ namespace cscB1CRAddIn
 
                 try
                 {
-                    // Any SetBlob failure is swallowed here, so the caller gets no sign that the
-                    // template was not stored.
+                    // Any SetBlob failure is passed on, so the caller learns that the template
+                    // was not stored.
                     companySrv.SetBlob(blobParam, blob);
                 }
                 catch (System.Exception e)
                 {
                     string errMsg = e.Message;
+                    throw;
                 }
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
         #endregion
