@@ -86,6 +86,7 @@ namespace cscB1CRAddIn
 
             // A layout authored by the system user may only be saved as a new copy, whatever the
             // user's rights; this check runs before the super user query.
+            switchContext();
             if (isSystemLayout() == true && forceSaveAs == false)
             {
                 // Super user authority is needed
@@ -955,6 +956,7 @@ namespace cscB1CRAddIn
             }
             catch (Exception)
             {
+                throw;
             }
 
             return false;
