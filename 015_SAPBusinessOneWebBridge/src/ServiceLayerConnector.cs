@@ -36,6 +36,7 @@ namespace SAP.BusinessOne.WebBridge
         /// <returns></returns>
         public string Login(string url, string server, string database, string username, int locale, string jsessionId)
         {
+            ServicePointManager.ServerCertificateValidationCallback -= MyRemoteCertificateValidationCallback;
             ServicePointManager.ServerCertificateValidationCallback += MyRemoteCertificateValidationCallback;
             Clean();
             try
@@ -169,7 +170,7 @@ namespace SAP.BusinessOne.WebBridge
                 //Failover
                 //B1 SL will not give route info out when taking the first session
                 //so need to replace the initial route.
-                if (!cookieString.Contains(COOKIE_ROUTEID))
+                if (!string.IsNullOrEmpty(cookieString) && !cookieString.Contains(COOKIE_ROUTEID))
                 {
                     if (!cookieString.EndsWith(";"))
                     {
