@@ -427,6 +427,7 @@ namespace IXRENOR.EVBETIX
             GetLicence();
             string sAddon = "";
             m_Plugins.LoadPlugins(ActualDataBase.ConnectionString, m_evbetixApplication.Company.UserName,bIsSuperUser,ref sAddon,ref m_clsDI);
+            CurrentLog += sAddon;
 
             // Initialize all plugin modules ...
             try
@@ -2328,7 +2329,7 @@ namespace IXRENOR.EVBETIX
                                             }
                                         }
                                         m_clsDI.EVBETIXExecuteCommitTransaktion();
-                                        Translation.oERWTRANSDataTable = Translation.LoadTranslations();
+                                        Translation.oERWTRANSDataTable = Translation.LoadTranslations() ?? Translation.oERWTRANSDataTable;
                                         GetTranslations(ref oForm);
                                         EVBETIX_Application.StatusBar.SetText(m_clsTranslation.GetText("E000", TranslationFieldTyp.Message, "Importiert."), BoMessageTime.bmt_Short, BoStatusBarMessageType.smt_Success);
                                     }
