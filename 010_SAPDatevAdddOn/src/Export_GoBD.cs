@@ -180,7 +180,7 @@ namespace SAP_Datev_AdddOn
 				oRec.MoveFirst();
 				// Only the first row of ADM1 is read; MoveFirst on an empty result makes Fields
 				// fail and the index file is reported as not created.
-				string _Location = Convert.ToString(oRec.Fields.Item(0).Value).ToString();
+				string _Location = Convert.ToString(oRec.Fields.Item(0).Value);
 				new Functions().ReleaseCOM<Recordset>(ref oRec, false);
 				XmlElement root = xml.DocumentElement;
 				XmlNodeList nodeList = root.GetElementsByTagName("DataSupplier");

@@ -124,16 +124,16 @@ namespace SAP_Datev_AdddOn
         #region New Constructor
         public JournalLineTax(Fields Data)
         {
-            TransId = (int)Convert.ToInt32(Data.Item("TransId").Value);
-            SrcObjType = (string)Convert.ToString(Data.Item("SrcObjType").Value);
-            SrcObjAbs = (int)Convert.ToInt32(Data.Item("SrcObjAbs").Value);
-            SrcLineNum = (int)Convert.ToInt32(Data.Item("SrcLineNum").Value);
+            TransId = Convert.ToInt32(Data.Item("TransId").Value);
+            SrcObjType = Convert.ToString(Data.Item("SrcObjType").Value);
+            SrcObjAbs = Convert.ToInt32(Data.Item("SrcObjAbs").Value);
+            SrcLineNum = Convert.ToInt32(Data.Item("SrcLineNum").Value);
             // Amounts are parsed with the current culture, so the decimal separator follows the
             // machine settings.
-            BaseSum = (decimal)Convert.ToDecimal(Data.Item("BaseSum").Value, ThisCulture);
-            VatSum = (decimal)Convert.ToDecimal(Data.Item("VatSum").Value, ThisCulture);
-            CrditDebit = (char)Convert.ToChar(Data.Item("CrditDebit").Value);
-            JDT1_DebCred = (string)Convert.ToString(Data.Item("JDT1_DebCred").Value);
+            BaseSum = Convert.ToDecimal(Data.Item("BaseSum").Value, ThisCulture);
+            VatSum = Convert.ToDecimal(Data.Item("VatSum").Value, ThisCulture);
+            CrditDebit = Convert.ToChar(Data.Item("CrditDebit").Value);
+            JDT1_DebCred = Convert.ToString(Data.Item("JDT1_DebCred").Value);
             if(!string.IsNullOrWhiteSpace(JDT1_DebCred))
             {
                 JDT1_Amount = Convert.ToDecimal(Data.Item("JDT1_Amount").Value, ThisCulture);
@@ -151,33 +151,33 @@ namespace SAP_Datev_AdddOn
                         CrditDebit = 'C';
                 }
             }
-            TaxCodeSAP = (string)Convert.ToString(Data.Item("TaxCode").Value);
+            TaxCodeSAP = Convert.ToString(Data.Item("TaxCode").Value);
             AcqstnRvrs = ConvertChkBoxToBool(Data.Item("AcqstnRvrs").Value);
             VatGroupDatevAccount = Convert.ToString(Data.Item("VatGroupDatevAccount").Value);
-            CashDisAcc = (string)Convert.ToString(Data.Item("CashDisAcc").Value);
-            TransAcct = (string)Convert.ToString(Data.Item("TransAcct").Value);
+            CashDisAcc = Convert.ToString(Data.Item("CashDisAcc").Value);
+            TransAcct = Convert.ToString(Data.Item("TransAcct").Value);
             Cancelled = ConvertChkBoxToBool(Data.Item("Cancelled").Value);
-            TaxAcct = (string)Convert.ToString(Data.Item("TaxAcct").Value);
+            TaxAcct = Convert.ToString(Data.Item("TaxAcct").Value);
             // JDT1_Amount is read again here, and when JDT1_DebCred is empty this is the only
             // read.
-            JDT1_Amount = (decimal)Convert.ToDecimal(Data.Item("JDT1_Amount").Value, ThisCulture);
+            JDT1_Amount = Convert.ToDecimal(Data.Item("JDT1_Amount").Value, ThisCulture);
             //Add only if not null
-            if (Data.Item("SrcArrType").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || (string)Convert.ToString(Data.Item("SrcArrType").Value) == "-9999")
+            if (Data.Item("SrcArrType").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || Convert.ToString(Data.Item("SrcArrType").Value) == "-9999")
                 SrcArrType = null;
             else
                 SrcArrType = (int?)Data.Item("SrcArrType").Value;
             // A missing journal line id is kept as -9999.
-            if (Data.Item("JDT1_Line_ID").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || (string)Convert.ToString(Data.Item("JDT1_Line_ID").Value) == "-9999")
+            if (Data.Item("JDT1_Line_ID").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || Convert.ToString(Data.Item("JDT1_Line_ID").Value) == "-9999")
                 JDT1_Line_ID = -9999;
             else
                 JDT1_Line_ID = (int)Data.Item("JDT1_Line_ID").Value;
             // Null, -9999 and -1 all collapse to -9999, the only value the SrcArrType and
             // SrcLineNum getters test for.
-            if (Data.Item("BaseArrTyp").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || (string)Convert.ToString(Data.Item("BaseArrTyp").Value) == "-9999" || (string)Convert.ToString(Data.Item("BaseArrTyp").Value) == "-1")
+            if (Data.Item("BaseArrTyp").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || Convert.ToString(Data.Item("BaseArrTyp").Value) == "-9999" || Convert.ToString(Data.Item("BaseArrTyp").Value) == "-1")
                 BaseArrTyp = -9999;
             else
                 BaseArrTyp = (int)Data.Item("BaseArrTyp").Value;
-            if (Data.Item("BaseLinNum").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || (string)Convert.ToString(Data.Item("BaseLinNum").Value) == "-9999" || (string)Convert.ToString(Data.Item("BaseLinNum").Value) == "-1")
+            if (Data.Item("BaseLinNum").IsNull() == SAPbobsCOM.BoYesNoEnum.tYES || Convert.ToString(Data.Item("BaseLinNum").Value) == "-9999" || Convert.ToString(Data.Item("BaseLinNum").Value) == "-1")
                 BaseLinNum = -9999;
             else
                 BaseLinNum = (int)Data.Item("BaseLinNum").Value;
