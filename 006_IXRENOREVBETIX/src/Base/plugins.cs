@@ -31,7 +31,6 @@ namespace IXRENOR.EVBETIX.Base
                         if (ModuleInDll.IsSubclassOf(typeof(PluginBase)))
                         {
                             Plugin = (IPlugin)Activator.CreateInstance(Assembly.GetType(ModuleInDll.ToString()));
-                            var xxx = Plugin.PluginCode;
                             PluginList.Add(Plugin);
                         }
                     }
