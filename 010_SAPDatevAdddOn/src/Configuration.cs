@@ -493,7 +493,7 @@ namespace SAP_Datev_AdddOn
                     catch (Exception ex)
                     {
                         if(this._Log != null)
-                            this._Log.WriteError(ex, this.GetType().Name, 2);
+                            this._Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                         if (this.Error != null) this.Error("Create_DebitorKreditor", ex.Message);
                     }
                 }
@@ -513,7 +513,7 @@ namespace SAP_Datev_AdddOn
                     catch (Exception ex)
                     {
                         if (this._Log != null)
-                            this._Log.WriteError(ex, this.GetType().Name, 2);
+                            this._Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                         if (this.Error != null) this.Error("Create_Kontobeschriftungen", ex.Message);
                     }
                 }
@@ -594,7 +594,7 @@ namespace SAP_Datev_AdddOn
                     catch (Exception ex)
                     {
                         if (this._Log != null)
-                            this._Log.WriteError(ex, this.GetType().Name, 2);
+                            this._Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                         if (this.Error != null) this.Error("Create_Buchungsstapel", ex.Message);
                     }
                 }
@@ -638,7 +638,7 @@ namespace SAP_Datev_AdddOn
                 catch (Exception ex)
                 {
                     if(this._Log != null)
-                        this._Log.WriteError(ex, this.GetType().Name, 2);
+                        this._Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                     if (this.Error != null) this.Error(this.GetType().Name, ex.Message);
                 }
             }
@@ -659,7 +659,7 @@ namespace SAP_Datev_AdddOn
                 catch (Exception ex)
                 {
                     if (this._Log != null)
-                        this._Log.WriteError(ex, this.GetType().Name, 2);
+                        this._Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                     if (this.Error != null) this.Error(this.GetType().Name, ex.Message);
                 }
             }
@@ -702,7 +702,7 @@ namespace SAP_Datev_AdddOn
                 catch (Exception ex)
                 {
                     if (this._Log != null)
-                        this._Log.WriteError(ex, this.GetType().Name, 2);
+                        this._Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                     if (this.Error != null) this.Error(this.GetType().Name, ex.Message);
                 }
             }

@@ -39,7 +39,7 @@ namespace SAP_Datev_AdddOn
             }
             catch (Exception exc)
             {
-                if (_Log != null) _Log.WriteError(exc, GetType().Name, 2);
+                if (_Log != null) _Log.WriteError(exc, GetType().Name, LogWriter.Exceptions.Messages.Handled);
             }
         }
 
@@ -145,7 +145,7 @@ namespace SAP_Datev_AdddOn
             }
             catch (Exception exc)
             {
-                if (_Log != null) _Log.WriteError(exc, GetType().Name, 2);
+                if (_Log != null) _Log.WriteError(exc, GetType().Name, LogWriter.Exceptions.Messages.Handled);
             }
 
             return ListOfDatevBuchungen;
@@ -226,7 +226,7 @@ namespace SAP_Datev_AdddOn
             }
             catch (Exception exc)
             {
-                if (_Log != null) _Log.WriteError(exc, GetType().Name, 2);
+                if (_Log != null) _Log.WriteError(exc, GetType().Name, LogWriter.Exceptions.Messages.Handled);
             }
 
             return ListOfDatevBuchungen;
@@ -422,7 +422,7 @@ namespace SAP_Datev_AdddOn
             {
                 // The error status is added only when a log writer exists. Without one, the
                 // failure leaves no trace on the entry.
-                if (_Log != null) { JEntry.AddStatus(exc, InformationLevel.Error); _Log.WriteError(exc, GetType().Name, 2); }
+                if (_Log != null) { JEntry.AddStatus(exc, InformationLevel.Error); _Log.WriteError(exc, GetType().Name, LogWriter.Exceptions.Messages.Handled); }
             }
 
             return ListOfDatevBuchungen;
@@ -621,7 +621,7 @@ namespace SAP_Datev_AdddOn
             }
             catch (Exception exc)
             {
-                if (_Log != null) _Log.WriteError(exc, GetType().Name, 2);
+                if (_Log != null) _Log.WriteError(exc, GetType().Name, LogWriter.Exceptions.Messages.Handled);
             }
         }
 
@@ -719,7 +719,7 @@ namespace SAP_Datev_AdddOn
             }
             catch (Exception exc)
             {
-                if (_Log != null) _Log.WriteError(exc, GetType().Name, 2);
+                if (_Log != null) _Log.WriteError(exc, GetType().Name, LogWriter.Exceptions.Messages.Handled);
                 // Unlike the other converters, generic exceptions are rethrown here after logging.
                 throw exc;
             }
@@ -799,7 +799,7 @@ namespace SAP_Datev_AdddOn
                 // The error status is always recorded and the incomplete lines are discarded.
                 ListOfDatevBuchungen.Clear();
                 JEntry.AddStatus(exc, InformationLevel.Error);
-                if (_Log != null) { _Log.WriteError(exc, GetType().Name, 2); }
+                if (_Log != null) { _Log.WriteError(exc, GetType().Name, LogWriter.Exceptions.Messages.Handled); }
             }
 
             return ListOfDatevBuchungen;

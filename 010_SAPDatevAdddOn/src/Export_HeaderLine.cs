@@ -42,7 +42,7 @@ namespace SAP_Datev_AdddOn
             {
                 if (_Log != null)
                 {
-                    _Log.WriteError(ex, this.GetType().Name, 2);
+                    _Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                 }
             }
         }
@@ -171,7 +171,7 @@ namespace SAP_Datev_AdddOn
             {
                 if (_Log != null)
                 {
-                    _Log.WriteError(ex, this.GetType().Name, 2);
+                    _Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                 }
             }
 
@@ -208,7 +208,7 @@ namespace SAP_Datev_AdddOn
                 // an empty string.
                 if (_Log != null)
                 {
-                    _Log.WriteError(ex, this.GetType().Name, 2);
+                    _Log.WriteError(ex, this.GetType().Name, LogWriter.Exceptions.Messages.Handled);
                 }
             }
 
