@@ -66,14 +66,16 @@ namespace IXRENOR.EVBETIX
                         tUsTabs = (UserTablesMD)evbetixCompany.GetBusinessObject(BoObjectTypes.oUserTables);
                         
                         bTableExists = false;
+                        // The description is cut to 30 characters, for creation and for the
+                        // comparison with an existing table alike. For example, a 45 character
+                        // text keeps its first 30 characters.
+                        string sDescription = tUDT.TableDescription.Length > 30 ? tUDT.TableDescription.Substring(0, 30) : tUDT.TableDescription;
                         //check Table exists
                         
                         if (!tUsTabs.GetByKey(tUDT.TableName))
                         {
                             tUsTabs.TableName = tUDT.TableName;
-                            // The description is cut to 30 characters when creating. For example,
-                            // a 45 character text keeps its first 30 characters.
-                            tUsTabs.TableDescription = tUDT.TableDescription.Length > 30 ? tUDT.TableDescription.Substring(0, 30) : tUDT.TableDescription;
+                            tUsTabs.TableDescription = sDescription;
                             tUsTabs.TableType = tUDT.TableType;
                             iCresult = tUsTabs.Add();
                             if (iCresult != 0)
@@ -92,17 +94,13 @@ namespace IXRENOR.EVBETIX
                         }
                         else
                         {
-                            // This compares against the description cut to 30 characters, the
-                            // same form that creation stores.
-                            if (tUsTabs.TableDescription != (tUDT.TableDescription.Length > 30 ? tUDT.TableDescription.Substring(0, 30) : tUDT.TableDescription))
+                            if (tUsTabs.TableDescription != sDescription)
                             {
                                 // The flag is set on both the update path and the unchanged path,
                                 // so UpdateUdf always compares against the fields already in the
                                 // table.
                                 bTableExists = true;
-                                // The description is assigned here with the same 30 character
-                                // cut applied on creation.
-                                tUsTabs.TableDescription = tUDT.TableDescription.Length > 30 ? tUDT.TableDescription.Substring(0, 30) : tUDT.TableDescription;
+                                tUsTabs.TableDescription = sDescription;
                                 iUresult = tUsTabs.Update();
                                 if (iUresult != 0)
                                 {
