@@ -434,6 +434,17 @@ namespace SAPbobsCOM
         public string ParentID { get; set; } = "";
         public BoUPTOptions Options { get; set; } = BoUPTOptions.bou_FullNone;
 
+        public bool GetByKey(string PermissionID)
+        {
+            var rows = m_Company.Rows("SELECT AbsId, Name, FathId, Options FROM OUPT WHERE AbsId = @p0", PermissionID);
+            if (rows.Count == 0) { m_Company.SetError(-2028, "No matching records found"); return false; }
+            this.PermissionID = (string)rows[0]["AbsId"];
+            Name = Convert.ToString(rows[0]["Name"]);
+            ParentID = Convert.ToString(rows[0]["FathId"]);
+            Options = (BoUPTOptions)Convert.ToInt32(rows[0]["Options"]);
+            return true;
+        }
+
         public int Add()
         {
             try

@@ -117,6 +117,9 @@ namespace IXRENOR.EVBETIX.Tests
             Assert.Equal(3, Count("SELECT Levels FROM OUPT WHERE AbsId = 'Reports'"));
             ISBOAuthentication oAuth = m_Framework.Main.evbetixAuthentication;
             Assert.Equal("W", oAuth.GetPermission("Test|Orders"));
+            // The same label under another parent gets a node of its own there.
+            oAuth.CreatePermission(new List<string> { "Other|Orders" });
+            Assert.Equal(1, Count("SELECT COUNT(*) FROM OUPT WHERE Name = 'Orders' AND FathId = 'Other'"));
             m_Framework.Scalar("UPDATE OUSR SET SUPERUSER = 'N' WHERE USER_CODE = 'manager'");
             try
             {

@@ -85,18 +85,25 @@ namespace IXRENOR.EVBETIX.Authentication
                 blnNewPermission = (AddPermission(evbetixRef.FrameWorkName, evbetixRef.FrameWorkName) == true ? true : blnNewPermission);
 
                 String strLastLabel = evbetixRef.FrameWorkName;
+                String strLastID = strLastLabel.Replace(" ", "_");
+                SAPbobsCOM.UserPermissionTree oExisting = (SAPbobsCOM.UserPermissionTree)evbetixRef.EVBETIX_Company.GetBusinessObject(SAPbobsCOM.BoObjectTypes.oUserPermissionTree);
 
                 for (int i = 0; i < splitPermissions.Length; i++)
                 {
                     // IDs use underscores in place of spaces, while names keep the original label.
-                    // A parent's ID is rebuilt from its label the same way, so it matches the ID
-                    // the node was created with. The ternary only ever raises the flag and never
-                    // lowers it.
-                    blnNewPermission = (AddPermission(strLastLabel.Replace(" ", "_"), strLastLabel, splitPermissions[i].Replace(" ", "_"), splitPermissions[i]) == true ? true : blnNewPermission);
+                    // An ID that already stands under another parent gets the parent's ID behind
+                    // it, so the node is created under its own parent. The ternary only ever
+                    // raises the flag and never lowers it.
+                    string strID = splitPermissions[i].Replace(" ", "_");
+                    if (oExisting.GetByKey(strID.Length > 20 ? strID.Substring(0, 20) : strID) && oExisting.ParentID != strLastID)
+                        strID = strID + "_" + strLastID;
+                    strID = (strID.Length > 20 ? strID.Substring(0, 20) : strID);
+                    blnNewPermission = (AddPermission(strLastID, strLastLabel, strID, splitPermissions[i]) == true ? true : blnNewPermission);
 
                     // The child becomes the parent of the next segment, so a path builds one
                     // branch from the root to its leaf.
                     strLastLabel = splitPermissions[i];
+                    strLastID = strID;
                 }
             }
             return blnNewPermission;
