@@ -496,7 +496,7 @@ namespace IXRENOR.EVBETIX
                         }
                     }
                     else
-                        oFilters.Add(oFilter.EventType, oFilter.FormTypes);
+                        oFilters.Add(oFilter.EventType, new List<string>(oFilter.FormTypes));
                 }
 
             SAPbouiCOM.EventFilters oEventFilters = new SAPbouiCOM.EventFiltersClass();
@@ -1272,14 +1272,19 @@ namespace IXRENOR.EVBETIX
                     oImpersonateUsert = new ImpersonateUtil(oDBLogin[1], oDBLogin[2], oDBLogin[0]);
             }
             // The delegate runs under the impersonated account when one was created. Afterwards
-            // the impersonation is undone.
-            object oResult = del.DynamicInvoke(args);
-            if (oImpersonateUsert != null)
+            // the impersonation is undone, also when the delegate throws.
+            try
             {
-                oImpersonateUsert.Undo();
-                oImpersonateUsert.Dispose();
+                return del.DynamicInvoke(args);
             }
-            return oResult;
+            finally
+            {
+                if (oImpersonateUsert != null)
+                {
+                    oImpersonateUsert.Undo();
+                    oImpersonateUsert.Dispose();
+                }
+            }
         }
         private int iFormCounter = 1;
 
@@ -1749,18 +1754,28 @@ namespace IXRENOR.EVBETIX
 
                 String sSQL = "";
                 // The rights table is rewritten completely from the in-memory copy, with codes
-                // renumbered from 1 and Name equal to Code.
+                // renumbered from 1 and Name equal to Code, in one transaction: a failed insert, or
+                // a copy that was not loaded, rolls the delete back and the save is refused.
+                m_clsDI.LastSQLErrorMessage = "";
+                m_clsDI.EVBETIXExecuteBeginTransaktion();
                 sSQL = "DELETE FROM dbo.[@B1FPLUGIN]";
                 m_clsDI.EVBETIXExecuteCommand(sSQL);
                 int iCode = 1;
                 foreach (System.Data.DataRow oRow in oERWPLUGINDataTable.Rows)
                 {
                     sSQL = String.Format("INSERT INTO dbo.[@B1FPLUGIN] ([Code], [Name], [U_USER], [U_PLUGIN], [U_USE]) Values ('{0}', '{0}', '{1}', '{2}', '{3}')", iCode.ToString(), oRow["U_USER"].ToString().Replace("'", "''"), oRow["U_PLUGIN"].ToString().Replace("'", "''"), oRow["U_USE"].ToString().Replace("'", "''"));
-                    m_clsDI.EVBETIXExecuteCommand(sSQL);
+                    if (!m_clsDI.EVBETIXExecuteCommand(sSQL) || m_clsDI.LastSQLErrorMessage != "")
+                        throw new System.Exception(m_clsDI.LastSQLErrorMessage);
                     iCode++;
                 }
+                m_clsDI.EVBETIXExecuteCommitTransaktion();
             }
-            catch { }
+            catch (System.Exception ex)
+            {
+                m_clsDI.EVBETIXExecuteRollbackTransaktion();
+                EVBETIX_Application.SetStatusBarMessage(m_clsTranslation.GetText("E000", TranslationFieldTyp.Message, "Fehler: ") + ex.Message, BoMessageTime.bmt_Short, true);
+                return false;
+            }
 
             #endregion
             if (bRestart)
@@ -2435,10 +2450,20 @@ namespace IXRENOR.EVBETIX
             // for the next import.
             string sPluginID = sDataDefinitionPlugin;
             string sPluginVersion = sDataDefinitionVersion;
-            var oObjectmanager = new ObjectManager() { bHana = this.bHana };
-            oObjectmanager.UpdateDatadefinition(sPluginID, sDataDefinition, ref m_evbetixApplication, ref m_evbetixCompany);
+            // The import runs on a thread of its own, so an error is reported here instead of
+            // ending the program.
+            try
+            {
+                var oObjectmanager = new ObjectManager() { bHana = this.bHana };
+                oObjectmanager.UpdateDatadefinition(sPluginID, sDataDefinition, ref m_evbetixApplication, ref m_evbetixCompany);
 
-            m_clsConfig.Set(sPluginID, "DatadefinitionVersion", sPluginVersion, UserType.All);
+                m_clsConfig.Set(sPluginID, "DatadefinitionVersion", sPluginVersion, UserType.All);
+            }
+            catch (System.Exception ex)
+            {
+                evbetixErrorLog.Log(LogType.Error, ex.Message);
+                EVBETIX_Application.StatusBar.SetText(m_clsTranslation.GetText("E000", TranslationFieldTyp.Message, "Fehler beim Einspielen der Datendefinition: ") + ex.Message, BoMessageTime.bmt_Short, BoStatusBarMessageType.smt_Error);
+            }
         }
 
         private void SavePluginSetting(ref SAPbouiCOM.Form oForm, Boolean WithTranslations = false)
