@@ -102,6 +102,9 @@ namespace IXRENOR.EVBETIX
         internal bool Saved = true;
         private string sDefiniedTranslationLanguage = "";
         private List<int> lSavedTranslationsCycled = new List<int>();
+        // Makes the check and the set of Saved/SaveStarted one step, also against the rows that
+        // CreateEntryFromRequest records, so no save starts in between.
+        private readonly object oSaveLock = new object();
 
         #endregion
         #endregion
@@ -336,13 +339,13 @@ namespace IXRENOR.EVBETIX
             try
             {
                 // Blocks the calling thread in 100 ms steps until another save has cleared
-                // SaveStarted.
-                while (SaveStarted)
+                // SaveStarted; the check and the set are one step under the lock.
+                while (true)
                 {
+                    lock (oSaveLock)
+                        if (!SaveStarted) { Saved = false; SaveStarted = true; break; }
                     Thread.Sleep(100);
                 }
-                Saved = false;
-                SaveStarted = true;
                 {
                     // Codes are renumbered 1..n in list order before the table is rewritten. For
                     // example, codes 3, 7, 12 become 1, 2, 3. Keys that already hold a code inside
@@ -440,7 +443,7 @@ namespace IXRENOR.EVBETIX
                         {
                             sRetVal = sText;
 
-                            CreateEntryFromRequest(sCode, sText);
+                            lock (oSaveLock) CreateEntryFromRequest(sCode, sText);
                         }
                     }
                     catch
@@ -454,7 +457,7 @@ namespace IXRENOR.EVBETIX
                     // Eintrag anlegen
                     sRetVal = sText;
 
-                    CreateEntryFromRequest(sCode, sText);
+                    lock (oSaveLock) CreateEntryFromRequest(sCode, sText);
                 }
             }
             catch { }
@@ -495,12 +498,15 @@ namespace IXRENOR.EVBETIX
         {
             if (lSavedTranslationsCycled.Count > 0)
             {
-                if (!Saved || SaveStarted)
-                    return;
-                try
+                lock (oSaveLock)
                 {
+                    if (!Saved || SaveStarted)
+                        return;
                     Saved = false;
                     SaveStarted = true;
+                }
+                try
+                {
 
                     Task.WaitAll(new Task[] {Task.Factory.StartNew(() =>
                     {
