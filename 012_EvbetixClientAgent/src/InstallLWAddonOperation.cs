@@ -22,12 +22,13 @@ namespace Evbetix.ClientAgent
         {
             string dataFilePath = addonbinaryDirPath.Substring(0, addonbinaryDirPath.LastIndexOfAny(new[] { '\\', '/' }));
             string exeDirName = addonbinaryDirPath.Substring(addonbinaryDirPath.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+            ZipFile zip = null;
             try
             {
                 // compare directory
                 string dirPath = exeDirName + "/";
 
-                ZipFile zip = ZipFile.Read(dataFilePath);
+                zip = ZipFile.Read(dataFilePath);
                 HashSet<string> sdkFiles = new HashSet<string>();
                 
                 foreach (ZipEntry i in zip)
@@ -88,6 +89,11 @@ namespace Evbetix.ClientAgent
                 }
 
                 return;
+            }
+            finally
+            {
+                if (zip != null)
+                    zip.Dispose();
             }
         }
 

@@ -38,6 +38,7 @@ namespace Evbetix.ClientAgent
         protected override void Do()
         {
             bool bSuccess = B1Client.WriteLocalMachineConfig(m_B1ClientProcessID, m_path, m_leaf, m_val);
+            Result = (bSuccess) ? 0 : 1;
             Description = (bSuccess) ? "Write to xml file successfully" : "Failed to write to xml file";
         }
     }

@@ -194,7 +194,9 @@ namespace Tests.ClientAgent
             AgentResponse config = Request("WriteB1ClientConfigFile", ProcessId.ToString(), Base64("Configuration/Server"), Base64("Name"), Base64("srv01"));
             Assert.Equal("Write to xml file successfully", config.Description);
             Assert.Contains("<Server>\n    <Name>srv01</Name>", File.ReadAllText(Path.Combine(ClientFolder, B1Client.LocalMachineConfigFile)).Replace("\r", ""));
-            Assert.Equal("Failed to write to xml file", Request("WriteB1ClientConfigFile", ProcessId.ToString(), Base64("Other"), Base64("Name"), Base64("x")).Description);
+            AgentResponse failed = Request("WriteB1ClientConfigFile", ProcessId.ToString(), Base64("Other"), Base64("Name"), Base64("x"));
+            Assert.Equal("Failed to write to xml file", failed.Description);
+            Assert.Equal(1, failed.Result);
 
             string uninstaller = Path.Combine(Root, "uninstall.sh");
             Script(uninstaller, "exit 0");
